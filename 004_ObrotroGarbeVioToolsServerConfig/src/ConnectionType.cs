@@ -1,0 +1,14 @@
+namespace Obrotro.GarbeVio.Tools.ServerConfiguration
+{
+    /// <summary>
+    /// Kind of database connection. None is the zero value, so a field of this type that was never
+    /// set reads as None.
+    /// </summary>
+    public enum ConnectionType
+    {
+        None,
+        SqlServerExpress,
+        SqlServer,
+        Oracle
+    }
+}

@@ -1,0 +1,11 @@
+using ComPlusRegistrationWrapper;
+
+namespace ComPlusRegistrationWrapper
+{
+	/// <summary>
+	/// Declares no members, so its instances carry no state.
+	/// </summary>
+	public class CtxRegsvcs
+	{
+	}
+}
