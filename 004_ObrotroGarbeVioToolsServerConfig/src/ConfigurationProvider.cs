@@ -6,10 +6,10 @@ using System.Linq.Expressions;
 using System.Security.AccessControl;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Exceptions;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 
-using Resources = Obrotro.GarbeVio.Tools.ServerConfiguration.Resources.Strings;
+using Resources = Obrotro.GarbeVio.Tools.ServerConfiguration.Strings;
 
 namespace Obrotro.GarbeVio.Tools.ServerConfiguration
 {

@@ -9,6 +9,9 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
         None,
         SqlServerExpress,
         SqlServer,
-        Oracle
+        Oracle,
+        // The console's name for the always-listed SQL Server (Express) driver, and the wizard's.
+        Sql = SqlServerExpress,
+        SqlExpress = SqlServerExpress
     }
 }

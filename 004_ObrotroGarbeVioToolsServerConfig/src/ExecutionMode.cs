@@ -10,6 +10,12 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
         CreateFarm,
         JoinFarm,
         ProvisionServer,
-        LeaveFarm
+        LeaveFarm,
+        // The names the console (Create, Join, ImagePrep, Leave) and the wizard use for the same modes.
+        Create = CreateFarm,
+        Join = JoinFarm,
+        ImagePrep = ProvisionServer,
+        ProvisionFarm = ProvisionServer,
+        Leave = LeaveFarm
     }
 }

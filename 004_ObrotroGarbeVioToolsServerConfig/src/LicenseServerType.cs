@@ -13,5 +13,12 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
         UseExisting = 1,
         UseGlobalFarmSetting = 2,
         DelayUntilLater = 3,
+        // The console's and the wizard's names: a named server is used as it is; with none, a new farm
+        // leaves licensing for later and a joining server takes the farm's setting.
+        Standard = UseExisting,
+        UseExistingLicenseServer = UseExisting,
+        NoServerEmbeddedSession = DelayUntilLater,
+        InstallNewLicenseServer = DelayUntilLater,
+        NoServerNoSession = UseGlobalFarmSetting,
     }
 }

@@ -16,7 +16,7 @@ using System.DirectoryServices;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using Obrotro.GarbeVio.Tools;
 using Obrotro.GarbeVio.Tools.AsyncProgModel;
@@ -27,7 +27,6 @@ using Obrotro.GarbeVio.Tools.ServerConfiguration.Exceptions;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.PInvoke;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Utils;
-using Obrotro.GarbeVio.Tools.ServerConfiguration.WindowsData;
 
 
 namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
@@ -720,7 +719,8 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
             // Ensure we are on PropertyBag's Dispatcher Thread
             if (_propertyBag.Dispatcher != System.Windows.Threading.Dispatcher.CurrentDispatcher)
             {
-                _propertyBag.Dispatcher.Invoke(new Action(InitializeActions));
+                // The Delegate overload, which Mono's WindowsBase has as well.
+                _propertyBag.Dispatcher.Invoke(new Action(InitializeActions), new object[0]);
                 return;
             }
 
@@ -897,7 +897,7 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
 
             // Cleanup for cloning runs after IMA has been stopped or uninstalled, and the status
             // is updated last.
-            Actions.Add(new CommitAction(Strings.Action_SysPrepXenAppServer,
+            Actions.Add(new CommitAction(Strings.Action_SysPrepGarbeVioServer,
                                          ResealXenAppServer,
                                          PrepareMsmqForSysPrep));
 

@@ -2,18 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
-using Microsoft.Practices.Unity;
+using Unity;
 using Obrotro.GarbeVio.Tools;
 using Obrotro.GarbeVio.Tools.ServerConfiguration;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Database;
-using Obrotro.GarbeVio.Tools.ServerConfiguration.Printing;
-using Obrotro.GarbeVio.Tools.ServerConfiguration.Strategies;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
-using Obrotro.GarbeVio.Tools.ServerConfiguration.Strategies.Common;
-using Obrotro.GarbeVio.Tools.ServerConfiguration.Strategies.CreateFarm;
-using Obrotro.GarbeVio.Tools.ServerConfiguration.Strategies.JoinFarm;
 using Obrotro.GarbeVio.Tools.DeleteForRensaRa.CommandLine;
-using Obrotro.GarbeVio.Tools.ServerConfiguration.ErrorHandling;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Utils;
 
 namespace XenAppServerConfigurationConsole
@@ -1117,12 +1111,12 @@ namespace XenAppServerConfigurationConsole
             Console.WriteLine();
             Console.WriteLine("Return Codes:");
             Console.WriteLine();
-            // These are the process exit codes the tool reports.
+            // These are the process exit codes the tool reports (Program's ExitCode).
             Console.WriteLine("0 - Success");
-            Console.WriteLine("1 - Invalid Command-line options");
-            Console.WriteLine("2 - Unmatched Parameters");
-            Console.WriteLine("3 - Invalid Parameters");
-            Console.WriteLine("4 - Commit Failed");
+            Console.WriteLine("-1 - Invalid Command-line options");
+            Console.WriteLine("-2 - Unmatched Parameters");
+            Console.WriteLine("-3 - Invalid Parameters");
+            Console.WriteLine("-4 - Commit Failed");
         }
 
 

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Obrotro;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
+using Obrotro.GarbeVio.Tools.DeleteForRensaRa.CommandLine;
 using System.IO;
 
 namespace XenAppServerConfigurationConsole
@@ -13,12 +14,13 @@ namespace XenAppServerConfigurationConsole
     sealed class LoggerBuilder
     {
         /// <summary>
-        /// Args is replaced by the parameters the parser did not match.
+        /// Args is replaced by the parameters the parser did not match, the invalid ones included,
+        /// so that CommandLine reports them.
         /// </summary>
         public ILogger Create(ref string[] args)
         {
             var results = CommandLineParser.Parse(this, args);
-            args = results.UnmatchedParameters.ToArray();
+            args = results.UnmatchedParameters.Concat(results.InvalidParameters).ToArray();
 
             var logFilename = this.LogFilename;
             if (string.IsNullOrEmpty(logFilename))

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using Obrotro.GarbeVio.Tools.ServerConfiguration;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.IO;
 using Obrotro.GarbeVio.Tools.DeleteForRensaRa.CommandLine;
 

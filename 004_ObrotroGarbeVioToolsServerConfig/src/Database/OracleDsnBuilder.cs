@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Strings = Obrotro.GarbeVio.Tools.Resources.Strings;
+using Strings = Obrotro.GarbeVio.Tools.ServerConfiguration.Strings;
 
 namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
 {

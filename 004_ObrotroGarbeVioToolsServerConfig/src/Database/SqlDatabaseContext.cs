@@ -5,8 +5,8 @@ using System.Data.SqlClient;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Exceptions;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.PInvoke;
-using Microsoft.Practices.Unity;
-using Strings = Obrotro.GarbeVio.Tools.Resources.Strings;
+using Unity;
+using Strings = Obrotro.GarbeVio.Tools.ServerConfiguration.Strings;
 
 namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
 {

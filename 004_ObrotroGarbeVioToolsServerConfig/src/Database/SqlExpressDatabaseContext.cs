@@ -10,7 +10,7 @@ using Obrotro.GarbeVio.Tools.ServerConfiguration.Exceptions;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.PInvoke;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Utils;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
 {

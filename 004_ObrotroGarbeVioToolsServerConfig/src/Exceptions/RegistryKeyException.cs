@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
-using Obrotro.GarbeVio.Tools.Resources;
 
 namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Exceptions
 {

@@ -60,6 +60,15 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Logging
    }
 
     /// <summary>
+    /// Tracks one function call: the begin entry is written when it is created, the end entry
+    /// when it is disposed.
+    /// </summary>
+    public interface IFunctionLogger
+        : IDisposable
+    {
+    }
+
+    /// <summary>
     /// Function logger that also holds a typed return value. The value is readable and writable, so
     /// callers can set it before the call finishes.
     /// </summary>

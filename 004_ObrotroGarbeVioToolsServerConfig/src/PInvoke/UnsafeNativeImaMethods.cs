@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using Microsoft.Practices.Unity;
+using Unity;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Exceptions;
 using System.Security;
@@ -361,7 +361,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.PInvoke
             {
                 // Registry.GetValue returns null when the key is absent and throws on access
                 // problems; both cases leave PATH untouched.
-                installDirectoryPath = (string)Registry.GetValue(registryPath, valueName, string.Empty);
+                installDirectoryPath = (string)Microsoft.Win32.Registry.GetValue(registryPath, valueName, string.Empty);
             }
             catch
             {

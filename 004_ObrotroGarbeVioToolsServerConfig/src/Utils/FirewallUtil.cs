@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using Obrotro.GarbeVio.Tools.NetFirewall;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
 
