@@ -1708,14 +1708,14 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
 
             if (portIsUsed)
             {
-                return false;
+                return true;
             }
 
             IPEndPoint[] listeners = globalProperties.GetActiveTcpListeners();
             portIsUsed = listeners.Where(n => n.Port.Equals(port)).Select(n => true).FirstOrDefault();
             if (portIsUsed)
             {
-                return false;
+                return true;
             }
 
             listeners = globalProperties.GetActiveUdpListeners();
