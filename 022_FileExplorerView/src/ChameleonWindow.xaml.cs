@@ -67,7 +67,7 @@ namespace FileExplorer.View
             try
             {
                 // The value written is the extended style combined with WS_EX_DLGMODALFRAME.
-                int resyle = Win32.SetWindowLong(hwnd, Win32.GWL_STYLE, extendedStyle | Win32.WS_EX_DLGMODALFRAME);
+                int resyle = Win32.SetWindowLong(hwnd, Win32.GWL_EXSTYLE, extendedStyle | Win32.WS_EX_DLGMODALFRAME);
                 Trace.WriteLine("Cham Window, OnSourceInitialized, set WindwoLong(style): " + resyle.ToString(), AppComponents.ChameleonWindowView);
             }
             catch (Exception exc)
