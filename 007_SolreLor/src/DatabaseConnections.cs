@@ -591,7 +591,7 @@ namespace SolreLor
                 // The first successful impersonation mode is remembered for the process.
                 // NewCredentials is tried before Network, and later opens use only the remembered
                 // mode.
-                if (LogDatabaseConfiguration.s_impersonationMode == ImpersonationMode.Undefined)
+                if (LogDatabaseConfiguration.s_impersonationMode == ImpersonationMode.None)
                 {
                     logResult = Open(ImpersonationMode.NewCredentials, ref ErrorMessage);
                     if (logResult == LogResult.Success)

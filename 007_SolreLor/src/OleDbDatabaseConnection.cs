@@ -46,7 +46,7 @@ namespace SolreLor
         }
         internal override DatabaseCommand CreateDatabaseCommand(string CommandText)
         {
-            return new OleDatabaseCommand(CommandText, this);
+            return new OleDatabaseCommand(CommandText, (OleDbConnection)this);
         }
 
         /// <summary>

@@ -59,7 +59,7 @@ namespace SolreLor
 
         internal override DatabaseCommand CreateDatabaseCommand(string CommandText)
         {
-            return new OracleDbCommand(CommandText, this);
+            return new OracleDbCommand(CommandText, (OracleConnection)this);
         }
 
         /// <summary>
@@ -1036,7 +1036,7 @@ namespace SolreLor
         {
             DbParameter parameter = command.CreateParameter();
             parameter.ParameterName = parameterName;
-            parameter.DbType = DbType.String;
+            parameter.DbType = System.Data.DbType.String;
             // A null value is sent as DBNull, because a null parameter Value is not accepted as
             // SQL NULL.
             parameter.Value = (value != null) ? (object)value : DBNull.Value;
