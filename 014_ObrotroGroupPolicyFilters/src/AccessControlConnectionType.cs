@@ -1,7 +1,6 @@
 using System;
 using System.Management.Automation;
 using Obrotro.GroupPolicy.Filters.Resources;
-using Obrotro.Utilities.Exceptions;
 
 namespace Obrotro.GroupPolicy.Filters
 {

@@ -126,7 +126,7 @@ namespace Obrotro.GroupPolicy.Filters
                     Expr.RegistryValueExists(ConditionValue),
                     Expr.Not(Expr.Equal((Expr.FAInteger)Expr.RegistryValue(InUseValue), 0)),
                     Expr.WildcardMatch((Expr.FAString)AccessGatewayFarm, (Expr.FAString)Expr.RegistryValue(FarmValue)),
-                    Expr.IsStringInMultistring(Expr.RegistryValue(ConditionValue), (Expr.FAString)AccessCondition)
+                    Expr.IsStringInMultistring(Expr.RegistryValue(ConditionValue), (Expr.FAString)AccessCondition, false)
                 );
             }
             // Deny inverts the whole condition, including the check that the registry values

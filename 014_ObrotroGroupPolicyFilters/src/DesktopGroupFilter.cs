@@ -8,6 +8,7 @@ namespace Obrotro.GroupPolicy.Filters
     /// <summary>
     /// Matches the desktop group whose UUID is stored in the DesktopGroup registry value.
     /// </summary>
+    [Filter("DesktopGroup", typeof(XenDesktopFilterParameters), typeof(Views.DesktopGroupFilterEdit), typeof(Views.DesktopGroupFilterEdit), "1.0", Phase.Server, Phase.User)]
     public class DesktopGroupFilter : XenDesktopFilterBase
     {
         private const string RegistryValue = "DesktopGroup";

@@ -1,6 +1,5 @@
 using System.Management.Automation;
 using Obrotro.GroupPolicy.Filters.Resources;
-using Obrotro.Utilities.Exceptions;
 
 namespace Obrotro.GroupPolicy.Filters
 {

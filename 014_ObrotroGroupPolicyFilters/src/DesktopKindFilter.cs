@@ -18,6 +18,7 @@ namespace Obrotro.GroupPolicy.Filters
     /// Matches the desktop kind by its enum name, stored in the DesktopKind registry value. No
     /// broker lookup is involved.
     /// </summary>
+    [Filter("DesktopKind", typeof(DesktopKindParameters), typeof(Views.DesktopKindFilterEdit), typeof(Views.DesktopKindFilterEdit), "1.0", Phase.Server, Phase.User)]
     public class DesktopKindFilter : FilterBase
     {
         private const string RegistryValue = "DesktopKind";
@@ -63,9 +64,9 @@ namespace Obrotro.GroupPolicy.Filters
         public override void Validate()
         {
             base.Validate();
-            // Any is treated as unset and replaced by parsing Name as a kind; a Name that is not a
+            // None (no kind chosen) is treated as unset and replaced by parsing Name as a kind; a Name that is not a
             // kind name throws.
-            if (Kind == DesktopKind.Any)
+            if (Kind == DesktopKind.None)
             {
                 FilterValue = Name;
             }

@@ -8,6 +8,7 @@ namespace Obrotro.GroupPolicy.Filters
     /// <summary>
     /// Matches when the desktop's tag list contains the stored tag UUID.
     /// </summary>
+    [Filter("DesktopTag", typeof(XenDesktopFilterParameters), typeof(Views.DesktopTagFilterEdit), typeof(Views.DesktopTagFilterEdit), "1.0", Phase.Server, Phase.User)]
     public class DesktopTagFilter : XenDesktopFilterBase
     {
         private const string RegistryValue = "DesktopTags";

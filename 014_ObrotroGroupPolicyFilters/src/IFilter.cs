@@ -23,7 +23,18 @@ namespace Obrotro.GroupPolicy.Filters
         None,
         Server,
         Session,
-        User
+        User,
+
+        /// <summary>
+        /// A scope of intended (not applied) policy; no filter runs in it.
+        /// </summary>
+        Intended,
+
+        // Other names the callers use: the server phase is the computer's policy.
+        Computer = Server,
+        ServerPolicy = Server,
+        SessionPolicy = Session,
+        UserPolicy = User
     }
 
     /// <summary>

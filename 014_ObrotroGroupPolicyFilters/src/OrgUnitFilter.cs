@@ -13,6 +13,7 @@ namespace Obrotro.GroupPolicy.Filters
     /// Restricts a policy to members of one organizational unit, which is identified by its LDAP
     /// path (DN).
     /// </summary>
+    [Filter("OU", typeof(OrgUnitParameters), typeof(Views.OrgUnitFilterEdit), typeof(Views.OrgUnitFilterEdit), "1.0", Phase.Server, Phase.User)]
     public sealed class OrgUnitFilter: FilterBase
     {
         #region Construction

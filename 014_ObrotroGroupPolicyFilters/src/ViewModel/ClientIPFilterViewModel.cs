@@ -1,0 +1,65 @@
+using System.ComponentModel;
+using Obrotro.GroupPolicy.Utilities.Transactions;
+
+namespace Obrotro.GroupPolicy.Filters.ViewModel
+{
+    /// <summary>
+    /// ViewModel for client IP address filter.
+    /// </summary>
+    public class ClientIPFilterViewModel : INotifyPropertyChanged
+    {
+        private ClientIPFilter _filter;
+
+        /// <summary>
+        /// ClientIPFilter instance; an empty one is made on first read.
+        /// </summary>
+        public IFilter Filter
+        {
+            get
+            {
+                if (_filter == null)
+                    _filter = new ClientIPFilter(new TransactionalPropertyBag(), new OptionalStringParameters());
+                return _filter;
+            }
+            set
+            {
+                if (_filter != value)
+                {
+                    _filter = (ClientIPFilter)value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Address, range or subnet of the client.
+        /// </summary>
+        public string FilterValue
+        {
+            get { return _filter.FilterValue; }
+            set
+            {
+                if (value != _filter.FilterValue)
+                {
+                    _filter.FilterValue = value;
+                    OnPropertyChanged("FilterValue");
+                }
+            }
+        }
+
+        #region INotifyPropertyChanged implementation
+
+        /// <summary>
+        /// Event fired when a property is changed.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged(string name)
+        {
+            var handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(name));
+        }
+
+        #endregion
+    }
+}
