@@ -137,6 +137,17 @@ namespace Obrotro.GroupPolicy.Filters
                 return false;
             }
 
+            // Bounds are missing after deserialization, because only FilterValue is serialized.
+            // They are parsed again here, as Expression does.
+            if (this.Start == null)
+            {
+                ValidateRange(this.FilterValue, true);
+            }
+            if (otherFilter.Start == null)
+            {
+                otherFilter.ValidateRange(otherFilter.FilterValue, true);
+            }
+
             // Only the other filter's endpoints are tested. A range strictly inside both of the
             // other's endpoints is not reported.
             return this.Contains(otherFilter.Start) || this.Contains(otherFilter.End);
