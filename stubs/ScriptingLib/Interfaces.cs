@@ -164,6 +164,7 @@ namespace ScriptingLib
 
     public interface IGPFObjectType
     {
+        string Namespace { get; }
         string Name { get; }
         IGPFMetaDataStringCollection MetaData { get; }
     }
