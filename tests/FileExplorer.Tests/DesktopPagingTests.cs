@@ -12,6 +12,13 @@ namespace FileExplorer.Tests
             return sys.Items.Select(i => i.DirInfo.DisplayName).ToArray();
         }
 
+        /// <summary>The watchers end before the folder is removed, or they reload from a folder that is gone.</summary>
+        static void StopWatching(ObservableFileSystemExplorerService sys)
+        {
+            sys.Paths = null;
+            sys.Path = null;
+        }
+
         static ObservableFileSystemExplorerService Desktop(TempFolder t, int files, int perPage)
         {
             string desktop = t.Dir("Desktop");
@@ -45,6 +52,7 @@ namespace FileExplorer.Tests
                 sys.GoToNextPage();
                 Assert.Equal(new[] { "b.txt", "Mail" }, Names(sys));
                 Assert.Equal(2, sys.DisplayCurrentPage);
+                StopWatching(sys);
             }
         }
 
@@ -63,6 +71,7 @@ namespace FileExplorer.Tests
                 sys.GoToNextPage();
                 Assert.Equal(3, sys.DisplayCurrentPage);
                 Assert.Equal(new[] { "f04.txt" }, Names(sys));
+                StopWatching(sys);
             }
         }
 
@@ -85,6 +94,7 @@ namespace FileExplorer.Tests
                 sys.ItemsThatCanFit = 0;
                 Assert.Equal(1, sys.TotalPages);
                 Assert.Empty(sys.Items);
+                StopWatching(sys);
             }
         }
 
@@ -105,6 +115,7 @@ namespace FileExplorer.Tests
                 Assert.False(sys.ShowPage4);
                 Assert.False(sys.Page1Selected);
                 Assert.True(sys.Page2Selected);
+                StopWatching(sys);
             }
 
             using (var t = new TempFolder())
@@ -114,6 +125,7 @@ namespace FileExplorer.Tests
                 Assert.Equal(9, sys.TotalPages);
                 Assert.False(sys.ShowGraphicalPageIndicators);
                 Assert.True(sys.ShowTextPageIndicators);
+                StopWatching(sys);
             }
         }
     }
