@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Obrotro.GroupPolicy.Resources;
 using Obrotro.GroupPolicy.Utilities.Transactions;
 using MultiMediaPoliciesDataObj.Properties;
 
