@@ -46,7 +46,7 @@ namespace PolicyDataObjects.Tests
         [Fact]
         public void DenyList_ResetsOnEitherSideReachTheOther()
         {
-            var list = new ShadowDenyList(new TransactionalCollection<string> ());
+            var list = new ShadowDenyList(new TransactionalCollection<string>());
             list.Values.Add("S-1-1-0");
 
             // A failed commit rolls Values back (a Reset): the names are rebuilt from the SIDs kept.
