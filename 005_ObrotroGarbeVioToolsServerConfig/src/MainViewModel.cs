@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 
-using Obrotro.Windows.Controls.PropertyEditors;
 using Obrotro.Windows.Input;
 using Obrotro.GarbeVio.Tools.PresentationModel;
 using Obrotro.GarbeVio.Tools.PresentationModel.ViewModel;
@@ -17,7 +16,7 @@ using Obrotro.GarbeVio.Tools.ServerConfiguration.Database;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Exceptions;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows.Input;
 
 namespace Obrotro.GarbeVio.Tools.ServerConfiguration

@@ -4,7 +4,8 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
     using System.Collections.Generic;
     using System.IO;
     using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
-    using Microsoft.Practices.Unity;
+    using Obrotro.GarbeVio.Tools.DeleteForRensaRa.CommandLine;
+    using Unity;
 
     public static class UnityContainerExtension
     {

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Windows.Input;
 
 using Obrotro.GarbeVio.Tools.PresentationModel;
@@ -54,7 +55,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
         /// <returns>
         /// The result reported by the property bag.
         /// </returns>
-        protected bool Set<T>(string name, T value)
+        protected bool Set<T>(T value, [CallerMemberName] string name = null)
         {
             // The bag decides whether a change is reported. The returned flag is whatever it
             // reports, and callers can use it to skip dependent work.
@@ -73,7 +74,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
         /// <returns>
         /// Property value retrieved.
         /// </returns>
-        protected T Get<T>(string name)
+        protected T Get<T>([CallerMemberName] string name = null)
         {
             return _propertyBag.Get<T>(name);
         }

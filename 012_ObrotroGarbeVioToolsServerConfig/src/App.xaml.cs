@@ -83,6 +83,6 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
         /// injection across the "shell" of the application.
         /// IOC container.
         /// </summary>
-        private Microsoft.Practices.Unity.IUnityContainer Container { get; set; }
+        private Unity.IUnityContainer Container { get; set; }
     }
 }

@@ -6,7 +6,7 @@ using System.Windows.Threading;
 
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Logger
 {
