@@ -1,0 +1,45 @@
+using System;
+using Obrotro.GarbeVio.Tools;
+using Obrotro.GarbeVio.Tools.ServerConfiguration.Database;
+using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
+using Unity;
+using Xunit;
+
+namespace XenAppServerConfiguration.Tests
+{
+    /// <summary>
+    /// The Oracle datastore the wizard's Oracle connection provider configures.
+    /// </summary>
+    public class OracleDatabaseContextTests
+    {
+        private static OracleDatabaseContext CreateContext()
+        {
+            var container = new UnityContainer();
+            container.RegisterInstance<ILogger>(NullLogger.Instance);
+            return new OracleDatabaseContext(container) { DriverName = "Oracle in OraHome92", TnsServiceName = "FARM" };
+        }
+
+        [Fact]
+        public void Dsn_NamesTheDriverServiceAndUserAndNeedsTheUser()
+        {
+            var context = CreateContext();
+
+            Assert.Throws<InvalidOperationException>(() => context.CreateDsnContent());
+            context.UserId = "ima";
+            string dsn = context.CreateDsnContent();
+
+            Assert.Contains("\r\nDRIVER=Oracle in OraHome92\r\nDBQ=FARM\r\nUID=ima\r\n", dsn);
+            Assert.Equal("ImaOracle.dll", context.ImaDatabaseDriverName);
+            Assert.False(context.IsDbmsOwnedByObrotro);
+        }
+
+        [Fact]
+        public void TestConnection_FailsWithoutAReachableDatastore()
+        {
+            var context = CreateContext();
+            context.CredentialBlob = new CredentialBlob("ima", "", "secret");
+
+            Assert.ThrowsAny<Exception>(() => context.TestConnection());
+        }
+    }
+}
