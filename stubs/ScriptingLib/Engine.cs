@@ -57,7 +57,7 @@ namespace ScriptingLib
                 var schema = new GPFSchema((string)xml.Root.Attribute("Namespace"));
                 foreach (XElement type in xml.Descendants("ObjectType"))
                 {
-                    var objectType = new GPFObjectType((string)type.Attribute("Name"));
+                    var objectType = new GPFObjectType((string)type.Attribute("Name")) { Namespace = schema.Namespace };
                     StreamIO.ReadMetaData(type, objectType.MetaData);
                     schema.ObjectTypes.Items.Add(objectType);
                     _objectTypes[objectType.Name] = objectType;
@@ -640,6 +640,7 @@ namespace ScriptingLib
         }
 
         public string Name { get; private set; }
+        public string Namespace { get; internal set; }
         IGPFMetaDataStringCollection IGPFObjectType.MetaData { get { return MetaData; } }
     }
 

@@ -141,6 +141,7 @@ namespace ScriptingLib
     public interface IGPFParameter
     {
         string Name { get; }
+        string Value { get; }
         void SetStringValue(string value);
         void SetExpression(string expression);
         void SetIntegerValue(int value);
@@ -165,6 +166,7 @@ namespace ScriptingLib
     public interface IGPFObjectType
     {
         string Name { get; }
+        string Namespace { get; }
         IGPFMetaDataStringCollection MetaData { get; }
     }
 
