@@ -10,7 +10,7 @@ using System.Xml;
 using System.Xml.XPath;
 using Obrotro.GroupPolicy.DataModel.ContainerData;
 using Obrotro.GroupPolicy.DataModel.Resources;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 

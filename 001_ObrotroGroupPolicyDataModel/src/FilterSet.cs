@@ -14,7 +14,7 @@ namespace Obrotro.GroupPolicy.DataModel
     using Obrotro.GroupPolicy.Filters;
     using Obrotro.GroupPolicy.Utilities;
     using Obrotro.GroupPolicy.Utilities.Transactions;
-    using global::Microsoft.Practices.Unity;
+    using global::Unity;
     using ScriptingLib;
 
     /// <summary>

@@ -12,6 +12,9 @@ namespace Obrotro.GroupPolicy.DataModel
         LocalGpo = 48,
         Wmi = 80,
         Stream = 96,
-        File = 32
+        File = 32,
+
+        // A folder holding the policy file, for descriptors that give a path but no type.
+        LocalFolder = 64
     }
 }

@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Microsoft.Practices.ObjectBuilder2;
-using Microsoft.Practices.Unity;
-using Microsoft.Practices.Unity.ObjectBuilder;
+using Unity;
+using Unity.Injection;
 
 namespace Obrotro.GroupPolicy.DataModel
 {
-    class InjectionInternalConstructor : InjectionMember
+    class InjectionInternalConstructor : InjectionConstructor
     {
         static public void ConfigureContainer(IUnityContainer rtn)
         {
@@ -20,21 +19,20 @@ namespace Obrotro.GroupPolicy.DataModel
 
             foreach (Type type in types)
             {
-                rtn.RegisterType(type, new InjectionInternalConstructor());
+                rtn.RegisterType(type, new InjectionInternalConstructor(type));
             }
         }
 
-        public override void AddPolicies(Type typeToCreate, string name, IPolicyList policies)
+        private InjectionInternalConstructor(Type typeToCreate)
+            : this(InjectionInternalConstructor.GetInternalConstructors(typeToCreate).Single())
         {
-            // Unity would otherwise pick a public constructor; this forces the internal one and
-            // resolves each parameter by its type from the container.
-            ConstructorInfo ci = InjectionInternalConstructor.GetInternalConstructors(typeToCreate).Single();
+        }
 
-            IEnumerable<InjectionParameterValue> parameters = InjectionParameterValue.ToParameters(
-                ci.GetParameters().Select(p => p.ParameterType).ToArray());
-
-            policies.Set<IConstructorSelectorPolicy>(
-                new SpecifiedConstructorSelectorPolicy(ci, parameters.ToArray()), new NamedTypeBuildKey(typeToCreate, name));
+        // Unity would otherwise pick a public constructor; this forces the internal one and
+        // resolves each parameter by its type from the container.
+        private InjectionInternalConstructor(ConstructorInfo ci)
+            : base(ci, ci.GetParameters().Select(p => (object)p.ParameterType).ToArray())
+        {
         }
 
         private static IEnumerable<ConstructorInfo> GetInternalConstructors(Type type)

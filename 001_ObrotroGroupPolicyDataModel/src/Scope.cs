@@ -9,7 +9,7 @@ using Obrotro.GroupPolicy.DataModel.Resources;
 using Obrotro.GroupPolicy.Filters;
 using Obrotro.GroupPolicy.Utilities;
 using Obrotro.GroupPolicy.Utilities.Transactions;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 using ScriptingLib;
 

@@ -7,6 +7,9 @@ namespace Obrotro.GroupPolicy.DataModel
     {
         NotConfigured = 0,
         Enabled = 1,
-        Disabled = 2
+        Disabled = 2,
+
+        // Clearing a setting puts it back to not configured.
+        Default = NotConfigured
     }
 }

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 using Obrotro.GroupPolicy.Utilities;
 
 namespace Obrotro.GroupPolicy.DataModel.ContainerData

@@ -5,7 +5,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Obrotro.GroupPolicy.Filters;
 using Obrotro.GroupPolicy.Utilities;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 using ScriptingLib;
 
 namespace Obrotro.GroupPolicy.DataModel.ContainerData
