@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Security;
 using Obrotro.GroupPolicy.DataModel;
 using Obrotro.GroupPolicy.Filters;
+using ContainerData = Obrotro.GroupPolicy.DataModel.ContainerData;
 using Microsoft.Win32.SafeHandles;
 
 namespace Obrotro.GroupPolicy.PowerShellProvider

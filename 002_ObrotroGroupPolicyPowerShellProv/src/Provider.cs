@@ -22,6 +22,7 @@ using Obrotro.GroupPolicy.PowerShellProvider.Resources;
 using Obrotro.GroupPolicy.Utilities;
 using Obrotro.GroupPolicy.Utilities.Transactions;
 using DataModel = Obrotro.GroupPolicy.DataModel;
+using ContainerData = Obrotro.GroupPolicy.DataModel.ContainerData;
 using PathWalking = Obrotro.GroupPolicy.PowerShellProvider.PathWalking;
 
 namespace Obrotro.GroupPolicy.PowerShellProvider
@@ -550,7 +551,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
             PropertyInfo stateProp = owner.GetType().GetProperty("State");
             if (stateProp != null)
             {
-                stateProp.SetValue(owner, State.Enabled, null);
+                stateProp.SetValue(owner, Enum.ToObject(stateProp.PropertyType, (int)State.Enabled), null);
             }
         }
 

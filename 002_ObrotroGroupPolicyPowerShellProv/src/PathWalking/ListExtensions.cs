@@ -114,14 +114,14 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.PathWalking
             };
         }
 
-        public static string ExternalIndex(int i)
+        public static string ExternalIndex(this int i)
         {
             // Current UI culture is used here, and InternalIndex parses with the default
             // converter, so the two must stay in step.
             return (i + 1).ToString(CultureInfo.CurrentUICulture);
         }
 
-        public static int InternalIndex(string i)
+        public static int InternalIndex(this string i)
         {
             // "1" maps to 0. A non-numeric string throws from the conversion.
             return Utilities.Convert<int>(i) - 1;
