@@ -104,13 +104,12 @@ namespace Obrotro.GroupPolicy.DataModel
         /// <summary>
         /// Writes the enabled filters as engine filters, one level of groups for each filter type
         /// and mode in the order they first appear: the set's own group, then a chain of nested
-        /// groups named "set/type". At each level, allow filters admit a match of any of them
-        /// ("or"), while deny filters, whose expressions are negated, each exclude theirs ("and").
-        /// Returns the innermost group, where the settings belong.
+        /// groups named after the filter type. At each level, allow filters admit a match of any of
+        /// them ("or"), while deny filters, whose expressions are negated, each exclude theirs
+        /// ("and"). Returns the innermost group, where the settings belong.
         /// </summary>
         internal IGPFGroup SaveFilters(ComDisposer com, IGPFGroup group)
         {
-            string setName = group.DecodeName();
             IGPFGroup level = group;
             int depth = 0;
             DeleteFilter(com, level);
@@ -118,7 +117,7 @@ namespace Obrotro.GroupPolicy.DataModel
             {
                 if (depth > 0)
                 {
-                    level = level.EnsureGroup(com, setName + "/" + kind.Key.Name, depth);
+                    level = level.EnsureGroup(com, kind.Key.Name, depth);
                     DeleteFilter(com, level);
                 }
 

@@ -8,9 +8,9 @@ namespace Obrotro.GroupPolicy.DataModel.ContainerData
 {
     /// <summary>
     /// Maps each extension assembly to the string table its own code reads: its
-    /// Properties.Resources when it has one, else its first string resources (WPF's compiled
-    /// ".g.resources" hold no strings). Lookups ignore case, as the report tokens and the schema
-    /// names do not always match the resource keys' case.
+    /// Properties.Resources when it has one, else its Strings, else its first string resources
+    /// (WPF's compiled ".g.resources" hold no strings). Lookups ignore case, as the report tokens
+    /// and the schema names do not always match the resource keys' case.
     /// </summary>
     internal class ExtensionResources : ReadOnlyDictionary<Assembly, ResourceManager>, IExtensionResources
     {
@@ -28,7 +28,7 @@ namespace Obrotro.GroupPolicy.DataModel.ContainerData
             {
                 string name = asm.GetManifestResourceNames()
                     .Where(r => r.EndsWith(Suffix, StringComparison.Ordinal) && !r.EndsWith(".g" + Suffix, StringComparison.Ordinal))
-                    .OrderBy(r => r.EndsWith(".Properties.Resources" + Suffix, StringComparison.Ordinal) ? 0 : 1)
+                    .OrderBy(r => r.EndsWith(".Properties.Resources" + Suffix, StringComparison.Ordinal) ? 0 : r.EndsWith(".Strings" + Suffix, StringComparison.Ordinal) ? 1 : 2)
                     .FirstOrDefault();
                 if (name != null)
                 {

@@ -1,0 +1,60 @@
+using System.IO;
+using System.Linq;
+using Obrotro.GroupPolicy.DataModel.ContainerData;
+using Unity;
+using Xunit;
+
+namespace Obrotro.GroupPolicy.DataModel.Tests
+{
+    public class ReportTests
+    {
+        private const string ComException = "The server {0} could not be reached. Verify that the server name is valid and that it runs version 6.5.5 or later of the farm server.";
+
+        [Fact]
+        public void Extensions_AreTheAssembliesInTheExtensionsFolderWithTheirStringResources()
+        {
+            string folder = Path.Combine(Path.GetDirectoryName(typeof(Scope).Assembly.Location), "Extensions");
+            var resources = new ExtensionResources(ExtensionAssemblies.Assemblies);
+
+            Assert.Equal(new[] { "Obrotro.CMI.PSE", "Obrotro.GroupPolicy.Schema" }, ExtensionAssemblies.Assemblies.Select(a => a.GetName().Name).OrderBy(n => n));
+            Assert.All(ExtensionAssemblies.Assemblies, a => Assert.Equal(folder, Path.GetDirectoryName(a.Location)));
+            Assert.Equal(new[] { "Obrotro.CMI.PSE.FarmGpo.Strings", "Obrotro.GroupPolicy.Schema.Resources.Strings" }, resources.Values.Select(r => r.BaseName).OrderBy(n => n));
+            Assert.Equal("Allowed", resources.Single(r => r.Key.GetName().Name == "Obrotro.GroupPolicy.Schema").Value.GetString("allowed"));
+        }
+
+        [Fact]
+        public void GpoReport_TakesSubgroupsIntoTheirGroupAndTranslatesTokensNamesAndEnumValues()
+        {
+            IUnityContainer container = Model.Create();
+            container.RegisterInstance(ExtensionAssemblies.Assemblies);
+            container.RegisterInstance<IExtensionResources>(new ExtensionResources(ExtensionAssemblies.Assemblies));
+            const string report = "<Report><TopGroup name=\"gpo\">" +
+                "<Group level=\"2\" name=\"ctxgroup_00_4272616e6368\"><SettingsInHtmlFormat><GPMCTable>" +
+                "<tr><td>#(Setting: Obrotro:GroupPolicy:DataModel:Tests:IcaKeepAlive__IcaKeepAlive)</td><td>1</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
+                "<Group level=\"2\" name=\"ctxgroup_00_4272616e6368/ctxgroup_01_436c69656e744e616d65\"><SettingsInHtmlFormat><GPMCTable>" +
+                "<tr><td>#(Filter: Allow)</td><td>#(Obrotro.CMI.PSE: ComException)</td><td>#(Nowhere: Key)</td><td>#(Model: ReportHeader)</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
+                "</TopGroup></Report>";
+
+            string translated = new CGPReportTranslator().TranslateGpoReport(report);
+
+            Assert.Equal("<Report><TopGroup name=\"Group Policy\">" +
+                "<Group level=\"2\" name=\"Branch\"><SettingsInHtmlFormat><GPMCTable>" +
+                "<tr><td>Keep-alive timeout</td><td>Allowed</td></tr>" +
+                "<tr><td>Allow</td><td>" + ComException + "</td><td>Key</td><td>Group Policy</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
+                "</TopGroup></Report>", translated);
+        }
+
+        [Fact]
+        public void RsopHtmlReport_SplitsCellsOfSeveralFiltersDecodesGroupNamesAndDropsScripts()
+        {
+            const string report = "<html><head><script>run()</script><title>RSoP</title></head><body><h2>ctxgroup_00_4272616e6368</h2><table>" +
+                "<tr><td>#(Filter: ClientNameReportingAllow , PC*)#(Filter: ClientNameReportingAllow , LAB\\,1)</td><td>#(Filter: Allow)</td></tr></table></body></html>";
+
+            string translated = CGPReportTranslator.TranslateRsopHtmlReport(report);
+
+            Assert.Equal("<html><meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\" /><head><title>RSoP</title></head><body><h2>Branch</h2><table>" +
+                "<tr><td>Applies when the client name matches PC*</td><td>Allow</td></tr>" +
+                "<tr><td>Applies when the client name matches LAB,1</td><td>Allow</td></tr></table></body></html>", translated);
+        }
+    }
+}
