@@ -117,9 +117,9 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.PathWalking
         {
             get
             {
-                // Single throws when no key, or more than one key, holds this exact value
-                // reference.
-                return _dict.Keys.Cast<object>().Single(k => _dict[k] == _item);
+                // The values wrapped here are strings and value types, so the entry is found by
+                // equal value; Single throws when no key, or more than one key, holds it.
+                return _dict.Keys.Cast<object>().Single(k => Equals(_dict[k], _item));
             }
             set
             {
