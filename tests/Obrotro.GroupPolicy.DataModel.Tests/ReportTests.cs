@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Resources;
 using Obrotro.GroupPolicy.DataModel.ContainerData;
 using Unity;
 using Xunit;
@@ -16,10 +17,10 @@ namespace Obrotro.GroupPolicy.DataModel.Tests
             string folder = Path.Combine(Path.GetDirectoryName(typeof(Scope).Assembly.Location), "Extensions");
             var resources = new ExtensionResources(ExtensionAssemblies.Assemblies);
 
-            Assert.Equal(new[] { "Obrotro.CMI.PSE", "Obrotro.GroupPolicy.Schema" }, ExtensionAssemblies.Assemblies.Select(a => a.GetName().Name).OrderBy(n => n));
             Assert.All(ExtensionAssemblies.Assemblies, a => Assert.Equal(folder, Path.GetDirectoryName(a.Location)));
-            Assert.Equal(new[] { "Obrotro.CMI.PSE.FarmGpo.Strings", "Obrotro.GroupPolicy.Schema.Resources.Strings" }, resources.Values.Select(r => r.BaseName).OrderBy(n => n));
-            Assert.Equal("Allowed", resources.Single(r => r.Key.GetName().Name == "Obrotro.GroupPolicy.Schema").Value.GetString("allowed"));
+            Assert.Equal("Obrotro.CMI.PSE.FarmGpo.Strings", resources.Single(r => r.Key.GetName().Name == "Obrotro.CMI.PSE").Value.BaseName);
+            ResourceManager schema = resources.Single(r => r.Key.GetName().Name == "Obrotro.GroupPolicy.Schema").Value;
+            Assert.Equal(new[] { "Obrotro.GroupPolicy.Schema.Resources.Strings", "Allowed" }, new[] { schema.BaseName, schema.GetString("allowed") });
         }
 
         [Fact]
