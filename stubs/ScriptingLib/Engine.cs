@@ -57,7 +57,7 @@ namespace ScriptingLib
                 var schema = new GPFSchema((string)xml.Root.Attribute("Namespace"));
                 foreach (XElement type in xml.Descendants("ObjectType"))
                 {
-                    var objectType = new GPFObjectType((string)type.Attribute("Name")) { Namespace = schema.Namespace };
+                    var objectType = new GPFObjectType(schema.Namespace, (string)type.Attribute("Name"));
                     StreamIO.ReadMetaData(type, objectType.MetaData);
                     schema.ObjectTypes.Items.Add(objectType);
                     _objectTypes[objectType.Name] = objectType;
@@ -381,7 +381,7 @@ namespace ScriptingLib
         private IGPFObjectType ObjectType(string name)
         {
             IGPFObjectType type;
-            return string.IsNullOrEmpty(name) ? null : _objectTypes.TryGetValue(name, out type) ? type : new GPFObjectType(name);
+            return string.IsNullOrEmpty(name) ? null : _objectTypes.TryGetValue(name, out type) ? type : new GPFObjectType(Namespace, name);
         }
 
         private void ReadGroup(XElement xml, GPFGroup group)
@@ -634,13 +634,14 @@ namespace ScriptingLib
     {
         internal readonly MetaDataCollection MetaData = new MetaDataCollection();
 
-        internal GPFObjectType(string name)
+        internal GPFObjectType(string ns, string name)
         {
+            Namespace = ns;
             Name = name;
         }
 
+        public string Namespace { get; private set; }
         public string Name { get; private set; }
-        public string Namespace { get; internal set; }
         IGPFMetaDataStringCollection IGPFObjectType.MetaData { get { return MetaData; } }
     }
 

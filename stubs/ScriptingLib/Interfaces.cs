@@ -165,8 +165,8 @@ namespace ScriptingLib
 
     public interface IGPFObjectType
     {
-        string Name { get; }
         string Namespace { get; }
+        string Name { get; }
         IGPFMetaDataStringCollection MetaData { get; }
     }
 
