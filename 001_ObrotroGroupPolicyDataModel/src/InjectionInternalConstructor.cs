@@ -12,20 +12,15 @@ namespace Obrotro.GroupPolicy.DataModel
         static public void ConfigureContainer(IUnityContainer rtn)
         {
             // Only types with exactly one assembly-internal constructor are registered, so the
-            // Single() in AddPolicies cannot fail for them.
+            // Single() below cannot fail for them.
             var types = from type in Assembly.GetExecutingAssembly().GetTypes()
                         where InjectionInternalConstructor.GetInternalConstructors(type).Count() == 1
                         select type;
 
             foreach (Type type in types)
             {
-                rtn.RegisterType(type, new InjectionInternalConstructor(type));
+                rtn.RegisterType(type, new InjectionInternalConstructor(InjectionInternalConstructor.GetInternalConstructors(type).Single()));
             }
-        }
-
-        private InjectionInternalConstructor(Type typeToCreate)
-            : this(InjectionInternalConstructor.GetInternalConstructors(typeToCreate).Single())
-        {
         }
 
         // Unity would otherwise pick a public constructor; this forces the internal one and
