@@ -141,6 +141,7 @@ namespace ScriptingLib
     public interface IGPFParameter
     {
         string Name { get; }
+        string Value { get; }
         void SetStringValue(string value);
         void SetExpression(string expression);
         void SetIntegerValue(int value);
