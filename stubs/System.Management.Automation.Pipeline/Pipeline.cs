@@ -17,17 +17,13 @@ namespace System.Management.Automation
 
 namespace System.Management.Automation.Runspaces
 {
-    public abstract class Pipeline : IDisposable
+    public abstract class Pipeline
     {
         public abstract CommandCollection Commands { get; }
 
         public abstract PipelineReader<object> Error { get; }
 
         public abstract Collection<PSObject> Invoke();
-
-        public void Dispose()
-        {
-        }
     }
 
     public abstract class PipelineReader<T>

@@ -20,15 +20,12 @@ enum { SidTypeUser = 1, SidTypeGroup = 2, SidTypeDomain = 3, SidTypeAlias = 4, S
 struct well_known { const char *domain, *name; uint8_t authority; int count; uint32_t sub[2]; int use; };
 
 static const struct well_known well_known[] = {
-    { "", "Everyone", 1, 1, { 0 }, SidTypeWellKnownGroup },
     { "NT AUTHORITY", "ANONYMOUS LOGON", 5, 1, { 7 }, SidTypeWellKnownGroup },
     { "NT AUTHORITY", "Authenticated Users", 5, 1, { 11 }, SidTypeWellKnownGroup },
     { "NT AUTHORITY", "SYSTEM", 5, 1, { 18 }, SidTypeWellKnownGroup },
-    { "NT AUTHORITY", "LOCAL SERVICE", 5, 1, { 19 }, SidTypeWellKnownGroup },
     { "NT AUTHORITY", "NETWORK SERVICE", 5, 1, { 20 }, SidTypeWellKnownGroup },
     { "BUILTIN", "Administrators", 5, 2, { 32, 544 }, SidTypeAlias },
     { "BUILTIN", "Users", 5, 2, { 32, 545 }, SidTypeAlias },
-    { "BUILTIN", "Guests", 5, 2, { 32, 546 }, SidTypeAlias },
     { "BUILTIN", "Remote Desktop Users", 5, 2, { 32, 555 }, SidTypeAlias },
 };
 

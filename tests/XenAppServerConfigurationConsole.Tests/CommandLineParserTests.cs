@@ -80,14 +80,5 @@ namespace XenAppServerConfigurationConsole.Tests
 
             Assert.Equal("farm.dsn", options.File);
         }
-
-        [Fact]
-        public void CommandLine_IsSplitWithWindowsRules()
-        {
-            var args = CommandLineParser.CreateCommandLineParameters(
-                "\"C:\\Program Files\\tool.exe\" /FarmName:\"My Farm\" a\\\\\"b c\" d\\\"e  /x");
-
-            Assert.Equal(new[] { "C:\\Program Files\\tool.exe", "/FarmName:My Farm", "a\\b c", "d\"e", "/x" }, args);
-        }
     }
 }

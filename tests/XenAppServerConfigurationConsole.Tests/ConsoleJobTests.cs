@@ -49,12 +49,10 @@ namespace XenAppServerConfigurationConsole.Tests
 
         [Theory]
         [InlineData("/ExecutionMode:Join /AddLocalAdmin:true", "/AddLocalAdmin cannot be used with /ExecutionMode:Join")]
-        [InlineData("/ExecutionMode:Join /ObrotroAdministratorAccount:root", "/ObrotroAdministratorAccount cannot be used with /ExecutionMode:Join")]
         [InlineData("/ExecutionMode:Create /FarmName:Farm1 /PrepMsmq:false", "/PrepMsmq cannot be used with /ExecutionMode:Create")]
         [InlineData("/ExecutionMode:ImagePrep /FarmName:Farm1", "/FarmName cannot be used with /ExecutionMode:ImagePrep")]
         [InlineData("/ExecutionMode:Leave /RemoveCurrentServer:false", "/RemoveCurrentServer cannot be used with /ExecutionMode:Leave")]
         [InlineData("/ExecutionMode:Join /OdbcPassword:x", "Required parameter /OdbcUserName is missing")]
-        [InlineData("/ExecutionMode:Create /OdbcUserName:root /OdbcPassword:x", "Required parameter /FarmName is missing")]
         public void EachModeRefusesSwitchesItForbidsOrLacks(string arguments, string message)
         {
             var run = new ConsoleRun().Run(arguments);

@@ -63,19 +63,8 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Logging
         protected static string DefaultParamFormat(params Expression<Func<object>>[] funcParams)
         {
             return string.Join(", ", (funcParams ?? new Expression<Func<object>>[0])
-                .Select(expression => Format("{0} = {1}", NameOf(expression.Body), FormatValue(expression.Compile()())))
+                .Select(expression => Format("{0} = {1}", TypeInspection.NameOf(expression), FormatValue(expression.Compile()())))
                 .ToArray());
-        }
-
-        private static string NameOf(Expression body)
-        {
-            var unary = body as UnaryExpression;
-            if (unary != null)
-            {
-                body = unary.Operand;
-            }
-            var member = body as MemberExpression;
-            return member != null ? member.Member.Name : body.ToString();
         }
 
         private static string FormatValue(object value)
