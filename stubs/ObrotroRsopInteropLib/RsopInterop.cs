@@ -2,7 +2,6 @@
 // that carries filter evidence into the engine, and the helper that reads an RSoP logging session
 // from WMI. There is no WMI RSoP provider here, so that read fails as it would without one.
 using System;
-using System.Collections.Generic;
 
 namespace ObrotroRsopInteropLib
 {
@@ -24,20 +23,13 @@ namespace ObrotroRsopInteropLib
     }
 
     /// <summary>
-    /// Evidence (name and value) that the filters' expressions are evaluated against.
+    /// Takes the evidence (name and value) that the filters' expressions are evaluated against.
+    /// The engine stand-in evaluates no filter expression, so the evidence is not kept.
     /// </summary>
     public class ObrotroRSoPComponentFactoryClass : ScriptingLib.IGPFComponentFactory
     {
-        private readonly Dictionary<string, object> _evidence = new Dictionary<string, object>();
-
-        public IDictionary<string, object> Evidence
-        {
-            get { return _evidence; }
-        }
-
         public void AddFilterEvidence(string name, object value)
         {
-            _evidence[name] = value;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace ScriptingLib
 
         public IGPFDocument CreateDocument(GPFDocumentTarget target)
         {
-            return new GPFDocument(target, _objectTypes);
+            return new GPFDocument(_objectTypes);
         }
 
         public IGPFSchemaCollection LoadSchemas(object[] schemaStreams)
@@ -238,13 +238,10 @@ namespace ScriptingLib
         private MetaDataCollection _metaData = new MetaDataCollection();
         private AttributeCollection _attributes = new AttributeCollection();
 
-        internal GPFDocument(GPFDocumentTarget target, IDictionary<string, IGPFObjectType> objectTypes)
+        internal GPFDocument(IDictionary<string, IGPFObjectType> objectTypes)
         {
-            Target = target;
             _objectTypes = objectTypes;
         }
-
-        public GPFDocumentTarget Target { get; private set; }
 
         /// <summary>
         /// The name given to the last Load, e.g. the GPO's name when loaded from a stream.

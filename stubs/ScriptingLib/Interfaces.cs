@@ -18,14 +18,11 @@ namespace ScriptingLib
     /// </summary>
     public enum GPFDocumentOptions
     {
-        DocumentFormatBinary = 0x100,
-        DocumentFormatXml = 0x200
+        DocumentFormatBinary = 0x100
     }
 
     public enum GPFLogSeverity
     {
-        Information,
-        Warning,
         Error
     }
 
@@ -201,21 +198,18 @@ namespace ScriptingLib
     // not there gives null.
     public interface IGPFGroupCollection : IEnumerable
     {
-        int Count { get; }
         IGPFGroup this[object index] { get; }
         void Insert(int index, IGPFGroup group);
     }
 
     public interface IGPFSettingCollection : IEnumerable
     {
-        int Count { get; }
         IGPFSetting this[object index] { get; }
         void Append(IGPFSetting setting);
     }
 
     public interface IGPFMetaDataStringCollection : IEnumerable
     {
-        int Count { get; }
         IGPFMetaDataString this[object index] { get; }
     }
 
@@ -227,32 +221,24 @@ namespace ScriptingLib
 
     public interface IGPFInputCollection : IEnumerable
     {
-        int Count { get; }
         IGPFInput this[object index] { get; }
     }
 
     public interface IGPFParameterCollection : IEnumerable
     {
-        int Count { get; }
         IGPFParameter this[object index] { get; }
     }
 
     public interface IGPFObjectTypeCollection : IEnumerable
     {
-        int Count { get; }
-        IGPFObjectType this[object index] { get; }
     }
 
     public interface IGPFSchemaCollection : IEnumerable
     {
-        int Count { get; }
-        IGPFSchema this[object index] { get; }
     }
 
     public interface IGPFDocumentCollection : IEnumerable
     {
-        int Count { get; }
-        IGPFDocument this[object index] { get; }
         void Append(IGPFDocument document);
     }
 }
