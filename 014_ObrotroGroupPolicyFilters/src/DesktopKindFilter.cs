@@ -64,7 +64,7 @@ namespace Obrotro.GroupPolicy.Filters
         public override void Validate()
         {
             base.Validate();
-            // None (no kind chosen) is treated as unset and replaced by parsing Name as a kind; a Name that is not a
+            // None is treated as unset and replaced by parsing Name as a kind; a Name that is not a
             // kind name throws.
             if (Kind == DesktopKind.None)
             {

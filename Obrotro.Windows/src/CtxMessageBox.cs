@@ -2,7 +2,6 @@ namespace Obrotro.Windows
 {
     public enum CtxMessageBoxIcon
     {
-        None,
         Warning
     }
 
