@@ -4,18 +4,13 @@ namespace SolreLor
 {
     /// <summary>
     /// The objects the service locks on. Init and Exit are called just inside each lock and
-    /// record which thread holds it, for traces and debugging.
+    /// record which thread holds it, for debugging.
     /// </summary>
     internal static class Lock
     {
         internal sealed class LockState
         {
             private int myOwnerThreadId;
-
-            internal int OwnerThreadId
-            {
-                get { return myOwnerThreadId; }
-            }
 
             internal void Init()
             {

@@ -86,11 +86,8 @@ namespace SolreLor
             Row["Status"] = (int)myStatus;
         }
 
-        internal void ReadRowData(LogSourceObject logSource, DataRow Row)
+        internal void ReadRowData(DataRow Row)
         {
-            myLogSource = logSource;
-            myRecord_ID = TableAccess.GetInt64(Row, "LogEntry_RecordID");
-            mySiteId = TableAccess.GetInt64(Row, TableAccess.GetSiteIdColumnName());
             myEventType = (LogEventType)TableAccess.GetInt64(Row, "LogEvent");
             myDateTime = Row["DateTime"] == DBNull.Value ? DateTime.MinValue : (DateTime)Row["DateTime"];
             myLogOnUserName = TableAccess.GetString(Row, "LogonUserName");

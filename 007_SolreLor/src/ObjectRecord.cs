@@ -155,17 +155,12 @@ namespace SolreLor
             return result;
         }
 
-        internal void ReadRowData(LogSourceObject logSource, DataRow Row)
+        internal void ReadRowData(DataRow Row)
         {
-            myLogSource = logSource;
-            myRecord_ID = TableAccess.GetInt64(Row, "Object_RecordID");
-            mySiteId = TableAccess.GetInt64(Row, TableAccess.GetSiteIdColumnName());
-            mySequenceID = TableAccess.GetInt64(Row, "SequenceID");
             myAdminTaskType = (LogAdminTaskType)TableAccess.GetInt64(Row, "AdminTaskType");
             myObjectType = TableAccess.GetInt64(Row, "ObjectType");
             myObjectName = TableAccess.GetString(Row, "ObjectName");
             myObjectId = TableAccess.GetString(Row, "ObjectUid");
-            myPropertyList = TableAccess.GetString(Row, "PropertyList");
             myAdminTaskFormatResId = TableAccess.GetInt64(Row, "AdminTaskFormatResId");
         }
 

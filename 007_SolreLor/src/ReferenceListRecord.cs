@@ -82,7 +82,6 @@ namespace SolreLor
 
         internal void ReadRowData(DataRow Row)
         {
-            mySequenceID = TableAccess.GetInt64(Row, "SequenceID");
             myObjectType = TableAccess.GetInt64(Row, "ObjectType");
             myIsSingleRef = TableAccess.GetInt64(Row, "IsSingleRef") != 0;
             myObjectNamesOriginal = FromTableNames(TableAccess.GetString(Row, "ObjectNamesOriginal"));

@@ -41,7 +41,7 @@ namespace SolreLor
                 return result;
 
             logEntry = new LogEntryRecord();
-            logEntry.ReadRowData(logSource, row);
+            logEntry.ReadRowData(row);
             objectIds = logSource.ObjectAccess.ReadChildIds(logEntry_ID, GetInt64(row, GetSiteIdColumnName()));
             return LogResult.Success;
         }

@@ -38,7 +38,7 @@ namespace SolreLor
                 return result;
 
             logObject = new ObjectRecord();
-            logObject.ReadRowData(logSource, row);
+            logObject.ReadRowData(row);
             propertyList = GetString(row, "PropertyList");
             referenceListIDs = logSource.ReferenceListAccess.ReadChildIds(object_ID, GetInt64(row, GetSiteIdColumnName()));
             return LogResult.Success;

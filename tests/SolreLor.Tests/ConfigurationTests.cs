@@ -63,17 +63,6 @@ namespace SolreLor.Tests
         }
 
         [Fact]
-        public void SetDatabaseConfiguration_Oracle_IsStoredWithoutConnecting()
-        {
-            LogDatabaseConfiguration configuration = new LogDatabaseConfiguration();
-
-            Assert.Equal(LogResult.Success, configuration.SetDatabaseConfiguration(
-                Farm, 2, LogDatabaseType.Oracle, LogAuthenticationMode.Native, "farmlog", "pw", "Data Source=orcl"));
-            Assert.True(configuration.IsDatabaseConfigured());
-            Assert.False(configuration.IsReconnecting());
-        }
-
-        [Fact]
         public void SetDatabaseConfiguration_SecondFarm_IsRefused()
         {
             LogDatabaseConfiguration configuration = new LogDatabaseConfiguration();

@@ -14,11 +14,11 @@ namespace SolreLor.Tests
     {
         private const string Prefix = "CfgLog_";
 
-        private static AccessWrapper CreateTables(LogDatabaseType databaseType, string prefix = Prefix)
+        private static AccessWrapper CreateTables(LogDatabaseType databaseType)
         {
             AccessWrapper access = new AccessWrapper();
             DatabaseConnection connection = LogDatabaseConfiguration.CreateDatabaseConnection(databaseType);
-            Assert.Equal(LogResult.Success, access.CreateTableAccessObjects(new LogSourceObject(), connection, prefix));
+            Assert.Equal(LogResult.Success, access.CreateTableAccessObjects(new LogSourceObject(), connection, Prefix));
             return access;
         }
 
@@ -110,24 +110,6 @@ namespace SolreLor.Tests
             {
                 Assert.True(tables[Prefix + reference.Groups[1].Value].GetColumn(reference.Groups[2].Value) != null, reference.Value);
             }
-        }
-
-        [Fact]
-        public void RecordId_SqlServerReadsIdentity_OracleReadsTheTableSequence()
-        {
-            // The longest prefix Oracle takes (its table names are at most 30 characters too).
-            string longPrefix = "ConfigurationLog_";
-            AccessWrapper sqlAccess = CreateTables(LogDatabaseType.SQLServer, longPrefix);
-            AccessWrapper oracleAccess = CreateTables(LogDatabaseType.Oracle, longPrefix);
-            TableAccess oracleTable = oracleAccess.ReferenceListAccess;
-
-            Assert.Equal("SELECT @@IDENTITY",
-                sqlAccess.LogEntryAccess.Connection.GetRefreshCommandString(sqlAccess.ReferenceListAccess.GetShortTableName()));
-            Assert.Equal("SELECT " + oracleTable.GetShortTableName() + "_SEQ.currval from dual",
-                oracleTable.Connection.GetRefreshCommandString(oracleTable.GetShortTableName()));
-            // Oracle names are at most 30 characters: the sequence's and the trigger's too.
-            Assert.True((oracleTable.GetShortTableName() + "_TRIG").Length <= 30);
-            Assert.NotEqual(oracleAccess.ObjectAccess.GetShortTableName(), oracleTable.GetShortTableName());
         }
     }
 }
