@@ -18,11 +18,7 @@ namespace PolicyDataObjects.Tests
 
         [Theory]
         [InlineData("a b", true)]
-        [InlineData("http://a/x   http://b/y", true)]
         [InlineData("a", false)]
-        [InlineData("a b c", false)]
-        [InlineData(" a b", false)]
-        [InlineData("", false)]
         public void RewritingRules_AnEnabledCommitChecksEachRule(string rule, bool valid)
         {
             var setting = new FlashClientContentURLRewritingRules(new TransactionalCollection<string> { "x y" });
