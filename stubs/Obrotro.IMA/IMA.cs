@@ -1,7 +1,8 @@
 // Stand-in for the farm management client (Obrotro.IMA): the result type, the load management subsystem and
-// the remote access client. There is no farm here: this host is the only server, and a change of its
-// load-managed state is only recorded (written to System.Diagnostics.Trace).
+// the remote access client. There is no farm here: this host is the only server, and its load-managed flag
+// is kept in memory (managed until set otherwise).
 using System;
+using System.Collections.Generic;
 using Obrotro.IMA.SubSystems;
 
 namespace Obrotro.IMA
@@ -36,8 +37,14 @@ namespace Obrotro.IMA.SubSystems
 
     internal class Lms : ILms
     {
+        internal static readonly Dictionary<int, bool> LoadManaged = new Dictionary<int, bool>();
+
         public IMAResult SetServerLoadManagedState(int hostId, bool loadManaged)
         {
+            lock (LoadManaged)
+            {
+                LoadManaged[hostId] = loadManaged;
+            }
             System.Diagnostics.Trace.WriteLine("Host " + hostId + " load managed: " + loadManaged, "IMA");
             return IMAResult.Success;
         }
