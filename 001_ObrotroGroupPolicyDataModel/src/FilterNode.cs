@@ -1,6 +1,5 @@
 namespace Obrotro.GroupPolicy.DataModel
 {
-    using System;
     using Obrotro.GroupPolicy.Filters;
     using Obrotro.GroupPolicy.Utilities.Transactions;
 
@@ -43,17 +42,7 @@ namespace Obrotro.GroupPolicy.DataModel
         /// </summary>
         public void Commit()
         {
-            if (_original == null)
-            {
-                throw new InvalidOperationException();
-            }
-
             TransactionalCommit.Run(() => _original.Filter.Deserialize(Filter.Serialize()));
-        }
-
-        public override string ToString()
-        {
-            return Filter.Name;
         }
     }
 }

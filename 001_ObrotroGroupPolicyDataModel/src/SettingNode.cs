@@ -139,11 +139,6 @@ namespace Obrotro.GroupPolicy.DataModel
         /// </summary>
         public void Commit()
         {
-            if (_original == null)
-            {
-                throw new InvalidOperationException();
-            }
-
             TransactionalCommit.Run(() => _original.DeepCopyFrom(this));
         }
 
@@ -205,11 +200,6 @@ namespace Obrotro.GroupPolicy.DataModel
             {
                 Children.Add(child);
             }
-        }
-
-        public override string ToString()
-        {
-            return DisplayName ?? Name;
         }
 
         /// <summary>
@@ -287,7 +277,8 @@ namespace Obrotro.GroupPolicy.DataModel
                         node.Name = node.DisplayName = setting.Name;
                         node.LocalizedExplanation = Strings.UnknownSettingExplanation;
                         node.InstalledSettingType = false;
-                        node._objectType = com.Add(setting.ObjectType);
+                        // Kept for SaveDocument, so not handed to com to be released.
+                        node._objectType = setting.ObjectType;
                         node.Setting = _container.Resolve<IDictionary<string, object>>();
                         Children.Add(node);
                     }

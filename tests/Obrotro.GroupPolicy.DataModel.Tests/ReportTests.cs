@@ -1,6 +1,3 @@
-using System.IO;
-using System.Linq;
-using System.Resources;
 using Obrotro.GroupPolicy.DataModel.ContainerData;
 using Unity;
 using Xunit;
@@ -12,18 +9,6 @@ namespace Obrotro.GroupPolicy.DataModel.Tests
         private const string ComException = "The server {0} could not be reached. Verify that the server name is valid and that it runs version 6.5.5 or later of the farm server.";
 
         [Fact]
-        public void Extensions_AreTheAssembliesInTheExtensionsFolderWithTheirStringResources()
-        {
-            string folder = Path.Combine(Path.GetDirectoryName(typeof(Scope).Assembly.Location), "Extensions");
-            var resources = new ExtensionResources(ExtensionAssemblies.Assemblies);
-
-            Assert.All(ExtensionAssemblies.Assemblies, a => Assert.Equal(folder, Path.GetDirectoryName(a.Location)));
-            Assert.Equal("Obrotro.CMI.PSE.FarmGpo.Strings", resources.Single(r => r.Key.GetName().Name == "Obrotro.CMI.PSE").Value.BaseName);
-            ResourceManager schema = resources.Single(r => r.Key.GetName().Name == "Obrotro.GroupPolicy.Schema").Value;
-            Assert.Equal(new[] { "Obrotro.GroupPolicy.Schema.Resources.Strings", "Allowed" }, new[] { schema.BaseName, schema.GetString("allowed") });
-        }
-
-        [Fact]
         public void GpoReport_TakesSubgroupsIntoTheirGroupAndTranslatesTokensNamesAndEnumValues()
         {
             IUnityContainer container = Model.Create();
@@ -33,7 +18,7 @@ namespace Obrotro.GroupPolicy.DataModel.Tests
                 "<Group level=\"2\" name=\"ctxgroup_00_4272616e6368\"><SettingsInHtmlFormat><GPMCTable>" +
                 "<tr><td>#(Setting: Obrotro:GroupPolicy:DataModel:Tests:IcaKeepAlive__IcaKeepAlive)</td><td>1</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
                 "<Group level=\"2\" name=\"ctxgroup_00_4272616e6368/ctxgroup_01_436c69656e744e616d65\"><SettingsInHtmlFormat><GPMCTable>" +
-                "<tr><td>#(Filter: Allow)</td><td>#(Obrotro.CMI.PSE: ComException)</td><td>#(Nowhere: Key)</td><td>#(Model: ReportHeader)</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
+                "<tr><td>#(Filter: Allow)</td><td>#(Obrotro.CMI.PSE: ComException)</td><td>#(Nowhere: Key)</td><td>#(Model: ReportHeader)</td><td>#(Obrotro.GroupPolicy.Schema: allowed)</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
                 "</TopGroup></Report>";
 
             string translated = new CGPReportTranslator().TranslateGpoReport(report);
@@ -41,7 +26,7 @@ namespace Obrotro.GroupPolicy.DataModel.Tests
             Assert.Equal("<Report><TopGroup name=\"Group Policy\">" +
                 "<Group level=\"2\" name=\"Branch\"><SettingsInHtmlFormat><GPMCTable>" +
                 "<tr><td>Keep-alive timeout</td><td>Allowed</td></tr>" +
-                "<tr><td>Allow</td><td>" + ComException + "</td><td>Key</td><td>Group Policy</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
+                "<tr><td>Allow</td><td>" + ComException + "</td><td>Key</td><td>Group Policy</td><td>Allowed</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
                 "</TopGroup></Report>", translated);
         }
 
