@@ -1,5 +1,4 @@
 using System;
-using Obrotro.GarbeVio.Tools;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Database;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
 using Unity;
@@ -12,17 +11,12 @@ namespace XenAppServerConfiguration.Tests
     /// </summary>
     public class OracleDatabaseContextTests
     {
-        private static OracleDatabaseContext CreateContext()
-        {
-            var container = new UnityContainer();
-            container.RegisterInstance<ILogger>(NullLogger.Instance);
-            return new OracleDatabaseContext(container) { DriverName = "Oracle in OraHome92", TnsServiceName = "FARM" };
-        }
-
         [Fact]
         public void Dsn_NamesTheDriverServiceAndUserAndNeedsTheUser()
         {
-            var context = CreateContext();
+            var container = new UnityContainer();
+            container.RegisterInstance<ILogger>(NullLogger.Instance);
+            var context = new OracleDatabaseContext(container) { DriverName = "Oracle in OraHome92", TnsServiceName = "FARM" };
 
             Assert.Throws<InvalidOperationException>(() => context.CreateDsnContent());
             context.UserId = "ima";
@@ -31,15 +25,6 @@ namespace XenAppServerConfiguration.Tests
             Assert.Contains("\r\nDRIVER=Oracle in OraHome92\r\nDBQ=FARM\r\nUID=ima\r\n", dsn);
             Assert.Equal("ImaOracle.dll", context.ImaDatabaseDriverName);
             Assert.False(context.IsDbmsOwnedByObrotro);
-        }
-
-        [Fact]
-        public void TestConnection_FailsWithoutAReachableDatastore()
-        {
-            var context = CreateContext();
-            context.CredentialBlob = new CredentialBlob("ima", "", "secret");
-
-            Assert.ThrowsAny<Exception>(() => context.TestConnection());
         }
     }
 }

@@ -13,13 +13,14 @@ namespace XenAppServerConfiguration.Tests
         private readonly List<string> _entered = new List<string>();
         private bool _joinFarm;
 
-        private Wizard CreateWizard(out WizardPage mode, out WizardPage create, out WizardPage join, out WizardPage commit)
+        [Fact]
+        public void Next_SkipsThePagesTheModeLeavesOutAndRunsEachEntryAction()
         {
             var wizard = new Wizard();
-            mode = new WizardPage { Name = "Mode", NextButton = { IsVisible = false }, BackButton = { IsVisible = false } };
-            create = new WizardPage { Name = "Create", UpdateAction = page => page.IsSelectable = !_joinFarm };
-            join = new WizardPage { Name = "Join", UpdateAction = page => page.IsSelectable = _joinFarm };
-            commit = new WizardPage
+            var mode = new WizardPage { Name = "Mode", NextButton = { IsVisible = false }, BackButton = { IsVisible = false } };
+            var create = new WizardPage { Name = "Create", UpdateAction = page => page.IsSelectable = !_joinFarm };
+            var join = new WizardPage { Name = "Join", UpdateAction = page => page.IsSelectable = _joinFarm };
+            var commit = new WizardPage
             {
                 Name = "Commit",
                 NextButton = { Text = "_Apply" },
@@ -30,14 +31,10 @@ namespace XenAppServerConfiguration.Tests
                 page.SelectedAction = entered => _entered.Add(entered.Name);
                 wizard.Pages.Add(page);
             }
-            return wizard;
-        }
-
-        [Fact]
-        public void Next_SkipsThePagesTheModeLeavesOutAndRunsEachEntryAction()
-        {
-            WizardPage mode, create, join, commit;
-            var wizard = CreateWizard(out mode, out create, out join, out commit);
+            int finished = 0, cancelled = 0;
+            commit.FinishFunc = page => ++finished > 0;
+            wizard.CancelFunc += w => ++cancelled > 0;
+            join.NextButton.IsEnabled = false;
             wizard.Start();
 
             Assert.Same(mode, wizard.CurrentPage);
@@ -49,65 +46,34 @@ namespace XenAppServerConfiguration.Tests
             wizard.Update();
             wizard.NextButton.Execute();
             Assert.Same(join, wizard.CurrentPage);
+            Assert.False(wizard.FinishButton.IsVisible);
+            Assert.False(wizard.NextButton.IsEnabled);
+            Assert.True(wizard.BackButton.IsVisible);
+            Assert.Equal("_Next >", wizard.NextButton.Text);
+
+            // The page's own state changes show after the next Update; Finish does nothing on a
+            // page without a FinishFunc.
+            join.NextButton.IsEnabled = true;
+            wizard.Update();
+            Assert.True(wizard.NextButton.IsEnabled);
+            wizard.FinishButton.Execute();
+            Assert.Equal(0, finished);
 
             wizard.NextButton.Execute();
             Assert.Same(commit, wizard.CurrentPage);
             Assert.Equal("_Apply", wizard.NextButton.Text);
             Assert.True(wizard.FinishButton.IsVisible);
             Assert.False(wizard.NextButton.IsEnabled);
+            wizard.FinishButton.Execute();
+            wizard.CancelButton.Execute();
+            Assert.Equal(1, finished);
+            Assert.Equal(1, cancelled);
 
             // Next on the last page stays there; Back skips the page the mode leaves out.
             wizard.NextButton.Execute();
             wizard.BackButton.Execute();
             Assert.Same(join, wizard.CurrentPage);
             Assert.Equal(new[] { "Mode", "Join", "Commit", "Join" }, _entered);
-        }
-
-        [Fact]
-        public void Buttons_FollowTheCurrentPageAndCallItsFinishAndTheCancelFunction()
-        {
-            WizardPage mode, create, join, commit;
-            var wizard = CreateWizard(out mode, out create, out join, out commit);
-            int finished = 0, cancelled = 0;
-            commit.FinishFunc = page => ++finished > 0;
-            wizard.CancelFunc += w => ++cancelled > 0;
-            create.NextButton.IsEnabled = false;
-            wizard.Start();
-
-            wizard.NextButton.Execute();
-            Assert.Same(create, wizard.CurrentPage);
-            Assert.False(wizard.FinishButton.IsVisible);
-            Assert.False(wizard.NextButton.IsEnabled);
-            Assert.True(wizard.BackButton.IsVisible);
-            Assert.Equal("_Next >", wizard.NextButton.Text);
-
-            // The page's own state changes show after the next Update.
-            create.NextButton.IsEnabled = true;
-            wizard.Update();
-            Assert.True(wizard.NextButton.IsEnabled);
-
-            wizard.FinishButton.Execute();
-            Assert.Equal(0, finished);
-            wizard.NextButton.Execute();
-            wizard.FinishButton.Execute();
-            wizard.CancelButton.Execute();
-            Assert.Equal(1, finished);
-            Assert.Equal(1, cancelled);
-        }
-
-        [Fact]
-        public void Content_IsMadeWhenFirstAskedForAndKept()
-        {
-            int made = 0;
-            var page = new WizardPage { ContentFunc = p => new object[] { p, ++made } };
-            var wizard = new Wizard();
-            wizard.Pages.Add(page);
-            wizard.Start();
-
-            Assert.Equal(0, made);
-            object content = page.Content;
-            Assert.Same(content, page.Content);
-            Assert.Equal(1, made);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 
@@ -14,9 +13,8 @@ namespace Obrotro.GarbeVio.Tools.PresentationModel.ViewModel
     /// </summary>
     public sealed class Wizard : INotifyPropertyChanged
     {
-        private readonly ObservableCollection<WizardPage> _pages = new ObservableCollection<WizardPage>();
+        private readonly List<WizardPage> _pages = new List<WizardPage>();
         private WizardPage _currentPage;
-        private bool _isOrientationPaneVisible = true;
 
         public Wizard()
         {
@@ -29,17 +27,10 @@ namespace Obrotro.GarbeVio.Tools.PresentationModel.ViewModel
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// Whether the view shows the list of pages beside the current one.
+        /// Whether the view shows the list of pages beside the current one (the wizard's view has
+        /// no such list: its one user hides it).
         /// </summary>
-        public bool IsOrientationPaneVisible
-        {
-            get { return _isOrientationPaneVisible; }
-            set
-            {
-                _isOrientationPaneVisible = value;
-                OnPropertyChanged("IsOrientationPaneVisible");
-            }
-        }
+        public bool IsOrientationPaneVisible { get; set; }
 
         public ICollection<WizardPage> Pages
         {
