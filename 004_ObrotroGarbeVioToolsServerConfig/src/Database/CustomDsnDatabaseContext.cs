@@ -2,7 +2,6 @@ using System;
 using System.Data.Odbc;
 using System.IO;
 using System.Linq;
-using Obrotro.GarbeVio.Tools.ServerConfiguration.Exceptions;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
 using Unity;
 
@@ -39,21 +38,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
             {
                 var builder = new OdbcConnectionStringBuilder();
                 builder["FILEDSN"] = _dsnFile;
-                builder["UID"] = CredentialBlob.UserName;
-                builder["PWD"] = CredentialBlob.GetClearTextPassword;
-                try
-                {
-                    using (var connection = new OdbcConnection(builder.ConnectionString))
-                    {
-                        connection.Open();
-                    }
-                }
-                catch (OdbcException exception)
-                {
-                    var exceptionToThrow = new TestConnectionException(exception.Message, exception);
-                    Logger.LogException(exceptionToThrow);
-                    throw exceptionToThrow;
-                }
+                TestOdbcConnection(builder);
             }
         }
 

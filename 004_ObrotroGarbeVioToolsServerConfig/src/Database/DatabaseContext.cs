@@ -1,7 +1,9 @@
 using System;
 using System.ComponentModel;
+using System.Data.Odbc;
 using System.Runtime.CompilerServices;
 using Obrotro.GarbeVio.Tools.PresentationModel.Collections;
+using Obrotro.GarbeVio.Tools.ServerConfiguration.Exceptions;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
 using Unity;
 
@@ -96,6 +98,29 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
         /// </summary>
         internal virtual void TestConnection()
         {
+        }
+
+        /// <summary>
+        /// Opens an ODBC connection with the datastore credentials added to the builder's keywords;
+        /// the driver's error becomes a TestConnectionException.
+        /// </summary>
+        protected void TestOdbcConnection(OdbcConnectionStringBuilder builder)
+        {
+            builder["UID"] = CredentialBlob.UserName;
+            builder["PWD"] = CredentialBlob.GetClearTextPassword;
+            try
+            {
+                using (var connection = new OdbcConnection(builder.ConnectionString))
+                {
+                    connection.Open();
+                }
+            }
+            catch (OdbcException exception)
+            {
+                var exceptionToThrow = new TestConnectionException(exception.Message, exception);
+                Logger.LogException(exceptionToThrow);
+                throw exceptionToThrow;
+            }
         }
 
         protected T Get<T>([CallerMemberName] string propertyName = null)

@@ -1,5 +1,4 @@
 using System.Data.Odbc;
-using Obrotro.GarbeVio.Tools.ServerConfiguration.Exceptions;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
 using Unity;
 
@@ -63,21 +62,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
             {
                 var builder = new OdbcConnectionStringBuilder { Driver = DriverName };
                 builder["DBQ"] = TnsServiceName;
-                builder["UID"] = CredentialBlob.UserName;
-                builder["PWD"] = CredentialBlob.GetClearTextPassword;
-                try
-                {
-                    using (var connection = new OdbcConnection(builder.ConnectionString))
-                    {
-                        connection.Open();
-                    }
-                }
-                catch (OdbcException exception)
-                {
-                    var exceptionToThrow = new TestConnectionException(exception.Message, exception);
-                    Logger.LogException(exceptionToThrow);
-                    throw exceptionToThrow;
-                }
+                TestOdbcConnection(builder);
             }
         }
     }
