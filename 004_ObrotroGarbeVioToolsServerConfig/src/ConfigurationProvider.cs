@@ -641,9 +641,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
 
         public void SaveLoggingSettings(string hostName, string hostSid, string logonUserName, string logonUserSid)
         {
-            // logonUserSid is logged twice and logonUserName not at all; all four values are still
-            // saved.
-            using (_logger.LogFunction(ClassName, MethodNamePropertyInfo.Create(() => hostName, () => hostSid, () => logonUserSid, () => logonUserSid)))
+            using (_logger.LogFunction(ClassName, MethodNamePropertyInfo.Create(() => hostName, () => hostSid, () => logonUserName, () => logonUserSid)))
             {
                 using (RegistryKey loggingKey = OpenOrCreateKey(Resources.RegKey_ObrotroImaLogging))
                 {

@@ -845,8 +845,6 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
 
             if (IsGroupPolicyInstalled)
             {
-                // Joining an existing farm writes no password manager settings, unlike farm
-                // creation.
                 Actions.Add(new CommitAction(Strings.Action_SavingConfigSettings,
                                              SaveImaSettings,
                                              SetPnAgentSettings,
@@ -858,7 +856,8 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
                                              DoRemoveAnonymousObrotroAccounts,
                                              SetRemoteDesktopSettings,
                                              SetXmlServiceSettings,
-                                             SetLocalGPOSettings));
+                                             SetLocalGPOSettings,
+                                             SetPasswordManagerSettings));
             }
             else
             {
@@ -872,7 +871,8 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
                                              SetShadowingSettings,
                                              DoRemoveAnonymousObrotroAccounts,
                                              SetRemoteDesktopSettings,
-                                             SetXmlServiceSettings));
+                                             SetXmlServiceSettings,
+                                             SetPasswordManagerSettings));
             }
 
             Actions.Add(new CommitAction(Strings.Action_UpdatingLhc,

@@ -45,12 +45,9 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                 var defaultFilename = Path.GetFileNameWithoutExtension(
                     Environment.GetCommandLineArgs()[0]);
 
-                // "hh" is the 12-hour clock with no AM/PM marker, so runs twelve hours apart on
-                // the same day get the same name, e.g. 09:30 and 21:30 both give
-                // _2010-05-04_09-30-00.
                 defaultFilename += DateTime
                     .Now
-                    .ToString("_yyyy-MM-dd_hh-mm-ss");
+                    .ToString("_yyyy-MM-dd_HH-mm-ss");
 
                 logFilename = Path.Combine(
                     Path.GetTempPath(),

@@ -495,7 +495,7 @@ namespace XenAppServerConfigurationConsole
                 }
                 model.LicenseServerName = licenseServerName;
 
-                model.LicenseServerPort = GetOptionParam(()=>LicenseServerPort);
+                model.LicenseServerPort = GetOptionParam(()=>LicenseServerPort, DefaultEdgeSightLicenseServerPort);
 
                 // A named license server always means Standard licensing.
                 if (!string.IsNullOrEmpty(model.LicenseServerName))
@@ -612,7 +612,7 @@ namespace XenAppServerConfigurationConsole
                 // name passes.
                 if (farmName.IndexOfAny(InvalidPacFarmNameCharacters.ToCharArray()) >= 0)
                 {
-                    throw new InvalidCharactersExecption("SetPowerAndCapacityParams", InvalidPacFarmNameCharacters);
+                    throw new InvalidCharactersExecption("PcmFarmName", InvalidPacFarmNameCharacters);
                 }
                 model.PowerManagerFarmName = farmName;
 
@@ -633,12 +633,11 @@ namespace XenAppServerConfigurationConsole
                 string serverName = GetOptionParam(()=>EdgeSightServerName);
                 if (serverName.IndexOfAny(InvalidServerCharacters.ToCharArray()) >= 0)
                 {
-                    throw new InvalidCharactersExecption("SetEdgeSightParams", InvalidServerCharacters);
+                    throw new InvalidCharactersExecption("EdgeSightServerName", InvalidServerCharacters);
                 }
                 model.EdgeSightServerName = serverName;
 
-                // When no port is given, this falls back to 27000.
-                model.EdgeSightServerPort = GetOptionParam(()=>EdgeSightServerPort, DefaultEdgeSightLicenseServerPort);
+                model.EdgeSightServerPort = GetOptionParam(()=>EdgeSightServerPort, DefaultXmlServicePort);
             }
         }
 

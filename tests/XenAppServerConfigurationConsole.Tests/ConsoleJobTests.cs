@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -60,6 +61,37 @@ namespace XenAppServerConfigurationConsole.Tests
             Assert.Equal(CommitFailed, run.ExitCode);
             Assert.Contains(message, run.Output);
             Assert.DoesNotContain("Begin MainDataModel.Commit", run.Log());
+        }
+
+        [Theory]
+        [InlineData("/PcmFarmName:a=b", "Parameter /PcmFarmName contains invalid characters")]
+        [InlineData("/EdgeSightServerName:a<b", "Parameter /EdgeSightServerName contains invalid characters")]
+        public void Create_RefusesInvalidCharactersNamingTheSwitch(string argument, string message)
+        {
+            var run = new ConsoleRun();
+            run.Run(CreateArguments(run) + " " + argument);
+
+            Assert.Equal(CommitFailed, run.ExitCode);
+            Assert.Contains(message, run.Output);
+        }
+
+        [Fact]
+        public void MissingPorts_GiveTheModelTheDefaultsOfTheHelp()
+        {
+            var model = ConsoleRun.Model("/ExecutionMode:Create /FarmName:Farm1 /ObrotroAdministratorAccount:root /OdbcUserName:root /OdbcPassword:x");
+
+            Assert.Equal(27000, model.LicenseServerPort);
+            Assert.Equal(80, model.EdgeSightServerPort);
+        }
+
+        [Fact]
+        public void Join_SavesThePasswordManagerSettingsItCollects()
+        {
+            var model = ConsoleRun.Model("/ExecutionMode:Join /OdbcUserName:root /OdbcPassword:x");
+
+            // The commit stops at the Windows-only calls; its action list is made by then.
+            Assert.ThrowsAny<Exception>(() => model.Commit());
+            Assert.Contains(model.Actions.SelectMany(action => action.Tasks), task => task.Method.Name == "SetPasswordManagerSettings");
         }
 
         [Fact]

@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using Obrotro.GarbeVio.Tools.ServerConfiguration;
+using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
+using Unity;
 
 namespace XenAppServerConfigurationConsole.Tests
 {
@@ -20,6 +23,31 @@ namespace XenAppServerConfigurationConsole.Tests
             DsnFile = Path.Combine(Folder, "farm.dsn");
             File.WriteAllText(DsnFile, "[ODBC]\r\nDRIVER=SQL Server\r\nSERVER=dbhost\r\nDATABASE=farm\r\n");
             Start("InstalledProductState.exe", "\"" + Path.Combine(Folder, "install") + "\"", false);
+        }
+
+        /// <summary>
+        /// The installed server of the runs in this process (Mono reads the registry's folder once a process).
+        /// </summary>
+        private static readonly Lazy<ConsoleRun> InProcess = new Lazy<ConsoleRun>(() =>
+        {
+            var run = new ConsoleRun();
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(run.Folder, "registry"));
+            return run;
+        });
+
+        /// <summary>
+        /// The model as Program fills it from the arguments (the DSN file added), in this process.
+        /// </summary>
+        public static MainDataModel Model(string arguments)
+        {
+            var container = new UnityContainer();
+            container.RegisterCoreComponents();
+            container.RegisterInstance<ILogger>(NullLogger.Instance);
+            var commandLine = container.Resolve<CommandLine>();
+            commandLine.Parse((arguments + " /DsnFile:" + InProcess.Value.DsnFile).Split(' '));
+            var model = container.Resolve<MainDataModel>();
+            commandLine.UpdateDataModel(model);
+            return model;
         }
 
         public string Folder { get; private set; }

@@ -380,10 +380,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
                     }
                 }
 
-                // After a successful connection this check can still fail when the connection
-                // succeeded only after the timeout had passed. It uses ">" while the loop uses
-                // "<", so exactly equal elapsed time neither loops nor throws.
-                if (DateTime.Now - timeStarted > timeout)
+                if (!successfulConnection)
                 {
                     var exception = new ServerConfigurationException(ServerConfigurationErrorCode.ServiceTimedOut,
                                                                      ExceptionStrings.ServiceTimedOut(
@@ -664,8 +661,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
             string connectionString = GetMasterTableConnectionString();
             using (var connection = new SqlConnection(connectionString))
             {
-                // This uses the DatabaseName property and ignores the databaseName parameter.
-                SqlCommand command = new SqlCommand(Strings.Sql_QueryCatalogExist(DatabaseName), connection);
+                SqlCommand command = new SqlCommand(Strings.Sql_QueryCatalogExist(databaseName), connection);
 
                 try
                 {

@@ -103,7 +103,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Utils
         /// <summary>
         /// This name is used only as the class label in the function log scope.
         /// </summary>
-        private const string ClassName = "MainDataModel";
+        private const string ClassName = "FirewallUtil";
         private const int EptNotRegistered = -2147023143;
         private readonly ILogger _logger;
         #endregion

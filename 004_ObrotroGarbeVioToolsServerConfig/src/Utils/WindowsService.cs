@@ -262,10 +262,6 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Utils
                     if (service.Status != ServiceControllerStatus.StopPending)
                     {
                         service.Stop();
-                        // This WaitForStatus call has no timeout, so it blocks until this service
-                        // stops before the next name is handled. The shared timeout below covers
-                        // only the polling that follows.
-                        service.WaitForStatus(ServiceControllerStatus.Stopped);
                     }
                     waitList.Add(index, service);
                 }
