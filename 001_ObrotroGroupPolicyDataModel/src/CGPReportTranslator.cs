@@ -32,7 +32,7 @@ namespace Obrotro.GroupPolicy.DataModel
         /// Matches only cells holding two or more consecutive Filter tokens. An escaped "\)" inside
         /// a token does not end it.
         /// </summary>
-        private static readonly Regex _filterRegex = new Regex(@"(?<1>.*?)(?<2>#\(Filter:(\\\)|[^)])+\)){2,}(?<3>.*?)", RegexOptions.Compiled);
+        private static readonly Regex _filterRegex = new Regex(@"(?<1>.*?)(?<2>#\(Filter:(\\\)|[^)])+\)){2,}(?<3>.*)", RegexOptions.Compiled);
         private static readonly Regex _subgroupRegex = new Regex(@"ctxgroup_[0-9]{2}_(?<1>[0-9a-fA-F]+)", RegexOptions.Compiled | RegexOptions.Singleline);
 
         public string TranslateGpoReport(string report)

@@ -94,7 +94,7 @@ namespace Obrotro.GroupPolicy.DataModel
         {
             var filters = new XElement(
                 FiltersMetaData,
-                this.Select(n => new XElement("Filter", new XAttribute("Type", n.Attribute.Name), Encoding.UTF8.GetString(n.Filter.Serialize()).TrimEnd('\0'))));
+                this.Select(n => new XElement("Filter", new XAttribute("Type", n.Attribute.Name), Encoding.UTF8.GetString(n.Filter.Serialize()))));
             using (var com = new ComDisposer())
             {
                 group.EnsureMetaData(com, FiltersMetaData, filters.ToString(SaveOptions.DisableFormatting));

@@ -417,9 +417,8 @@ namespace Obrotro.GroupPolicy.DataModel
                     break;
             }
 
-            // This stores the 0-based index, or -1 when the set is absent, under Priority. That
-            // index differs from the 1-based value the Priority getter computes.
-            _propertyBag.Set(() => this.Priority, index);
+            // Priority is 1-based, as the getter computes it; an absent set stores 0.
+            _propertyBag.Set(() => this.Priority, index + 1);
         }
 
         private static int IndexByName(string name, IEnumerable<FilterSet> sets)

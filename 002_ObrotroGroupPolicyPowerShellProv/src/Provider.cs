@@ -301,12 +301,13 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
                                   newItemValue ?? newName;
 
                 int index;
-                // A numeric name is read as an external index and a non-numeric name falls back to
-                // list.Count. Either way it is shifted by one before insertion. The returned index
-                // is used for the output, in case the list placed the item somewhere else.
+                // A numeric name is read as an external index and a non-numeric name appends, as
+                // the external index after the last item. Either way it is shifted by one before
+                // insertion. The returned index is used for the output, in case the list placed the
+                // item somewhere else.
                 if (!int.TryParse(newName, out index))
                 {
-                    index = list.Count;
+                    index = list.Count + 1;
                 }
 
                 index = list.InsertPSObject(index - 1, newValue);
@@ -691,8 +692,8 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
                     // Renaming a list item means moving it. The new name is parsed as an external
                     // index, and the output path is rebuilt from the index the item actually ends
                     // up at.
-                    listItem.Index = ListExtensions.InternalIndex(newName);
-                    WriteItemObject(listItem, MakePath(Path.GetDirectoryName(objPath), ListExtensions.ExternalIndex(listItem.Index)), true);
+                    listItem.Index = ListExtensions.InternalIndex(newName) + 1;
+                    WriteItemObject(listItem, MakePath(Path.GetDirectoryName(objPath), ListExtensions.ExternalIndex(listItem.Index - 1)), true);
                     return true;
                 }
                 var dictionaryObj = obj as DictionaryItem;

@@ -9,10 +9,9 @@ using System.Windows;
 namespace Obrotro.GroupPolicy.Schema
 {
     /// <summary>
-    /// Edits an int "Value" property on the setting. Change events are raised, but the class does
-    /// not declare INotifyPropertyChanged.
+    /// Edits an int "Value" property on the setting.
     /// </summary>
-    public class SimpleNumericViewModel
+    public class SimpleNumericViewModel : INotifyPropertyChanged
     {
         #region Private Members
         private const string Property = "Value";

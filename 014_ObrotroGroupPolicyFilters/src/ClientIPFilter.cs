@@ -148,9 +148,8 @@ namespace Obrotro.GroupPolicy.Filters
                 otherFilter.ValidateRange(otherFilter.FilterValue, true);
             }
 
-            // Only the other filter's endpoints are tested. A range strictly inside both of the
-            // other's endpoints is not reported.
-            return this.Contains(otherFilter.Start) || this.Contains(otherFilter.End);
+            // Either the other range has an endpoint in this one, or this one lies inside it.
+            return this.Contains(otherFilter.Start) || this.Contains(otherFilter.End) || otherFilter.Contains(this.Start);
         }
 
         protected override IEnumerable<string> DataProperties

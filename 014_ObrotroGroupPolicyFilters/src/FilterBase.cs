@@ -157,9 +157,7 @@ namespace Obrotro.GroupPolicy.Filters
             }
             CreateSerializer().Serialize(writer, arrayContents.ToArray());
             buffer.Position = 0;
-            // GetBuffer returns the stream's whole internal array, which can have unused bytes
-            // after the written XML.
-            return buffer.GetBuffer();
+            return buffer.ToArray();
         }
 
         /// <summary>

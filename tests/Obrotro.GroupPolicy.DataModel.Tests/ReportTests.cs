@@ -34,13 +34,13 @@ namespace Obrotro.GroupPolicy.DataModel.Tests
         public void RsopHtmlReport_SplitsCellsOfSeveralFiltersDecodesGroupNamesAndDropsScripts()
         {
             const string report = "<html><head><script>run()</script><title>RSoP</title></head><body><h2>ctxgroup_00_4272616e6368</h2><table>" +
-                "<tr><td>#(Filter: ClientNameReportingAllow , PC*)#(Filter: ClientNameReportingAllow , LAB\\,1)</td><td>#(Filter: Allow)</td></tr></table></body></html>";
+                "<tr><td>#(Filter: ClientNameReportingAllow , PC*)#(Filter: ClientNameReportingAllow , LAB\\,1) (user)</td><td>#(Filter: Allow)</td></tr></table></body></html>";
 
             string translated = CGPReportTranslator.TranslateRsopHtmlReport(report);
 
             Assert.Equal("<html><meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\" /><head><title>RSoP</title></head><body><h2>Branch</h2><table>" +
-                "<tr><td>Applies when the client name matches PC*</td><td>Allow</td></tr>" +
-                "<tr><td>Applies when the client name matches LAB,1</td><td>Allow</td></tr></table></body></html>", translated);
+                "<tr><td>Applies when the client name matches PC* (user)</td><td>Allow</td></tr>" +
+                "<tr><td>Applies when the client name matches LAB,1 (user)</td><td>Allow</td></tr></table></body></html>", translated);
         }
     }
 }

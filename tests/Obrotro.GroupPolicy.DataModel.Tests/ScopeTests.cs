@@ -49,5 +49,21 @@ namespace Obrotro.GroupPolicy.DataModel.Tests
             Assert.Equal(30, setting.Value);
             Assert.Equal(new[] { "srv1" }, setting.Servers);
         }
+
+        [Fact]
+        public void FilterSetEdit_OpenWhileTheSetsChange_CommitsTheSetWhereItIs()
+        {
+            var scope = new Scope(new MemoryStream(), Phase.User, true);
+            scope.CreateFilterSet("A");
+            FilterSet branch = scope.CreateFilterSet("Branch");
+            int priority = branch.Priority;
+            FilterSet edit = branch.BeginEdit();
+            scope.CreateFilterSet("C");
+
+            edit.Description = "branch offices";
+            edit.Commit();
+
+            Assert.Equal(priority, branch.Priority);
+        }
     }
 }

@@ -18,6 +18,9 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.Tests
             Assert.Equal(Phase.Server, PathElements.ElementToPhase["COMPUTER"]);
             Assert.Equal(Phase.User, PathWalking.ScopeExtensions.PhaseOf("LocalGPO:/user/Unfiltered/Settings"));
             Assert.Throws<KeyNotFoundException>(() => PathWalking.ScopeExtensions.PhaseOf("LocalGPO:/Server"));
+            // Test-Path -IsValid walks the segments after the drive: the first names the phase.
+            Assert.False(new DataModel.Scope[0].IsValidPath(new Queue<string>(new[] { "User", "Unfiltered" })));
+            Assert.False(new DataModel.Scope[0].IsValidPath(new Queue<string>(new[] { "Server" })));
         }
 
         [Fact]
@@ -80,6 +83,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.Tests
             Assert.Same(copy, dictionary[6]);
             Assert.NotSame(source, copy);
             Assert.Equal("5", dictionaries.Name(dictionary, source));
+            Assert.Equal("b", dictionaries.Name(new Dictionary<string, int> { { "a", 1 }, { "b", 2 } }, 2));
         }
 
         [Fact]

@@ -108,9 +108,9 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.Copy
 
         private static object KeyFor(IDictionary parent, object child)
         {
-            // Values are matched by reference; Single throws if the same object is stored under
-            // two keys or not at all.
-            return parent.Keys.Cast<object>().Single(k => parent[k] == child);
+            // Values are matched by equal value; Single throws if the value is stored under two
+            // keys or not at all.
+            return parent.Keys.Cast<object>().Single(k => Equals(parent[k], child));
         }
     }
 }

@@ -65,9 +65,9 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.PathWalking
                     var oldKey = getKey();
                     if (getKey() != null)
                         dictionary.Remove(oldKey);
-                    // Re-keying removes the old entry and stores the same value under the new key.
-                    // The value is not converted to the dictionary's key type here.
-                    dictionary[newKey] = child;
+                    // Re-keying removes the old entry and stores the same value under the new key,
+                    // converted to the dictionary's key type.
+                    dictionary.ConvertAndAdd(newKey, child);
                 };
                 
                 return Utilities.AttachProperty(child, "Key", getKey, setKey);

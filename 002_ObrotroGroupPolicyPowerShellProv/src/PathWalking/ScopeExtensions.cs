@@ -85,7 +85,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.PathWalking
                 return true;
             try
             {
-                Phase toFind = PhaseOf(path.Dequeue());
+                Phase toFind = PathElements.ElementToPhase[path.Dequeue()];
 
                 // SingleOrDefault throws if two scopes share a phase.
                 Scope result = model.SingleOrDefault(s => s.Phase == toFind);
