@@ -1018,9 +1018,8 @@ namespace SolreLor
         }
 
         /// <summary>
-        /// Fields are joined with single spaces, so empty parts leave extra spaces. For example,
-        /// "Id BigInteger IDENTITY NOT NULL " ends with a trailing space, because the result of
-        /// Trim is not assigned.
+        /// Fields are joined with single spaces, so an empty part inside leaves a double space; the
+        /// ends are trimmed. For example, "Id BigInteger IDENTITY NOT NULL".
         /// </summary>
         internal virtual String GetColumnDefinition()
         {
@@ -1030,7 +1029,7 @@ namespace SolreLor
                                       GetNullDefinition() + " " +
                                       GetTimestampDefinition();
 
-            columnDefinition.Trim();
+            columnDefinition = columnDefinition.Trim();
             return columnDefinition;
         }
 

@@ -287,8 +287,7 @@ namespace SolreLor
             {
                 Lock.DatabaseConfiguration.Init();
 
-                // When not configured, the empty values below are still passed to
-                // TestConnectionTask, which overwrites this result.
+                // When not configured, no connection is tested and this result is returned.
                 if (s_IsConfigured == false)
                 {
                     result = LogResult.InvalidConfiguration;
@@ -310,7 +309,8 @@ namespace SolreLor
                 Lock.DatabaseConfiguration.Exit();
             }
 
-            result = TestConnectionTask("", databaseType, authenticationMode, userId, password, connectText, ref ErrorMessage);
+            if (result == LogResult.Success)
+                result = TestConnectionTask("", databaseType, authenticationMode, userId, password, connectText, ref ErrorMessage);
             return result;
         }
     }

@@ -224,9 +224,9 @@ private LogResult InitTableAccessObjects(DatabaseConnection Connection)
 		return LogResult.TransactionFailed;
 	}
 
-	// The flag is set on both success and failure of the init steps, so a failed init is not
-	// retried on later calls; only a failure to commit or roll back leaves it false.
-	myAccess.ObjectsInitialized = true;
+	// Only a successful init is kept; a failed one is retried on the next call.
+	if (result == LogResult.Success)
+		myAccess.ObjectsInitialized = true;
 
 	return result;
 }

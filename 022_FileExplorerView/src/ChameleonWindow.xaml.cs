@@ -982,13 +982,13 @@ namespace FileExplorer.View
                 if (e.Key == Key.Left)
                 {
                     e.Handled = true;
-                    NextPage();
+                    PrevPage();
                 }
                 else if (e.Key == Key.Right)
                 {
                     e.Handled = true;
 
-                    PrevPage();
+                    NextPage();
                 }
                 else if (e.Key == Key.Up || e.Key == Key.Down)
                 {

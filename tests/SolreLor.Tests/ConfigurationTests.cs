@@ -45,6 +45,8 @@ namespace SolreLor.Tests
             Assert.Equal(LogResult.ImpersonateUserFailed, configuration.SetDatabaseConfiguration(
                 Farm, 1, LogDatabaseType.SQLServer, LogAuthenticationMode.Integrated, @"DOMAIN\farmlog", "pw", "Data Source=db"));
             Assert.False(configuration.IsDatabaseConfigured());
+            // The service's test of the configured connection (its reconnect) tries no connection then.
+            Assert.Equal(LogResult.InvalidConfiguration, LogDatabaseConfiguration.TestConfiguredConnection());
         }
 
         [Fact]

@@ -34,20 +34,20 @@ namespace SolreLor.Tests
 
             Assert.Equal(
                 "CREATE TABLE CfgLog_LogEntry (\n" +
-                "   LogEntry_RecordID Integer IDENTITY NOT NULL ,\n" +
-                "   SiteId Integer  NOT NULL ,\n" +
-                "   LogEvent Integer  NOT NULL ,\n" +
+                "   LogEntry_RecordID Integer IDENTITY NOT NULL,\n" +
+                "   SiteId Integer  NOT NULL,\n" +
+                "   LogEvent Integer  NOT NULL,\n" +
                 "   DateTime DateTime  NOT NULL DEFAULT GETUTCDATE(),\n" +
-                "   LogonUserName nvarchar(1024)  NOT NULL ,\n" +
-                "   LogonUserId nvarchar(1024)  NOT NULL ,\n" +
-                "   LogonHostName nvarchar(1024)  NOT NULL ,\n" +
-                "   LogonHostId nvarchar(1024)  NOT NULL ,\n" +
-                "   HostName nvarchar(1024)  NOT NULL ,\n" +
-                "   HostId nvarchar(1024)  NOT NULL ,\n" +
-                "   Status Integer  NOT NULL \n" +
+                "   LogonUserName nvarchar(1024)  NOT NULL,\n" +
+                "   LogonUserId nvarchar(1024)  NOT NULL,\n" +
+                "   LogonHostName nvarchar(1024)  NOT NULL,\n" +
+                "   LogonHostId nvarchar(1024)  NOT NULL,\n" +
+                "   HostName nvarchar(1024)  NOT NULL,\n" +
+                "   HostId nvarchar(1024)  NOT NULL,\n" +
+                "   Status Integer  NOT NULL\n" +
                 ")", access.LogEntryAccess.GetCreateTableCommandText());
-            Assert.Contains("   LogEntry_RecordID Integer  NOT NULL ,\n", access.ObjectAccess.GetCreateTableCommandText());
-            Assert.Contains("   PropertyList ntext  NULL ,\n", access.ObjectAccess.GetCreateTableCommandText());
+            Assert.Contains("   LogEntry_RecordID Integer  NOT NULL,\n", access.ObjectAccess.GetCreateTableCommandText());
+            Assert.Contains("   PropertyList ntext  NULL,\n", access.ObjectAccess.GetCreateTableCommandText());
         }
 
         [Fact]
