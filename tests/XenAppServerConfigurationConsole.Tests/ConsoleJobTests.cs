@@ -6,7 +6,8 @@ using Xunit;
 namespace XenAppServerConfigurationConsole.Tests
 {
     /// <summary>
-    /// The console's jobs, each through Program.Main as a user starts it.
+    /// The console's jobs, each through Program.Main as a user starts it; what reaches the model and
+    /// is not logged before the commit stops, through Program's own calls in this process.
     /// </summary>
     public class ConsoleJobTests
     {
