@@ -9,7 +9,8 @@ using Xunit;
 namespace SolreLor.Tests
 {
     /// <summary>
-    /// The SQL Server stand-in (stubs/SqlServer), started as the README starts it, on a free port of this machine.
+    /// The SQL Server stand-in (stubs/SqlServer), started as a program (mono SqlServer.exe port) on a free port of
+    /// this machine; it is ready once it prints that it listens.
     /// </summary>
     public sealed class StandInServer : IDisposable
     {
