@@ -113,13 +113,20 @@ namespace SqlServerStandIn
 
         private object Scalar(string commandText, object value)
         {
-            using (SqliteCommand command = myConnection.CreateCommand())
+            using (SqliteCommand command = Command(commandText))
             {
-                command.Transaction = myTransaction;
-                command.CommandText = commandText;
                 command.Parameters.AddWithValue("@value", value);
                 return command.ExecuteScalar();
             }
+        }
+
+        // A command on this session's connection, in its transaction (if one is open).
+        private SqliteCommand Command(string commandText)
+        {
+            SqliteCommand command = myConnection.CreateCommand();
+            command.Transaction = myTransaction;
+            command.CommandText = commandText;
+            return command;
         }
 
         internal void Begin()
@@ -149,19 +156,21 @@ namespace SqlServerStandIn
         {
             List<ResultSet> results = new List<ResultSet>();
             Match procedure = CreateProcedure.Match(sql);
-            using (SqliteCommand command = myConnection.CreateCommand())
+            if (procedure.Success)
             {
-                command.Transaction = myTransaction;
-                if (procedure.Success)
+                using (SqliteCommand command = Command("INSERT INTO sysprocedures (name, parameters, body) VALUES (@name, @parameters, @body)"))
                 {
-                    command.CommandText = "INSERT INTO sysprocedures (name, parameters, body) VALUES (@name, @parameters, @body)";
-                    parameters = new List<KeyValuePair<string, object>>();
-                    parameters.Add(new KeyValuePair<string, object>("@name", procedure.Groups[1].Value));
-                    parameters.Add(new KeyValuePair<string, object>("@parameters", procedure.Groups[2].Value));
-                    parameters.Add(new KeyValuePair<string, object>("@body", procedure.Groups[3].Value));
+                    command.Parameters.AddWithValue("@name", procedure.Groups[1].Value);
+                    command.Parameters.AddWithValue("@parameters", procedure.Groups[2].Value);
+                    command.Parameters.AddWithValue("@body", procedure.Groups[3].Value);
+                    command.ExecuteNonQuery();
                 }
-                else
-                    command.CommandText = Translate(sql);
+                recordsAffected = -1;
+                return results;
+            }
+
+            using (SqliteCommand command = Command(Translate(sql)))
+            {
                 foreach (KeyValuePair<string, object> parameter in parameters)
                     command.Parameters.AddWithValue(parameter.Key, parameter.Value ?? DBNull.Value);
 
@@ -188,7 +197,7 @@ namespace SqlServerStandIn
                         results.Add(result);
                     }
                     while (reader.NextResult());
-                    recordsAffected = procedure.Success ? -1 : reader.RecordsAffected;
+                    recordsAffected = reader.RecordsAffected;
                 }
             }
             return results;
@@ -200,10 +209,8 @@ namespace SqlServerStandIn
         internal List<ResultSet> Call(string name, List<KeyValuePair<string, object>> arguments, out int recordsAffected)
         {
             string parameterList = null, body = null;
-            using (SqliteCommand command = myConnection.CreateCommand())
+            using (SqliteCommand command = Command("SELECT parameters, body FROM sysprocedures WHERE name = @name"))
             {
-                command.Transaction = myTransaction;
-                command.CommandText = "SELECT parameters, body FROM sysprocedures WHERE name = @name";
                 command.Parameters.AddWithValue("@name", name);
                 using (SqliteDataReader reader = command.ExecuteReader())
                 {

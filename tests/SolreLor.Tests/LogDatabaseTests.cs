@@ -106,10 +106,7 @@ namespace SolreLor.Tests
         [Fact]
         public void TestConnection_CatalogOfAnotherFarm_ReportsFarmNameMismatch()
         {
-            ILogEntry logEntry;
-            ILogObject logObject;
-            long logEntryId;
-            LogSourceObject logSource = WriteEntry("FarmCheck", out logEntry, out logObject, out logEntryId);
+            LogSourceObject logSource = WriteEntry("FarmCheck", out _, out _, out _);
             string error = "";
 
             Assert.Equal(LogResult.FarmNameMismatch, logSource.TestConnection("OtherFarm", LogDatabaseType.SQLServer,
