@@ -88,7 +88,7 @@ namespace Obrotro.GroupPolicy.DataModel.ContainerData
                     var candidates = filteredFiles.Concat(
                         Directory.GetFiles(localDirectory, "*.dll", SearchOption.TopDirectoryOnly));
                     var r = candidates.Where(f => Path.GetFileName(f).Equals(filename, StringComparison.OrdinalIgnoreCase))
-                        .Select(f => Assembly.LoadFile(f)).FirstOrDefault();
+                        .Select(f => Assembly.LoadFrom(f)).FirstOrDefault();
                     // Returns null when no file matches, which lets the runtime report the load
                     // failure.
                     return r;
