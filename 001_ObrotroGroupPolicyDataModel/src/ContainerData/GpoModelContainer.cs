@@ -56,7 +56,15 @@ namespace Obrotro.GroupPolicy.DataModel.ContainerData
                     // RegisterBaseContainer assigns _container, and RegisterSchemaData then relies
                     // on that assignment.
                     RegisterBaseContainer(new UnityContainer());
-                    RegisterSchemaData(_container);
+                    try
+                    {
+                        RegisterSchemaData(_container);
+                    }
+                    catch
+                    {
+                        _container = null;
+                        throw;
+                    }
                 }
                 return _container;
             }
