@@ -58,8 +58,21 @@ namespace Obrotro.GroupPolicy.DataModel.ResultantSetOfPolicy
 
                     // Both sections share one factory, so filter evidence added while computing
                     // the computer section is still present for the user section.
-                    modelingComputerResult = CalculateRsopString(computerPrivateGpos, context, format, RsopSection.Computer, baseNameSpace, factory);
-                    modelingUserResult = CalculateRsopString(userPrivateGpos, context, format, RsopSection.User, baseNameSpace, factory);
+                    try
+                    {
+                        modelingComputerResult = CalculateRsopString(computerPrivateGpos, context, format, RsopSection.Computer, baseNameSpace, factory);
+                        modelingUserResult = CalculateRsopString(userPrivateGpos, context, format, RsopSection.User, baseNameSpace, factory);
+                    }
+                    finally
+                    {
+                        if (baseNameSpace != null)
+                        {
+                            using (ManagementClass managementClass = GetPlanningManagementClass(context.DomainControllerName))
+                            {
+                                managementClass.InvokeMethod("RsopDeleteSession", new object[] { baseNameSpace, null });
+                            }
+                        }
+                    }
                 }
             }
         }
@@ -154,13 +167,13 @@ namespace Obrotro.GroupPolicy.DataModel.ResultantSetOfPolicy
 
         /// <summary>
         /// Lists the Policies.gpf files of the enabled GPO links in the planning session's section,
-        /// ordered by link order, and records the session's security groups as filter evidence.
+        /// ordered by applied order, and records the session's security groups as filter evidence.
         /// </summary>
         private static IEnumerable<Pair<string, string>> GetDomainGpoFilenames(RsopSection section, RsopContext context, string baseNameSpace, ObrotroRSoPComponentFactoryClass componentFactory)
         {
             using (new ComDisposer())
             {
-                Dictionary<uint, Pair<string, string>> gpoFilenames = new Dictionary<uint, Pair<string, string>>();
+                List<KeyValuePair<uint, Pair<string, string>>> gpoFilenames = new List<KeyValuePair<uint, Pair<string, string>>>();
                 string sectionNodeName = section == RsopSection.Computer ? "computer" : "user";
                 // The namespace returned by the provider is re-pointed at the domain controller
                 // before the section node is appended, as GetLoggingModeRsop does for the logging
@@ -206,9 +219,8 @@ namespace Obrotro.GroupPolicy.DataModel.ResultantSetOfPolicy
 
                                 if (File.Exists(fsPath))
                                 {
-                                    // Dictionary.Add throws if two links report the same
-                                    // linkOrder.
-                                    gpoFilenames.Add((uint)gpLink.Properties["linkOrder"].Value, new Pair<string, string>(fsPath, gpo.Properties["name"].Value as string));
+                                    // Keyed by the order in which the session applies the GPO.
+                                    gpoFilenames.Add(new KeyValuePair<uint, Pair<string, string>>((uint)gpLink.Properties["appliedOrder"].Value, new Pair<string, string>(fsPath, gpo.Properties["name"].Value as string)));
                                 }
                             }
                         }
@@ -225,7 +237,7 @@ namespace Obrotro.GroupPolicy.DataModel.ResultantSetOfPolicy
                         }
                     }
 
-                // The query is deferred, but the dictionary is already filled, so disposing the
+                // The query is deferred, but the list is already filled, so disposing the
                 // ComDisposer first leaves the result unaffected.
                 return gpoFilenames
                     .OrderBy(entry => entry.Key)
@@ -326,24 +338,31 @@ namespace Obrotro.GroupPolicy.DataModel.ResultantSetOfPolicy
 
                 managementClass.InvokeMethod("RsopCreateSession", mgmtParameters /* inout parameters */);
 
-                // Index 2 is the namespace the provider filled in.
-                string realDocId = (string)mgmtParameters[2];
-                realDocId = RsopNamespace.ChangeServer(realDocId, computerName); // this seems to be required, since the wmi subsystem returns a wrong server name after the RsopCreateSession call
-                realDocId = RsopNamespace.Append(realDocId, "Computer");
-
-                GPFClass gpf = cd.Add(new GPFClass());
-                IGPFConstants gpfc = gpf.Constants;
-
-                ScriptingLib.IGPFResultantSetOfPolicy rsopDoc = cd.Add(gpf.CreateRsopDocument());
+                try
                 {
-                    IRsopInteropHelper rsopWmiQuery = cd.Add(new RsopInteropHelperClass());
-                    rsopWmiQuery.LoadWmiStreamIntoDocument(realDocId, (ObrotroRsopInteropLib.IGPFResultantSetOfPolicy)rsopDoc);
+                    // Index 2 is the namespace the provider filled in.
+                    string realDocId = (string)mgmtParameters[2];
+                    realDocId = RsopNamespace.ChangeServer(realDocId, computerName); // this seems to be required, since the wmi subsystem returns a wrong server name after the RsopCreateSession call
+                    realDocId = RsopNamespace.Append(realDocId, "Computer");
 
-                    IGPFReportingEngine rsopReport = cd.Add(gpf.CreateReportingEngine());
+                    GPFClass gpf = cd.Add(new GPFClass());
+                    IGPFConstants gpfc = gpf.Constants;
+
+                    ScriptingLib.IGPFResultantSetOfPolicy rsopDoc = cd.Add(gpf.CreateRsopDocument());
                     {
-                        IGPFReportDocument reportDocument = cd.Add(rsopReport.GenerateRsopReport((uint)(format == RsopFormat.Html ? gpfc.ReportTypeHtml : gpfc.ReportTypeGpmcXml), rsopDoc));
-                        return reportDocument.Report;
+                        IRsopInteropHelper rsopWmiQuery = cd.Add(new RsopInteropHelperClass());
+                        rsopWmiQuery.LoadWmiStreamIntoDocument(realDocId, (ObrotroRsopInteropLib.IGPFResultantSetOfPolicy)rsopDoc);
+
+                        IGPFReportingEngine rsopReport = cd.Add(gpf.CreateReportingEngine());
+                        {
+                            IGPFReportDocument reportDocument = cd.Add(rsopReport.GenerateRsopReport((uint)(format == RsopFormat.Html ? gpfc.ReportTypeHtml : gpfc.ReportTypeGpmcXml), rsopDoc));
+                            return reportDocument.Report;
+                        }
                     }
+                }
+                finally
+                {
+                    managementClass.InvokeMethod("RsopDeleteSession", new object[] { mgmtParameters[2], null });
                 }
             }
         }
