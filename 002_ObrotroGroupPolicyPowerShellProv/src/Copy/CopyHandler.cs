@@ -91,6 +91,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.Copy
                     .ToArray();
 
                 bool operationApproved = false;
+                TChild exactMatch = dest.ExactMatch;
                 foreach (TChild child in children)
                 {
                     // An explicit destination file name applies to every matched child, so a
@@ -105,7 +106,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.Copy
                     {
                         // An exact match found by CopyDestination wins over the name search;
                         // SingleOrDefault throws if two children share the name ignoring case.
-                        TChild existingItem = dest.ExactMatch ?? this.GetChildren(dest.DestinationParent)
+                        TChild existingItem = exactMatch ?? this.GetChildren(dest.DestinationParent)
                             .SingleOrDefault(c => this.GetChildName(dest.DestinationParent, c).Equals(destName.ToString(), System.StringComparison.OrdinalIgnoreCase));
 
                         // Without Force an existing item is left in place and Create is still
@@ -113,6 +114,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.Copy
                         if (existingItem != null && this.Context.Provider.Force)
                         {
                             this.Delete(dest.DestinationParent, existingItem);
+                            exactMatch = null;
                         }
                     }
 
