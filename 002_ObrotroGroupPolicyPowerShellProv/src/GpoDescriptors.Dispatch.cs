@@ -185,7 +185,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
 
                     // Distinct removes repeats of a type and set pair; one set name claimed by two
                     // types makes ToDictionary throw.
-                    _parameterSets = (from x in paramArray select new { x.type, set = GetParameterSet(x.param) }).Distinct().ToDictionary(x => x.set, x => x.type);
+                    _parameterSets = (from x in paramArray select new { x.type, set = GetParameterSet(x.param) }).Where(x => x.set != null).Distinct().ToDictionary(x => x.set, x => x.type);
                 }
                 return _parameterSets;
             }
