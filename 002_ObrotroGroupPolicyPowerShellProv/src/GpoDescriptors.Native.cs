@@ -101,6 +101,10 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
                 }
                 // A multi-string ends with two UTF-16 nulls, four bytes, which are cut off before
                 // splitting; for "A\0B\0\0" the result is "A" and "B".
+                if (data.Length < 4)
+                {
+                    return new string[0];
+                }
                 var s = System.Text.Encoding.Unicode.GetString(data, 0, data.Length - 4);  // trim off terminating 0 0 0 0
                 return s.Split('\0');
             }
