@@ -42,7 +42,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
                 _includePatterns = from s in include select new WildcardPattern(s, WildcardOptions.Compiled | WildcardOptions.IgnoreCase);
             
             if (!string.IsNullOrEmpty(_provider.Filter))
-                _includePatterns = _includePatterns.Concat(new[] { new WildcardPattern(_provider.Filter, WildcardOptions.Compiled | WildcardOptions.IgnoreCase) }); 
+                _filterPatterns = new[] { new WildcardPattern(_provider.Filter, WildcardOptions.Compiled | WildcardOptions.IgnoreCase) }; 
 
             if (exclude != null && exclude.Count > 0)
                 _excludePatterns = from s in exclude select new WildcardPattern(s, WildcardOptions.Compiled | WildcardOptions.IgnoreCase);
@@ -104,9 +104,12 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
 
         public bool AcceptItem(string parentPath, string item)
         {
-            // Every include pattern has to match, not just one. No include patterns means every
-            // item is accepted.
-            if (_includePatterns.Any(p => !p.IsMatch(item)))
+            // One include pattern has to match, and the Filter too when it is set. No include
+            // patterns means every item passes the include check.
+            if (_includePatterns.Any() && !_includePatterns.Any(p => p.IsMatch(item)))
+                return false;
+
+            if (_filterPatterns.Any(p => !p.IsMatch(item)))
                 return false;
 
             if (_excludePatterns.Any(p => p.IsMatch(item)))
@@ -137,6 +140,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
 
         private IEnumerable<WildcardPattern> _includePatterns = new WildcardPattern[0];
         private IEnumerable<WildcardPattern> _excludePatterns = new WildcardPattern[0];
+        private IEnumerable<WildcardPattern> _filterPatterns = new WildcardPattern[0];
 
         private Dictionary<Type, Delegate> _handlers = new Dictionary<Type, Delegate>();
     }
