@@ -30,7 +30,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.PathWalking
                         {
                     	    // Children are resolved with an empty queue, so each scope processes
                     	    // itself and recurses fully.
-                    	    s.ResolvePath(modelPath, path, visitor);
+                    	    s.ResolvePath(newPath, path, visitor);
                         }
                     }
                 }
