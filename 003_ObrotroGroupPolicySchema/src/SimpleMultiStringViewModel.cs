@@ -341,6 +341,7 @@ namespace Obrotro.GroupPolicy.Schema
             // Only accept writes edited text back to the setting; until then the edit lives in the
             // StringItem.
             this.Values[item.Index] = item.Item;
+            OnPropertyChanged("StringListView");
 
             item.IsItemBeingEdited = false;
             // Re-sets the index so the ListBox selection returns to the item after the template
