@@ -141,8 +141,8 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
         {
             using (var functionLogger = Logger.LogFunction<String>(ClassName))
             {
-                // The DSN uses ServerNameWithInstance while the test connection uses
-                // DatabaseServerName alone, so an instance name only affects the DSN text.
+                // The DSN and the test connection both use ServerNameWithInstance, so an
+                // instance name affects the DSN text and the connection test alike.
                 SqlDsnBuilder builder = new SqlDsnBuilder
                 {
                     Driver = DriverName,
@@ -211,7 +211,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
         {
             SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder
             {
-                DataSource = DatabaseServerName,
+                DataSource = ServerNameWithInstance,
                 InitialCatalog = DatabaseName
             };
             
