@@ -146,6 +146,18 @@ namespace XenAppServerConfigurationConsole.Tests
         }
 
         [Fact]
+        public void BracesInTheCommandLine_AreLoggedAndTheRunGoesOn()
+        {
+            var run = new ConsoleRun();
+            string folder = Directory.CreateDirectory(Path.Combine(run.Folder, "{" + Guid.NewGuid() + "}")).FullName;
+            string logFile = Path.Combine(folder, "console.log");
+            run.RunWithoutLogSwitch("/ExecutionMode:Leave /LogFilename:\"" + logFile + "\"");
+
+            Assert.Contains(folder, run.Log(logFile));
+            Assert.Contains("Begin MainDataModel.Commit", run.Log(logFile));
+        }
+
+        [Fact]
         public void MigrateToLgpo_OnAServerNeverConfiguredDoesNothing()
         {
             var run = new ConsoleRun().Run("/MigrateToLGPO");

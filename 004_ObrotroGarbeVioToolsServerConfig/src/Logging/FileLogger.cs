@@ -29,7 +29,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Logging
 
         protected override void WriteLineCore(string message)
         {
-            Write(false, message);
+            Write(false, "{0}", message);
         }
 
         protected override void LogInfoCore(string message)
