@@ -424,11 +424,11 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.PInvoke
             /// <summary>
             /// IMA method result code: Entry not found
             /// </summary>
-            public static readonly int IMA_RESULT_ENTRY_NOT_FOUND = MakeImaResult(Severity.Success, Facility.System, 7);
+            public static readonly int IMA_RESULT_ENTRY_NOT_FOUND = MakeImaResult(Severity.Error, Facility.System, 7);
             /// <summary>
             /// IMA method result code: Not implemented
             /// </summary>
-            public static readonly int IMA_RESULT_NOT_IMPLEMENTED = MakeImaResult(Severity.Success, Facility.System, 9);
+            public static readonly int IMA_RESULT_NOT_IMPLEMENTED = MakeImaResult(Severity.Error, Facility.System, 9);
             /// <summary>
             /// IMA method result code: Access denied
             /// </summary>
@@ -523,8 +523,8 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.PInvoke
             /// <returns>true if the specified HRESULT indicates success; otherwise, false</returns>
             public static bool IMA_Succeeded(int imaResult)
             {
-                // Any non-negative value counts as success, including the nonzero success-severity
-                // codes such as 7 and 9.
+                // Any non-negative value counts as success, including nonzero success-severity
+                // codes.
                 return imaResult >= 0;
             }
 
