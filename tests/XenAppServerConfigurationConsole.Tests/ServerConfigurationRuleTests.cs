@@ -5,6 +5,7 @@ using System.Text;
 using Obrotro.GarbeVio.Tools;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Database;
 using Obrotro.GarbeVio.Tools.ServerConfiguration.Logging;
+using Obrotro.GarbeVio.Tools.ServerConfiguration.Utils;
 using Xunit;
 
 namespace XenAppServerConfigurationConsole.Tests
@@ -84,6 +85,15 @@ namespace XenAppServerConfigurationConsole.Tests
             Assert.EndsWith("    End Model.Inner", lines[3]);
             Assert.EndsWith(" End Model.Outer = \"done\"", lines[4]);
             Assert.Equal(' ', lines[4][11]);
+        }
+
+        [Fact]
+        public void RunProcess_ReadsMoreOutputThanAPipeHolds()
+        {
+            ShellResults results = ShellUtil.RunProcess("seq", "100000", null, TimeSpan.FromSeconds(20));
+
+            Assert.Equal(0, results.ExitCode);
+            Assert.EndsWith("\n100000\n", results.StdOut);
         }
     }
 }

@@ -87,9 +87,11 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Utils
                 using (var stdOut = process.StandardOutput)
                 using (var stdErr = process.StandardError)
                 {
-                    // Output is read only after the process exits. A child that writes enough to
-                    // fill a pipe buffer will block, reach the timeout and be killed. The timeout
-                    // is truncated to whole milliseconds.
+                    // Both streams are read while the process runs, so a child that writes a lot
+                    // of output does not block on a full pipe buffer. The timeout is truncated to
+                    // whole milliseconds.
+                    var outText = stdOut.ReadToEndAsync();
+                    var errText = stdErr.ReadToEndAsync();
                     if (!process.WaitForExit((int)timeout.TotalMilliseconds))
                     {
                         // The child is killed before the exception is thrown, so a timed-out
@@ -97,11 +99,17 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Utils
                         process.Kill();
                         throw new System.ServiceProcess.TimeoutException(ExceptionStrings.ShellUtil_ProcessTimedOut(command));
                     }
-                    // The ShellResults constructor drains both streams while they are still open,
-                    // inside these using blocks.
-                    return new ShellResults(process.ExitCode, stdOut, stdErr);
+                    // The text already read from both streams is handed to the ShellResults
+                    // constructor.
+                    return new ShellResults(process.ExitCode, ToReader(outText.Result), ToReader(errText.Result));
                 }
             }
+        }
+
+        private static System.IO.StreamReader ToReader(string text)
+        {
+            var encoding = new System.Text.UTF8Encoding(false);
+            return new System.IO.StreamReader(new System.IO.MemoryStream(encoding.GetBytes(text)), encoding, false);
         }
     }
 }
