@@ -63,13 +63,16 @@ namespace SolreLor
             Trace.AutoFlush = true;
 
             // Set up disconnect timer
-            s_DisconnectTimer = new System.Timers.Timer();
-            // The interval is in milliseconds, so 300000 ms is 5 minutes. The timer starts
-            // disabled; it only runs once StartDisconnectTimer is called.
-            s_DisconnectTimer.Interval = 300000d;       // 5 minutes
-            // The handler is static, but a new timer is made for each instance. Any earlier timer
-            // is replaced without being stopped and keeps its own subscription.
-            s_DisconnectTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnDisconnectTimerElapsed);
+            if (s_DisconnectTimer == null)
+            {
+                s_DisconnectTimer = new System.Timers.Timer();
+                // The interval is in milliseconds, so 300000 ms is 5 minutes. The timer starts
+                // disabled; it only runs once StartDisconnectTimer is called.
+                s_DisconnectTimer.Interval = 300000d;       // 5 minutes
+                // The handler is static, and the timer is made once per process. Later instances
+                // reuse it and its single subscription.
+                s_DisconnectTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnDisconnectTimerElapsed);
+            }
 
             // The impersonation cache is shared by all instances. It is kept if it already exists,
             // so the cached account survives a new instance.
@@ -586,10 +589,15 @@ namespace SolreLor
             }
 
             // Open a temporary connection with the given parameters.
-            Result = OpenConnection(databaseType, connectText, ref TempDatabaseConnection, ref ErrorMessage);
-            // If the inner OpenConnection throws, this line is skipped and the thread stays
-            // impersonated.
-            tempImpersonation.RevertToSelf();
+            try
+            {
+                Result = OpenConnection(databaseType, connectText, ref TempDatabaseConnection, ref ErrorMessage);
+            }
+            finally
+            {
+                // Revert runs even if the inner OpenConnection throws.
+                tempImpersonation.RevertToSelf();
+            }
             return Result;
         }
 
