@@ -37,10 +37,11 @@ namespace ComPlusRegistrationWrapper
 
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (!disposing)
+			if (disposing)
 			{
-				bqk();
+				bqj();
 			}
+			bqk();
 		}
 
 		public void Dispose()
