@@ -51,6 +51,7 @@ namespace XenAppServerConfigurationConsole
             {
                 // Errors here only reach the console, since the logger may not exist yet.
                 WriteException(e);
+                System.Environment.ExitCode = (int)ExitCode.CommitFailed;
             }
             finally
             {

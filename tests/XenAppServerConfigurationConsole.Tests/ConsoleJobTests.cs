@@ -158,6 +158,15 @@ namespace XenAppServerConfigurationConsole.Tests
         }
 
         [Fact]
+        public void ALogFileThatCannotBeCreated_EndsInAFailure()
+        {
+            var run = new ConsoleRun();
+            run.RunWithoutLogSwitch("/ExecutionMode:Leave /LogFilename:\"" + Path.Combine(run.Folder, "missing", "console.log") + "\"");
+
+            Assert.Equal(CommitFailed, run.ExitCode);
+        }
+
+        [Fact]
         public void MigrateToLgpo_OnAServerNeverConfiguredDoesNothing()
         {
             var run = new ConsoleRun().Run("/MigrateToLGPO");
