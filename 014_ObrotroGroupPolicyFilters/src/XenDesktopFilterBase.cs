@@ -152,7 +152,7 @@ namespace Obrotro.GroupPolicy.Filters
 
         public override bool Matches(string search)
         {
-            return FilterValue.Contains(search);
+            return (FilterValue ?? string.Empty).Contains(search);
         }
 
         public override bool Overlaps(IFilter other)
