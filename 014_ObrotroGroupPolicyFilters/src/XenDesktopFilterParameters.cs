@@ -10,8 +10,8 @@ namespace Obrotro.GroupPolicy.Filters
     public class XenDesktopFilterParameters 
     {
         /// <summary>
-        /// FilterValue and Uuid share position 10, so only one of them is meant to be given by
-        /// position.
+        /// FilterValue takes position 10; Uuid is given by name only, so only one of them is
+        /// given by position.
         /// </summary>
         [Parameter(Mandatory = false, Position = 10)]
         [FilterValueParameter]
@@ -20,11 +20,11 @@ namespace Obrotro.GroupPolicy.Filters
         /// <summary>
         /// Uuid can be bound by property name from pipeline input.
         /// </summary>
-        [Parameter(Mandatory = false, Position = 10, ValueFromPipelineByPropertyName = true)]
+        [Parameter(Mandatory = false, ValueFromPipelineByPropertyName = true)]
         public Guid Uuid { get; set; }
 
         /// <summary>
-        /// Positions 11 and 12 follow the shared position 10.
+        /// Positions 11 and 12 follow position 10.
         /// </summary>
         [Parameter(Mandatory = false, Position = 11)]
         public string AdminAddress { get; set; }
