@@ -589,9 +589,10 @@ namespace ICAListener
             // Both ':' and '=' are accepted as the separator between name and value.
 
             int i = parameter.IndexOf(':', 1);
-            if (i == -1)
+            int j = parameter.IndexOf('=', 1);
+            if (i == -1 || (j != -1 && j < i))
             {
-                i = parameter.IndexOf('=', 1);
+                i = j;
             }
 
             if (i == -1)

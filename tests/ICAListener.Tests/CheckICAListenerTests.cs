@@ -94,6 +94,9 @@ namespace ICAListener.Tests
             Assert.Equal(0, check.Port);
             Assert.Equal(1, check.Timeout);
             Assert.True(check.DisplayConsole);
+
+            CommandLineParser.Parse(check, new[] { "/Hostname=fe80::1" });
+            Assert.Equal("fe80::1", check.Hostname);
         }
 
         private const string PortKey = @"SYSTEM\CurrentControlSet\Control\Terminal Server\WinStations\ICA-Tcp";
