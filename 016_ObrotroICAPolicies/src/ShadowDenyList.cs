@@ -30,6 +30,8 @@ namespace Obrotro.ICAPolicies
             // The handlers must be attached after Values is set, because OnInitialize subscribes
             // to that collection.
             OnInitialize();
+            Values_CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            this.enableDisplayValuesChangedHandler = false;
         }
 
         public StateDefault State
