@@ -183,7 +183,7 @@ namespace VALNENIX.Action
 				GetLastError = Marshal.GetLastWin32Error();
 				try
 				{
-					KillProcess(IMASRVEXE);
+					bSuccess = bResult = KillProcess(IMASRVEXE);
 				}
 				catch(VALNENIXActionException)
 				{
@@ -226,7 +226,7 @@ namespace VALNENIX.Action
 				// various processes
 				ThreadStart tst = new ThreadStart(ShutdownTSThread);
 				Thread shutdownTsThread = new Thread(tst);
-				// An exception thrown on this thread is not caught here; Join only limits how long
+				// A failed logoff is only traced on this thread; Join only limits how long
 				// this method waits.
 				shutdownTsThread.Start();
 				VALNENIXLogger.Trace("Attempting to shutdown Terminal Services. Will wait up to three 3 minutes.");
@@ -278,7 +278,7 @@ namespace VALNENIX.Action
 			bSuccess = NativeMethods.CTX_WTSShutdownSystem(WTS_WSD_LOGOFF, out bResult, ref lastOsError); 
 			if (!bSuccess || !bResult)
 			{
-				throw new VALNENIXActionException("Failed while attempting to Logoff Users via TS API WTSShudownSystem on local machine", (int)lastOsError );
+				VALNENIXLogger.Trace("Failed while attempting to Logoff Users via TS API WTSShudownSystem on local machine. Last Error = {0}", lastOsError);
 			}
 		}
 
