@@ -146,6 +146,27 @@ namespace XenAppServerConfigurationConsole.Tests
         }
 
         [Fact]
+        public void BracesInTheCommandLine_AreLoggedAndTheRunGoesOn()
+        {
+            var run = new ConsoleRun();
+            string folder = Directory.CreateDirectory(Path.Combine(run.Folder, "{" + Guid.NewGuid() + "}")).FullName;
+            string logFile = Path.Combine(folder, "console.log");
+            run.RunWithoutLogSwitch("/ExecutionMode:Leave /LogFilename:\"" + logFile + "\"");
+
+            Assert.Contains(folder, run.Log(logFile));
+            Assert.Contains("Begin MainDataModel.Commit", run.Log(logFile));
+        }
+
+        [Fact]
+        public void ALogFileThatCannotBeCreated_EndsInAFailure()
+        {
+            var run = new ConsoleRun();
+            run.RunWithoutLogSwitch("/ExecutionMode:Leave /LogFilename:\"" + Path.Combine(run.Folder, "missing", "console.log") + "\"");
+
+            Assert.Equal(CommitFailed, run.ExitCode);
+        }
+
+        [Fact]
         public void MigrateToLgpo_OnAServerNeverConfiguredDoesNothing()
         {
             var run = new ConsoleRun().Run("/MigrateToLGPO");
