@@ -1,4 +1,4 @@
-// Example host for the recovery action (017), doing what the health-check service does when a test fails: it
+// Example host for the recovery action (VALNENIX.Action), doing what the health-check service does when a test fails: it
 // calls the action's entry with an action ID (1 remove server from load balancing, 2 stop services, 3 restart
 // services, 4 reboot) and prints what was logged.
 // Usage: ImaActionHost.exe <id> [<id> ...]            runs the actions one after another

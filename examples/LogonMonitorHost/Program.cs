@@ -1,4 +1,4 @@
-// Example host for the logon monitor test (019), doing what the health-check service does: it sets the test's
+// Example host for the logon monitor test (VALNENIX.Test.LogonMonitor), doing what the health-check service does: it sets the test's
 // Config and Callback, hands in the ILogonMonitor the test asks for, runs it, then passes it session events and
 // prints the result the test reports.
 // Usage: LogonMonitorHost.exe "<config>" <events file>

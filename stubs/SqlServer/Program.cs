@@ -1,5 +1,5 @@
 // Stand-in for Microsoft SQL Server (version 9 or later), the database server that the configuration-logging
-// service (007) writes its log to through System.Data.SqlClient. It listens on TCP, port 1433 unless the first
+// service (SolreLor) writes its log to through System.Data.SqlClient. It listens on TCP, port 1433 unless the first
 // argument names another, speaks the published TDS protocol (TdsConnection) and hands storage on to SQLite
 // (Session). Usage: mono SqlServer.exe [port]
 using System;

@@ -1,7 +1,7 @@
 // Stand-in for SQL Server's storage and T-SQL, handed on to SQLite: one in-memory SQLite database for each catalog
 // (Initial Catalog), kept while the stand-in runs, and one SQLite connection for each client connection, so a
 // transaction belongs to its connection. Each statement goes to SQLite as it comes; only the T-SQL forms that the
-// logging service (007) sends and SQLite lacks are rewritten: IDENTITY columns, GETUTCDATE(), @@IDENTITY,
+// logging service (SolreLor) sends and SQLite lacks are rewritten: IDENTITY columns, GETUTCDATE(), @@IDENTITY,
 // SERVERPROPERTY, sysobjects with OBJECT_ID and OBJECTPROPERTY, CREATE PROCEDURE (kept in the catalog's
 // sysprocedures table) and the call of a kept procedure (its body run with the call's parameters), and an
 // UPDATE ... FROM that names its target again under an alias.

@@ -1,5 +1,5 @@
 // Stand-in for SQL Server's network side: one client connection of System.Data.SqlClient, in the published TDS
-// protocol (version 7.4) as far as the logging service (007) uses it: pre-login (no encryption), a SQL logon,
+// protocol (version 7.4) as far as the logging service (SolreLor) uses it: pre-login (no encryption), a SQL logon,
 // SQL batches, RPC requests (sp_executesql, stored procedures by name), transaction manager requests (begin,
 // commit, rollback) and attention. The statements are run by the connection's Session (SQLite); results go
 // back as int, bigint, datetime and nvarchar(max) columns, failures as ERROR tokens.

@@ -66,7 +66,7 @@ namespace Obrotro.GroupPolicy.DataModel.Tests
 
     /// <summary>
     /// The model's container as GpoModelContainer builds it, with what this machine can't supply
-    /// handed in: 014's filter types (reading their [Filter] attributes loads WPF views, which Mono
+    /// handed in: the filter types (reading their [Filter] attributes loads WPF views, which Mono
     /// can't), and the extension types, schemas (in the engine stand-in's form) and resources of
     /// this test assembly. It is made this thread's container, as GetContainer would.
     /// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace PolicyDataObjects.Tests
 {
-    /// <summary>020, the MultiMediaPoliciesDataObj assembly.</summary>
+    /// <summary>The MultiMediaPoliciesDataObj assembly.</summary>
     public class MultiMediaPoliciesTests
     {
         [Theory]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace PolicyDataObjects.Tests
 {
-    /// <summary>016, the Obrotro.ShadowPolicyUI assembly.</summary>
+    /// <summary>The Obrotro.ShadowPolicyUI assembly.</summary>
     public class ShadowPolicyUITests
     {
         private const string Negative = "The value is out of range; negative values are not allowed.";

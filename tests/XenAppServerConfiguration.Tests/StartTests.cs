@@ -88,7 +88,7 @@ namespace XenAppServerConfiguration.Tests
         [Fact]
         public void Resources_HoldEveryStringTheWizardReads()
         {
-            // The wizard's own Strings (004 has a class of that name too) and UiStrings.
+            // The wizard's own Strings (Obrotro.GarbeVio.Tools.ServerConfiguration has a class of that name too) and UiStrings.
             var wizardStrings = typeof(UiStrings).Assembly.GetType(typeof(UiStrings).Namespace + ".Strings+Raw");
             foreach (var raw in new[] { wizardStrings, typeof(UiStrings.Raw) })
             {
