@@ -177,10 +177,10 @@ namespace Obrotro.GroupPolicy.DataModel
                                                                         var unity = GpoModelContainer.GetContainer();
 
                                                                         // Extract the type name/display part of the token
-                                                                        int _typeDisplayDelimiter = tokenValue.LastIndexOf("__", StringComparison.Ordinal);
+                                                                        int typeDisplayDelimiter = tokenValue.LastIndexOf("__", StringComparison.Ordinal);
                                                                         // Delimiter could exist in the middle
-                                                                        if (_typeDisplayDelimiter > 0)
-                                                                            tokenValue = tokenValue.Remove(_typeDisplayDelimiter);
+                                                                        if (typeDisplayDelimiter > 0)
+                                                                            tokenValue = tokenValue.Remove(typeDisplayDelimiter);
 
                                                                         // Tokens separate namespace parts with ':', while
                                                                         // type full names use '.'.
@@ -191,11 +191,11 @@ namespace Obrotro.GroupPolicy.DataModel
                                                                         if (type == null)
                                                                         {
                                                                             // AdministratorSettingTypes
-                                                                            var armorType = unity.Resolve<AdministratorSettingTypes>().Values.FirstOrDefault(t => settingName == t.Namespace + "." + t.Name);
-                                                                            if (armorType != null)
+                                                                            var objectType = unity.Resolve<AdministratorSettingTypes>().Values.FirstOrDefault(t => settingName == t.Namespace + "." + t.Name);
+                                                                            if (objectType != null)
                                                                             {
                                                                                 // IExtensionTypes by external name
-                                                                                string fullExternalName = armorType.Namespace + "." + armorType.ExternalName();
+                                                                                string fullExternalName = objectType.Namespace + "." + objectType.ExternalName();
                                                                                 type = unity.Resolve<IExtensionTypes>().FirstOrDefault(t => t.FullName == fullExternalName);
                                                                             }
                                                                             if (type == null)

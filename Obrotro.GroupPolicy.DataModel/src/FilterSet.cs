@@ -263,12 +263,12 @@ namespace Obrotro.GroupPolicy.DataModel
 
         internal void SaveDocument(IGPFDocument doc, int index)
         {
-            var xattrs = _container.Resolve<AttributeTypes>();
+            var attributeTypes = _container.Resolve<AttributeTypes>();
             foreach (var filterNode in Filters)
             {
                 // Attributes are created on the document before the group is written, so the
                 // filters saved below can refer to them.
-                filterNode.Filter.CreateAttributes(xattrs, _container.Resolve<Phase>(), doc);
+                filterNode.Filter.CreateAttributes(attributeTypes, _container.Resolve<Phase>(), doc);
             }
 
             using (var com = new ComDisposer())
@@ -278,7 +278,7 @@ namespace Obrotro.GroupPolicy.DataModel
                 group.EnsureMetaData(com, EnabledMetaData, Enabled.ToString());
                 Filters.SaveMetaData(group);
 
-                IGPFGroup grandParent = group;
+                IGPFGroup settingsGroup = group;
                 // A disabled group keeps its settings but gets one "and" filter holding a "false"
                 // element, so it never applies. Settings from nested groups are gathered into the
                 // group itself before those groups are deleted.
@@ -310,12 +310,12 @@ namespace Obrotro.GroupPolicy.DataModel
                     // When enabled, the filters can produce a chain of nested groups. Settings are
                     // moved to the innermost group returned here, and anything nested below it is
                     // deleted.
-                    grandParent = Filters.SaveFilters(com, group);
-                    MoveSettings(com, grandParent, group);
-                    DeleteGroups(com, com.Unwrap<IGPFGroup>(grandParent.Groups).ToArray());
+                    settingsGroup = Filters.SaveFilters(com, group);
+                    MoveSettings(com, settingsGroup, group);
+                    DeleteGroups(com, com.Unwrap<IGPFGroup>(settingsGroup.Groups).ToArray());
                 }
 
-                SettingRootNode().SaveDocument(grandParent);
+                SettingRootNode().SaveDocument(settingsGroup);
                 // This runs last, so the group sits at the requested position once its content is
                 // written.
                 doc.EnsureGroupPriority(com, group, index);

@@ -9,7 +9,7 @@ namespace Obrotro.GroupPolicy.DataModel
 {
     class InjectionInternalConstructor : InjectionConstructor
     {
-        static public void ConfigureContainer(IUnityContainer rtn)
+        static public void ConfigureContainer(IUnityContainer container)
         {
             // Only types with exactly one assembly-internal constructor are registered, so the
             // Single() below cannot fail for them.
@@ -19,7 +19,7 @@ namespace Obrotro.GroupPolicy.DataModel
 
             foreach (Type type in types)
             {
-                rtn.RegisterType(type, new InjectionInternalConstructor(InjectionInternalConstructor.GetInternalConstructors(type).Single()));
+                container.RegisterType(type, new InjectionInternalConstructor(InjectionInternalConstructor.GetInternalConstructors(type).Single()));
             }
         }
 

@@ -37,12 +37,12 @@ namespace Obrotro.GroupPolicy.DataModel
 
         public static string GetCategory(this IEnumerable<ResourceManager> mgrs, string category)
         {
-            string idx = "Category_" + category;
+            string key = "Category_" + category;
 
-            string rtn = mgrs.GetString(idx);
+            string rtn = mgrs.GetString(key);
 
             // A missing category returns the key itself, so callers never get null.
-            return rtn ?? idx;
+            return rtn ?? key;
         }
 
         public static string GetString(this IEnumerable<ResourceManager> mgrs, string name)

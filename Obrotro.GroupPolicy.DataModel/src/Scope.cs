@@ -191,15 +191,15 @@ namespace Obrotro.GroupPolicy.DataModel
                 CheckVersion(doc);
 
                 // Create a dictionary mapping name -> group.
-                Dictionary<string, bv<int, IGPFGroup>> cmdcenterGroups = coms.Unwrap<IGPFGroup>(doc.Groups)
+                Dictionary<string, IndexedGroup<int, IGPFGroup>> cmdcenterGroups = coms.Unwrap<IGPFGroup>(doc.Groups)
                     .Where((g) => g.Name.StartsWith("ctxgroup_00_", StringComparison.Ordinal)).Reverse()
-                    .Select((group, index) => new bv<int, IGPFGroup>(index, group))
+                    .Select((group, index) => new IndexedGroup<int, IGPFGroup>(index, group))
                     .ToDictionary((pair) => pair.group.DecodeName());
 
                 // Work on a copy of the collection
                 List<FilterSet> deleted = new List<FilterSet>(FilterSets);
 
-                foreach (KeyValuePair<string, bv<int, IGPFGroup>> pair in cmdcenterGroups)
+                foreach (KeyValuePair<string, IndexedGroup<int, IGPFGroup>> pair in cmdcenterGroups)
                 {
                     FilterSet fs = FilterSets.SingleOrDefault((FilterSet f) => { return f.Name == pair.Key; });
 
@@ -296,7 +296,7 @@ namespace Obrotro.GroupPolicy.DataModel
         {
             using (ComDisposer disposer = new ComDisposer())
             {
-                IGPFMetaDataString version = disposer.Add((IGPFMetaDataString) doc.MetaData[VersionMetaData]);
+                IGPFMetaDataString version = disposer.Add(doc.MetaData[VersionMetaData]);
                 if (version == null)
                 {
                     return;
@@ -368,11 +368,11 @@ namespace Obrotro.GroupPolicy.DataModel
             }
         }
 
-        private void SaveDocumentInfo(IGPFDocument rtn)
+        private void SaveDocumentInfo(IGPFDocument doc)
         {
             using (ComDisposer disposer = new ComDisposer())
             {
-                IGPFDocumentInformation info = disposer.Add(rtn.DocumentInformation);
+                IGPFDocumentInformation info = disposer.Add(doc.DocumentInformation);
                 _filepath = info.FilePath;
 
                 if (!String.IsNullOrEmpty(_filepath))
@@ -439,8 +439,8 @@ namespace Obrotro.GroupPolicy.DataModel
                     {
                         int flags = (int)GpoType | 0x10000;
 
-                        object rtn = (key == null) ? null : key.GetValue("UseXml");
-                        if ((rtn == null) ? UseXml : ((rtn as int? ?? 0) > 0))
+                        object useXmlValue = (key == null) ? null : key.GetValue("UseXml");
+                        if ((useXmlValue == null) ? UseXml : ((useXmlValue as int? ?? 0) > 0))
                         {
                             flags |= 0x200;
                         }
@@ -488,7 +488,7 @@ namespace Obrotro.GroupPolicy.DataModel
 
             public override object Location
             {
-                get { return _path as object; }
+                get { return _path; }
             }
         }
 

@@ -48,8 +48,8 @@ namespace Obrotro.GroupPolicy.DataModel
 
         public static IGPFSetting EnsureSetting(this IGPFGroup group, ComDisposer com, string name, IGPFObjectType type)
         {
-            IGPFSettingCollection setttings = com.Add(group.Settings);
-            return com.Add(setttings[name] ?? group.CreateSetting(name, type));
+            IGPFSettingCollection settings = com.Add(group.Settings);
+            return com.Add(settings[name] ?? group.CreateSetting(name, type));
         }
 
         public static IGPFParameter EnsureParameter(this IGPFInput input, ComDisposer com, string name)

@@ -157,16 +157,16 @@ namespace Obrotro.GroupPolicy.DataModel.ContainerData
 
         private static void RegisterEnumTypes(IUnityContainer container, IGPFSchema[] allSchemas)
         {
-            EnumerationMap handler = new EnumerationMap(
+            EnumerationMap enumerationMap = new EnumerationMap(
                 container.Resolve<IExtensionTypes>(), allSchemas, container.Resolve<IExtensionResources>());
-            container.RegisterInstance<EnumerationMap>(handler);
+            container.RegisterInstance<EnumerationMap>(enumerationMap);
 
             // this also registers as an instance for each needed name, so other such usage is valid
-            foreach (var r in handler)
+            foreach (var entry in enumerationMap)
             {
                 // Each map entry is also registered as a named IDictionary, so its key can be used
                 // to resolve it by name.
-                container.RegisterInstance<System.Collections.IDictionary>(r.Key, r.Value);
+                container.RegisterInstance<System.Collections.IDictionary>(entry.Key, entry.Value);
             }
         }
 

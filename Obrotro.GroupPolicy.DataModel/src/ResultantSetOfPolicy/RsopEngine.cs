@@ -158,9 +158,7 @@ namespace Obrotro.GroupPolicy.DataModel.ResultantSetOfPolicy
                 {
                     IGPFReportDocument reportDocument = cd.Add(rsopReport.GenerateRsopReport((uint)(format == RsopFormat.Html ? gpfFlags.ReportTypeHtml : gpfFlags.ReportTypeGpmcXml), gpfResult));
 
-                    string translatedReport = CGPReportTranslator.TranslateRsopHtmlReport(reportDocument.Report);
-
-                    return translatedReport;
+                    return CGPReportTranslator.TranslateRsopHtmlReport(reportDocument.Report);
                 }
             }
         }
@@ -341,9 +339,9 @@ namespace Obrotro.GroupPolicy.DataModel.ResultantSetOfPolicy
                 try
                 {
                     // Index 2 is the namespace the provider filled in.
-                    string realDocId = (string)mgmtParameters[2];
-                    realDocId = RsopNamespace.ChangeServer(realDocId, computerName); // this seems to be required, since the wmi subsystem returns a wrong server name after the RsopCreateSession call
-                    realDocId = RsopNamespace.Append(realDocId, "Computer");
+                    string wmiNamespace = (string)mgmtParameters[2];
+                    wmiNamespace = RsopNamespace.ChangeServer(wmiNamespace, computerName); // this seems to be required, since the wmi subsystem returns a wrong server name after the RsopCreateSession call
+                    wmiNamespace = RsopNamespace.Append(wmiNamespace, "Computer");
 
                     GPFClass gpf = cd.Add(new GPFClass());
                     IGPFConstants gpfc = gpf.Constants;
@@ -351,7 +349,7 @@ namespace Obrotro.GroupPolicy.DataModel.ResultantSetOfPolicy
                     ScriptingLib.IGPFResultantSetOfPolicy rsopDoc = cd.Add(gpf.CreateRsopDocument());
                     {
                         IRsopInteropHelper rsopWmiQuery = cd.Add(new RsopInteropHelperClass());
-                        rsopWmiQuery.LoadWmiStreamIntoDocument(realDocId, (ObrotroRsopInteropLib.IGPFResultantSetOfPolicy)rsopDoc);
+                        rsopWmiQuery.LoadWmiStreamIntoDocument(wmiNamespace, (ObrotroRsopInteropLib.IGPFResultantSetOfPolicy)rsopDoc);
 
                         IGPFReportingEngine rsopReport = cd.Add(gpf.CreateReportingEngine());
                         {

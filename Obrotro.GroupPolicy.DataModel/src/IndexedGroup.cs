@@ -3,9 +3,9 @@ namespace Obrotro.GroupPolicy.DataModel
     /// <summary>
     /// A document group and its position, as Scope.Refresh pairs them.
     /// </summary>
-    internal class bv<T1, T2>
+    internal class IndexedGroup<T1, T2>
     {
-        public bv(T1 index, T2 group)
+        public IndexedGroup(T1 index, T2 group)
         {
             this.index = index;
             this.group = group;
