@@ -105,8 +105,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
                 {
                     return new string[0];
                 }
-                var s = System.Text.Encoding.Unicode.GetString(data, 0, data.Length - 4);  // trim off terminating 0 0 0 0
-                return s.Split('\0');
+                return System.Text.Encoding.Unicode.GetString(data, 0, data.Length - 4).Split('\0');  // trim off terminating 0 0 0 0
             }
         }
     }

@@ -69,8 +69,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
         {
             try
             {
-                object match = GetMatchingObject(path);
-                return match != null;
+                return GetMatchingObject(path) != null;
             }
             catch (FileNotFoundException)
             {
@@ -678,9 +677,9 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
             });
             visitor.AssignHandler<FilterNode>((filter, filterPath) =>
             {
-                FilterNode fsEdit = filter.BeginEdit();
-                fsEdit.Filter.Name = newName;
-                fsEdit.Commit();
+                FilterNode filterEdit = filter.BeginEdit();
+                filterEdit.Filter.Name = newName;
+                filterEdit.Commit();
                 WriteItemObject(filter.Filter, filterPath, false);
                 return true;
             });
@@ -844,9 +843,9 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
             });
             visitor.AssignHandler<FilterNode>((filter, filterPath) =>
             {
-                FilterNode fsEdit = filter.BeginEdit();
-                ApplyDirectly(fsEdit.Filter, propertyValue);
-                fsEdit.Commit();
+                FilterNode filterEdit = filter.BeginEdit();
+                ApplyDirectly(filterEdit.Filter, propertyValue);
+                filterEdit.Commit();
                 WritePropertyObject(filter.Filter, filterPath);
                 return true;
             });
@@ -1139,14 +1138,14 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
 
                 // The command name is split at the first hyphen only. For example
                 // "Set-ItemProperty" gives verb "Set" and noun "ItemProperty".
-                string[] cmdNoun = helpItemName.Split(new[] {'-'}, 2);
+                string[] verbAndNoun = helpItemName.Split(new[] {'-'}, 2);
 
-                string selectPath = "/settingTemplates/command:command/command:details[command:verb='" + cmdNoun[0] + "' and command:noun='" + cmdNoun[1] + "']";
+                string selectPath = "/settingTemplates/command:command/command:details[command:verb='" + verbAndNoun[0] + "' and command:noun='" + verbAndNoun[1] + "']";
 
-                XmlNode setting = doc.SelectSingleNode(selectPath, mgr);
+                XmlNode commandDetails = doc.SelectSingleNode(selectPath, mgr);
                 // If the template has no section for this verb and noun, the whole formatted
                 // document is returned.
-                xml = setting == null ? origXml : setting.ParentNode.OuterXml;
+                xml = commandDetails == null ? origXml : commandDetails.ParentNode.OuterXml;
                 return true;
             });
             visitor.AssignHandler<FilterType>((type, matchingPath) =>
@@ -1205,24 +1204,23 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
                                           new XElement(maml + "description",
                                                        new XElement(maml + "para", string.Join("\n", a.pairs.ToArray())))));
 
-            var inputTypes = new XElement(command + "inputTypes", types);
-            return inputTypes.ToString();
+            return new XElement(command + "inputTypes", types).ToString();
         }
 
         private string GetHelpByOwner(string path, string helpItemName)
         {
-            object parameterOwner = FindOwner(path);
-            if (parameterOwner == null)
+            object owner = FindOwner(path);
+            if (owner == null)
             {
                 return null;
             }
-            MethodInfo dynamicParameterMethod = parameterOwner.GetType().GetMethod("GetHelpMaml",
-                                                                                   new[] {typeof (string)});
-            if (dynamicParameterMethod == null)
+            MethodInfo helpMethod = owner.GetType().GetMethod("GetHelpMaml",
+                                                              new[] {typeof (string)});
+            if (helpMethod == null)
             {
                 return null;
             }
-            return (string)dynamicParameterMethod.Invoke(parameterOwner, new object[] { helpItemName });
+            return (string)helpMethod.Invoke(owner, new object[] { helpItemName });
         }
 
         internal DriveInfo GetDrive(string path)

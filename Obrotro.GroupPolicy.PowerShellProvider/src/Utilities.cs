@@ -79,10 +79,10 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
 
         public static object UnwrapPSObject(object value)
         {
-            var psValues = value as ScriptBlock;
-            if (psValues != null)
+            var scriptBlock = value as ScriptBlock;
+            if (scriptBlock != null)
             {
-                var values = psValues.Invoke().Select(o => o.BaseObject);
+                var values = scriptBlock.Invoke().Select(o => o.BaseObject);
                 // Exactly one result is unwrapped to a scalar. Zero or several results become an
                 // array.
                 return values.Count() != 1 ? values.ToArray() : values.First();

@@ -137,21 +137,21 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.Copy
             // unfiltered set instead of creating a second one.
             if (!child.IsUnfiltered || !"Unfiltered".Equals(destName, StringComparison.OrdinalIgnoreCase))
             {
-                FilterSet nsc = newParent.CreateFilterSet();
-                nsc.CopyFrom(child, destName);
+                FilterSet newSet = newParent.CreateFilterSet();
+                newSet.CopyFrom(child, destName);
                 // New sets go last in priority: with 2 existing sets the count is 3 after
                 // creation, giving priority 4.
-                nsc.Priority = newParent.FilterSets.Count + 1;
-                nsc.Commit();
+                newSet.Priority = newParent.FilterSets.Count + 1;
+                newSet.Commit();
                 // The committed set is looked up again by exact name because Commit stores a new
                 // instance in the scope.
                 return newParent.FilterSets.Single(fs => fs.Name == destName);
             }
             else
             {
-                FilterSet nsc = newParent.FilterSets.Single(fs => fs.IsUnfiltered);
-                nsc.CopyFrom(child);
-                return nsc;
+                FilterSet unfilteredSet = newParent.FilterSets.Single(fs => fs.IsUnfiltered);
+                unfilteredSet.CopyFrom(child);
+                return unfilteredSet;
             }
         }
     }

@@ -21,7 +21,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.PathWalking
             string newPath = System.IO.Path.Combine(parentPath, pathElement);
             if (path.Count == 0)
             {
-                Utilities.Process<SettingNode, object>(parentPath, pathElement, visitor, setting, (object) setting.Setting ?? pathElement);
+                Utilities.Process<SettingNode, object>(parentPath, pathElement, visitor, setting, setting.Setting ?? pathElement);
                 if (!visitor.Recurse)
                     return;
                 path.Enqueue("*");
