@@ -125,8 +125,8 @@ namespace Obrotro.GroupPolicy.Filters
                     Expr.RegistryValueExists(FarmValue),
                     Expr.RegistryValueExists(ConditionValue),
                     Expr.Not(Expr.Equal((Expr.FAInteger)Expr.RegistryValue(InUseValue), 0)),
-                    Expr.WildcardMatch((Expr.FAString)AccessGatewayFarm, (Expr.FAString)Expr.RegistryValue(FarmValue)),
-                    Expr.IsStringInMultistring(Expr.RegistryValue(ConditionValue), (Expr.FAString)AccessCondition, false)
+                    Expr.WildcardMatch(AccessGatewayFarm, Expr.RegistryValue(FarmValue)),
+                    Expr.IsStringInMultistring(Expr.RegistryValue(ConditionValue), AccessCondition, false)
                 );
             }
             // Deny inverts the whole condition, including the check that the registry values

@@ -103,7 +103,7 @@ namespace Obrotro.GroupPolicy.Filters
 
             Expr.FABoolean expr = Expr.And(
                 Expr.RegistryValueExists(RegistryValue),
-                Expr.IsIpInRange((Expr.FAString)Expr.RegistryValue(RegistryValue), Start, End));
+                Expr.IsIpInRange(Expr.RegistryValue(RegistryValue), Start, End));
 
             if (this.Mode == Mode.Deny)
             {
@@ -183,11 +183,11 @@ namespace Obrotro.GroupPolicy.Filters
 
             try
             {
-                int slash = range.IndexOf('/');
-                if (slash != -1)
+                int separator = range.IndexOf('/');
+                if (separator != -1)
                 {
-                    int mask = Int32.Parse(range.Substring(slash + 1), CultureInfo.CurrentCulture);
-                    start = ToBytes(range.Substring(0, slash));
+                    int mask = Int32.Parse(range.Substring(separator + 1), CultureInfo.CurrentCulture);
+                    start = ToBytes(range.Substring(0, separator));
                     start = MinValue(start, mask);
                     end = MaxValue(start, mask);
                     return;
@@ -202,11 +202,11 @@ namespace Obrotro.GroupPolicy.Filters
                     return;
                 }
 
-                slash = range.IndexOf('-');
-                if (slash != -1)
+                separator = range.IndexOf('-');
+                if (separator != -1)
                 {
-                    byte[] s = ToBytes(range.Substring(0, slash));
-                    end = ToBytes(range.Substring(slash + 1));
+                    byte[] s = ToBytes(range.Substring(0, separator));
+                    end = ToBytes(range.Substring(separator + 1));
                     start = s;
                     return;
                 }
@@ -248,12 +248,12 @@ namespace Obrotro.GroupPolicy.Filters
         {
             // Example: mask 12 keeps 1 whole byte, ANDs the next byte with 0xF0 and zero-fills the
             // rest.
-            return Mask(address, mask / 8, b => b & ((0xFF << (8 - (mask % 8)))), (byte)0);
+            return Mask(address, mask / 8, b => b & ((0xFF << (8 - (mask % 8)))), 0);
         }
 
         private static byte[] MaxValue(byte[] address, int mask)
         {
-            return Mask(address, mask / 8, b => b | (0xFF >> (mask % 8)), (byte)0XFF);
+            return Mask(address, mask / 8, b => b | (0xFF >> (mask % 8)), 0XFF);
         }
 
         private static byte[] Mask(byte[] address, int wholeBytes, Func<byte,int> maskMiddle, byte fill)

@@ -144,8 +144,7 @@ namespace Obrotro.GroupPolicy.Filters
 
         public override IFilter Clone()
         {
-            var filter = new DesktopKindFilter(CopyPropertyBag(), new DesktopKindParameters {FilterValue = Kind});
-            return filter;
+            return new DesktopKindFilter(CopyPropertyBag(), new DesktopKindParameters {FilterValue = Kind});
         }
 
         private string LocalizedKind

@@ -36,11 +36,11 @@ namespace Obrotro.GroupPolicy.Filters
 
                 // Each piece is looked up recursively, so arguments can be nested tokens. This is
                 // lazy and re-evaluated by both First and Skip.
-                var lkup = tokens.Select(s => Lookup(Unescape(s)));
+                var lookedUp = tokens.Select(s => Lookup(Unescape(s)));
 
-                var format = (string)typeof(Resources.Strings.Raw).GetProperty(lkup.First()).GetValue(null, null);
+                var format = (string)typeof(Resources.Strings.Raw).GetProperty(lookedUp.First()).GetValue(null, null);
 
-                return Resources.Strings.Format(format, lkup.Skip(1).ToArray());
+                return Resources.Strings.Format(format, lookedUp.Skip(1).ToArray());
             }
             catch (Exception ex)
             {

@@ -32,7 +32,7 @@ namespace Obrotro.GroupPolicy.Filters.AttributeTypes
             using (ComDisposer d = new ComDisposer())
             {
                 IGPFInput input = d.Add(d.Add(attr.Inputs)[1]);
-                IGPFParameter parameter = d.Add(input.CreateParameter("path"));
+                IGPFParameter pathParameter = d.Add(input.CreateParameter("path"));
                 IGPFParameter valueName = d.Add(input.CreateParameter("valueName"));
                 IGPFParameter valueType = d.Add(input.CreateParameter("valueType"));
 
@@ -41,10 +41,10 @@ namespace Obrotro.GroupPolicy.Filters.AttributeTypes
                 // ...\Obrotro\<session id>\Evidence.
                 if (_phase != Phase.Server)
                 {
-                    path = Expr.Concat(path, Expr.IntToString(Expr.CurrentSession()), (Expr.FAString)"\\\\");
+                    path = Expr.Concat(path, Expr.IntToString(Expr.CurrentSession()), "\\\\");
                 }
-                path = Expr.Concat(path, (Expr.FAString)"Evidence");
-                parameter.SetExpression(path.Value);
+                path = Expr.Concat(path, "Evidence");
+                pathParameter.SetExpression(path.Value);
                 valueName.SetStringValue(AttributeName);
                 // Stores the numeric RegistryValueKind, e.g. DWord, String or MultiString.
                 valueType.SetIntegerValue((int)_registryType);
