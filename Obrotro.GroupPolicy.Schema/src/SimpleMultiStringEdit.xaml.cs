@@ -64,7 +64,7 @@ namespace Obrotro.GroupPolicy.Schema
             {
                 // Leaving the editor cancels rather than commits; only Return saves the edited
                 // text.
-                this.ViewModel.CancelEditCommand.Execute((StringItem)this.ViewModel.SelectedItem);
+                this.ViewModel.CancelEditCommand.Execute(this.ViewModel.SelectedItem);
             }
             
         }

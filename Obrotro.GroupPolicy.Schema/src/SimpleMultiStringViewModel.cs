@@ -310,8 +310,8 @@ namespace Obrotro.GroupPolicy.Schema
                 {
                     // Index is the item's position when StringList was last rebuilt, which matches
                     // its position in Values.
-                    int selectedValue = this.SelectedItem.Index;
-                    this.Values.RemoveAt(selectedValue);
+                    int selectedIndex = this.SelectedItem.Index;
+                    this.Values.RemoveAt(selectedIndex);
 
                     // Rebuilt after removal because every later item's Index has shifted down by
                     // one.
@@ -320,13 +320,13 @@ namespace Obrotro.GroupPolicy.Schema
                     // Keeps the selection at the same position, or moves it to the new last item
                     // when the removed item was last. Emptying the list gives -1, meaning no
                     // selection.
-                    if (selectedValue < this.Values.Count)
+                    if (selectedIndex < this.Values.Count)
                     {
-                        this.SelectedItemIndex = selectedValue;
+                        this.SelectedItemIndex = selectedIndex;
                     }
                     else
                     {
-                        this.SelectedItemIndex = --selectedValue;
+                        this.SelectedItemIndex = --selectedIndex;
                     }
                 }
             }

@@ -95,11 +95,11 @@ namespace Obrotro.GroupPolicy.Schema
             char[] delims = new char[] { '\r', '\n' };
             // Splitting on both characters with RemoveEmptyEntries treats "\r\n" as one break and
             // drops blank lines, so "a\r\n\r\nb" gives two values, "a" and "b".
-            string[] seperatedValues = this.Text.Split(delims, StringSplitOptions.RemoveEmptyEntries);
+            string[] separatedValues = this.Text.Split(delims, StringSplitOptions.RemoveEmptyEntries);
             // The collection is cleared and refilled on every keystroke, so its order always
             // matches the line order of the text.
             this.Values.Clear();
-            foreach (string s in seperatedValues)
+            foreach (string s in separatedValues)
             {
                 this.Values.Add(s);
             }

@@ -101,15 +101,15 @@ namespace Obrotro.ICAPolicies
                             }
                             break;
                         case NotifyCollectionChangedAction.Remove:
-                            String sidR;
+                            String removedSid;
                             Trace.WriteLine("_displayValues_CollectionChanged: Remove");
                             foreach (string oldItem in e.OldItems)
                             {
-                                sidR = ConvUtils.ConvertName2SidString(oldItem);
-                                if (Values.Contains(sidR))
+                                removedSid = ConvUtils.ConvertName2SidString(oldItem);
+                                if (Values.Contains(removedSid))
                                 {
                                     Trace.WriteLine("_displayValues_CollectionChanged: Removing UserName: " + oldItem);
-                                    Values.Remove(sidR);
+                                    Values.Remove(removedSid);
                                 }
                             }
                             break;
@@ -162,25 +162,25 @@ namespace Obrotro.ICAPolicies
                             }
                             break;
                         case NotifyCollectionChangedAction.Remove:
-                            String userNameO;
+                            String removedUserName;
                             foreach (string oldItem in e.OldItems)
                             {
-                                userNameO = ConvUtils.ConvertSidString2Name(oldItem);
-                                if (_displayValues.Contains(userNameO))
+                                removedUserName = ConvUtils.ConvertSidString2Name(oldItem);
+                                if (_displayValues.Contains(removedUserName))
                                 {
-                                    _displayValues.Remove(userNameO);
+                                    _displayValues.Remove(removedUserName);
                                 }
                             }
                             break;
                         case NotifyCollectionChangedAction.Reset:
-                            String userNameR;
+                            String resetUserName;
                             // A reset rebuilds the display list from the full current contents of
                             // Values.
                             _displayValues.Clear();
                             foreach (string item in Values)
                             {
-                                userNameR = ConvUtils.ConvertSidString2Name(item);
-                                _displayValues.Add(userNameR);
+                                resetUserName = ConvUtils.ConvertSidString2Name(item);
+                                _displayValues.Add(resetUserName);
                             }
                             break;
 
