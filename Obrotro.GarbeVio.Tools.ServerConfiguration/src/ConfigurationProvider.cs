@@ -570,11 +570,11 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                 using (var logger = _logger.LogFunction<string>(ClassName))
                 {
                     logger.ReturnValue = string.Empty;
-                    using (RegistryKey iisKey = Registry.LocalMachine.OpenSubKey(Resources.RegKey_ObrotroInstall, RegistryKeyPermissionCheck.ReadSubTree))
+                    using (RegistryKey installKey = Registry.LocalMachine.OpenSubKey(Resources.RegKey_ObrotroInstall, RegistryKeyPermissionCheck.ReadSubTree))
                     {
-                        if (iisKey != null)
+                        if (installKey != null)
                         {
-                            logger.ReturnValue = (string)iisKey.GetValue(Resources.KeyName_Location, string.Empty);
+                            logger.ReturnValue = (string)installKey.GetValue(Resources.KeyName_Location, string.Empty);
                         }
                         // An empty location is cached as well, so a missing install key is read
                         // only once per instance.
@@ -587,16 +587,16 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
 
         public string GetServiceExecPath(string serviceName)
         {
-            string serviceRegistryHive = Resources.RegKey_Service(serviceName);
+            string serviceKeyPath = Resources.RegKey_Service(serviceName);
             // The service name goes straight into the key path, so a name with a backslash reaches
             // a nested key.
             using (var logger = _logger.LogFunction<string>(ClassName, MethodNamePropertyInfo.Create(() => serviceName)))
             {
-                using (RegistryKey serviceKey = Registry.LocalMachine.OpenSubKey(serviceRegistryHive))
+                using (RegistryKey serviceKey = Registry.LocalMachine.OpenSubKey(serviceKeyPath))
                 {
                     if (serviceKey == null)
                     {
-                        throw new RegistryKeyException(serviceRegistryHive);
+                        throw new RegistryKeyException(serviceKeyPath);
                     }
 
                     // Returns null when the service key exists without an ImagePath value; only a
@@ -611,8 +611,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
             using (_logger.LogFunction(ClassName, MethodNamePropertyInfo.Create(() => dsnFullFileName, () => contents)))
             {
                 //Create the path if it doesn't exist
-                bool doesFileExist = File.Exists(dsnFullFileName);
-                if (!doesFileExist)
+                if (!File.Exists(dsnFullFileName))
                 {
                     // With no separator in the name the index is 0, so an empty directory string
                     // is passed, which CreateDirectory rejects with an ArgumentException.
@@ -635,7 +634,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
 
             using (_logger.LogFunction(ClassName, MethodNamePropertyInfo.Create(() => isNewFarm, () => farmName, () => databaseDriverName, () => zoneName)))
             {
-                SaveImaSettingsInterrnal(isNewFarm, farmName, databaseDriverName, zoneName, true);
+                SaveImaSettingsInternal(isNewFarm, farmName, databaseDriverName, zoneName, true);
             }
         }
 
@@ -904,7 +903,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                 {
                     // psRequired is false here, so clearing also resets the PS required flag in
                     // the runtime key, along with the farm name, driver and zone.
-                    SaveImaSettingsInterrnal(false, string.Empty, string.Empty, string.Empty, false);
+                    SaveImaSettingsInternal(false, string.Empty, string.Empty, string.Empty, false);
                     SaveLoggingSettings(string.Empty, string.Empty, string.Empty, string.Empty);
                     // A single zero byte is written for each credential rather than deleting the
                     // values, so the values still exist after clearing.
@@ -1018,7 +1017,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                 {
                     // Sets only the joined flag to 0, the joining state, and leaves the
                     // provisioned and ready flags unchanged.
-                    statusKey.SetValue(Resources.KeyName_StatusJoined, 0);
+                    statusKey.SetValue(Resources.KeyName_StatusJoined, (int)StatusJoinRegistryKeyValues.NotJoined);
                 }
             }
         }
@@ -1123,7 +1122,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
             }
         }
 
-        private void SaveImaSettingsInterrnal(bool isNewFarm, string farmName, string databaseDriverName, string zoneName, bool psRequired)
+        private void SaveImaSettingsInternal(bool isNewFarm, string farmName, string databaseDriverName, string zoneName, bool psRequired)
         {
             using (RegistryKey imaKey = OpenOrCreateKey(Resources.RegKey_ObrotroIma))
             {
@@ -1170,10 +1169,10 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
             {
                 // Enabling stores 2 and disabling stores 0; with addKey false the value is deleted
                 // rather than set to 0.
-                int mySetting = enable ? 0x2 : 0x0;
+                int shadowingFlag = enable ? 0x2 : 0x0;
                 using (RegistryKey keyObrotroCtxHookAppInitShadowEventLogging = OpenOrCreateKey(Resources.RegKey_ObrotroCtxHookAppInit_DLLsShadowEventLogging))
                 {
-                    keyObrotroCtxHookAppInitShadowEventLogging.SetValue(Resources.KeyName_ShadowingFlag, mySetting);
+                    keyObrotroCtxHookAppInitShadowEventLogging.SetValue(Resources.KeyName_ShadowingFlag, shadowingFlag);
                 }
             }
             else
@@ -1193,7 +1192,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                     switch (licenseServerType)
                     {
                         case LicenseServerType.UseExisting:
-                            controlObrotro.SetValue(Resources.KeyName_LSChoice, 0x1);
+                            controlObrotro.SetValue(Resources.KeyName_LSChoice, (int)LicenseServerType.UseExisting);
                             controlObrotro.SetValue(Resources.KeyName_LSName, licenseServerName);
                             controlObrotro.SetValue(Resources.KeyName_LSPort, licenseServerPort);
                             // The name and port are written to a second key as well, so both
@@ -1207,11 +1206,11 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                             break;
 
                         case LicenseServerType.UseGlobalFarmSetting:
-                            controlObrotro.SetValue(Resources.KeyName_LSChoice, 0x2);
+                            controlObrotro.SetValue(Resources.KeyName_LSChoice, (int)LicenseServerType.UseGlobalFarmSetting);
                             break;
 
                         case LicenseServerType.DelayUntilLater:
-                            controlObrotro.SetValue(Resources.KeyName_LSChoice, 0x3);
+                            controlObrotro.SetValue(Resources.KeyName_LSChoice, (int)LicenseServerType.DelayUntilLater);
                             break;
                     }
                 }
@@ -1240,12 +1239,11 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                 {
                     if (regKey != null)
                     {
-                        string[] valueNames = regKey.GetValueNames();
                         // A driver counts only when its value data is a string exactly equal to
                         // the installed marker; values of other kinds read as null and are
                         // dropped.
-                        return valueNames.Select(driverName => new {driverName, regValueData = regKey.GetValue(driverName) as string
-                        }).Where(a => !string.IsNullOrEmpty(a.regValueData) && a.regValueData == Resources.RegValueData_Installed).Select(a => a.driverName).ToArray();
+                        return regKey.GetValueNames().Select(driverName => new {driverName, regValueData = regKey.GetValue(driverName) as string
+                        }).Where(driver => !string.IsNullOrEmpty(driver.regValueData) && driver.regValueData == Resources.RegValueData_Installed).Select(driver => driver.driverName).ToArray();
                     }
                     return new string[0];
                 }
@@ -1276,20 +1274,20 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
         {
             // CreateSubKey opens an existing key or creates the whole missing path, so callers
             // always get a writable key or an exception.
-            RegistryKey imaKey = Registry.LocalMachine.CreateSubKey(subKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            if (imaKey == null)
+            RegistryKey key = Registry.LocalMachine.CreateSubKey(subKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            if (key == null)
             {
                 throw new RegistryKeyException(subKey);
             }
 
-            return imaKey;
+            return key;
         }
 
         private static bool DoesKeyExist(string keyname)
         {
-            using (RegistryKey keyFeatures = Registry.LocalMachine.OpenSubKey(keyname, RegistryKeyPermissionCheck.ReadSubTree))
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keyname, RegistryKeyPermissionCheck.ReadSubTree))
             {
-                return (keyFeatures != null);
+                return (key != null);
             }
         }
 
@@ -1306,7 +1304,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
             }
         }
 
-        private static void DeleteValue(string subKey, string valueKey)
+        private static void DeleteValue(string subKey, string valueName)
         {
             try
             {
@@ -1315,7 +1313,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                 RegistryKey regSubKey = Registry.LocalMachine.OpenSubKey(subKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (regSubKey != null)
                 {
-                    regSubKey.DeleteValue(valueKey, false);
+                    regSubKey.DeleteValue(valueName, false);
                 }
             }
             catch (ArgumentException)

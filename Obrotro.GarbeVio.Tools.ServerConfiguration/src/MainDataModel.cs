@@ -348,12 +348,12 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
                 if (cancelRequestedChanged)
                 {
                     // notify the current action that it should stop.
-                    CommitAction a = CurrentAction;
-                    if (a != null)
+                    CommitAction action = CurrentAction;
+                    if (action != null)
                     {
                         if (value)
                         {
-                            a.CancelRequested = true;
+                            action.CancelRequested = true;
                         }
                     }
                 }
@@ -572,10 +572,10 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
                                     driverName,
                                     connectionType =
                                 ConnectionTypeMatchFuncs.Select(matchFunc => new { matchFunc, matchResult = matchFunc(driverName) })
-                                       .Where(a => a.matchResult != ConnectionType.None)
-                                       .Select(a => a.matchResult).FirstOrDefault()
-                                }).Where(a => a.connectionType != ConnectionType.None).Select(
-                                    a => new OdbcDriverInfo(a.connectionType, a.driverName));
+                                       .Where(match => match.matchResult != ConnectionType.None)
+                                       .Select(match => match.matchResult).FirstOrDefault()
+                                }).Where(driver => driver.connectionType != ConnectionType.None).Select(
+                                    driver => new OdbcDriverInfo(driver.connectionType, driver.driverName));
 
                 configurableOdbcDrivers = new List<OdbcDriverInfo>();
 
@@ -1194,9 +1194,9 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
                 // Global\ puts the event in the global kernel namespace, so it is visible across
                 // sessions. OpenExisting throws if the event has not been created yet, and that
                 // exception propagates out of the action.
-                using (EventWaitHandle ewh = EventWaitHandle.OpenExisting(RemoteAccessReadyEvent, EventWaitHandleRights.Synchronize))
+                using (EventWaitHandle readyEvent = EventWaitHandle.OpenExisting(RemoteAccessReadyEvent, EventWaitHandleRights.Synchronize))
                 {
-                    signaled = ewh.WaitOne(TimeSpan.FromMinutes(1));
+                    signaled = readyEvent.WaitOne(TimeSpan.FromMinutes(1));
                 }
                 if (!signaled)
                 {
@@ -1595,7 +1595,7 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
             {
                 using (RunspaceInvoke invoker = new RunspaceInvoke())
                 {
-                    string lgoProductEdition = string.Empty;
+                    string productEdition = string.Empty;
 
                     string productFeature = ConfigurationProvider.GetProductFeature();
                     // PLT maps to an empty edition and so to "State NotConfigured". Any feature
@@ -1603,13 +1603,13 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
                     switch (productFeature)
                     {
                         case "PLT":
-                            lgoProductEdition = string.Empty;
+                            productEdition = string.Empty;
                             break;
                         case "ENT":
-                            lgoProductEdition = "Enterprise";
+                            productEdition = "Enterprise";
                             break;
                         case "ADV":
-                            lgoProductEdition = "Advanced";
+                            productEdition = "Advanced";
                             break;
 
                         default:
@@ -1628,7 +1628,7 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
                     script.Append(SetGpoItem("Licensing\\LicenseServerHostName", licenseServerName));
                     script.Append(SetGpoItem<int>("Licensing\\LicenseServerPort", licenseServerPort, DefaultPortNumber));
                     script.Append(SetGpoItem<int>("XMLService\\XmlServicePort", xmlServicePort, DefaultServicePort));
-                    script.Append(SetGpoItem("ServerSettings\\ProductEdition", lgoProductEdition));
+                    script.Append(SetGpoItem("ServerSettings\\ProductEdition", productEdition));
 
                     Runspace runspace = RunspaceFactory.CreateRunspace();
 
@@ -1660,16 +1660,16 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
                         // which needs an elevated process.
                         DirectoryEntry directoryEntry = new DirectoryEntry("WinNT://" + Environment.MachineName + ",computer");
                         DirectoryEntries users = directoryEntry.Children;
-                        string fromName = string.Empty;
+                        string anonAccountName = string.Empty;
                         // The install adds accounts named Anon000 through Anon014. The format
                         // "000" pads the index, so i = 7 gives "Anon007".
                         for (int i = 0; i < NumberOfAnonAccountsAddedByInstall; i++)
                         {
-                            fromName = "Anon" + i.ToString("000");
+                            anonAccountName = "Anon" + i.ToString("000");
                             DirectoryEntry child = null;
                             try
                             {
-                                child = users.Find(fromName);
+                                child = users.Find(anonAccountName);
                             }
                             catch (Exception)
                             {

@@ -236,7 +236,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
         /// This method takes an <see cref="SqlException"/> and converts it to the more user friendly <see cref="TestConnectionException"/> with a detailed message, or sets it to the default message/exception (from the Exception parameter) if it cannot be matched.
         /// </summary>
         /// <param name="exception">The <see cref="SqlException"/> thrown when <see cref="IDatabaseContext.TestConnection"/> is called.</param>
-        protected virtual TestConnectionException ConvertToSqlException(SqlException exception)
+        protected virtual TestConnectionException ConvertToTestConnectionException(SqlException exception)
         {
             // http://msdn.microsoft.com/en-us/library/cc645603.aspx is used for reference to the exceptions.
             int errorCode = exception.Errors[0].Number;
@@ -305,7 +305,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
                 }
                 catch (SqlException exception) // if an error occured while testing the connection
                 {
-                    var exceptionToThrow = ConvertToSqlException(exception);
+                    var exceptionToThrow = ConvertToTestConnectionException(exception);
 
                     // The raw error number is logged alongside the friendly message because the
                     // friendly text can hide which error occurred.

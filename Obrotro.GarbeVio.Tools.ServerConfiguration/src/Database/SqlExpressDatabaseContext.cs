@@ -173,7 +173,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
             return builder;
         }
 
-        protected override TestConnectionException ConvertToSqlException(SqlException exception)
+        protected override TestConnectionException ConvertToTestConnectionException(SqlException exception)
         {
             // Only the first error in the collection decides the message. -1 and 2 mean the server
             // could not be reached, and 4060 means the login could not open the database.
@@ -187,7 +187,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
                     return new TestConnectionException(
                         ExceptionStrings.TestConnection_NotSQLAdmin, exception);
                 default:
-                    return base.ConvertToSqlException(exception);
+                    return base.ConvertToTestConnectionException(exception);
             }
         }
 
@@ -199,21 +199,21 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
             // The engine is opened on TCP and the Browser service on UDP, each for any remote
             // address ("*").
             const NET_FW_IP_PROTOCOL_ protocolTcp = NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP;
-            string berryFirewallProgram = config.GetServiceExecPath(Strings.SqlExpress_FullInstanceName);
-            berryFirewallProgram = GetExecPathFromCommandPath(berryFirewallProgram,
-                                                              Strings.FirewallException_SqlServerExpressName);
+            string firewallProgramPath = config.GetServiceExecPath(Strings.SqlExpress_FullInstanceName);
+            firewallProgramPath = GetExecPathFromCommandPath(firewallProgramPath,
+                                                             Strings.FirewallException_SqlServerExpressName);
             firewallUtil.AddApplicationException(Strings.FirewallException_SqlServerExpressName,
                                                  Strings.FirewallException_SqlServerExpressDescription,
-                                                 berryFirewallProgram, "*", protocolTcp,
+                                                 firewallProgramPath, "*", protocolTcp,
                                                  Strings.FirewallException_GroupName);
 
             const NET_FW_IP_PROTOCOL_ protocolUdp = NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP;
-            berryFirewallProgram = config.GetServiceExecPath(Strings.SQLServerBroswer_ServiceName);
-            berryFirewallProgram = GetExecPathFromCommandPath(berryFirewallProgram,
-                                                              Strings.FirewallException_SqlServerBrowserName);
+            firewallProgramPath = config.GetServiceExecPath(Strings.SQLServerBroswer_ServiceName);
+            firewallProgramPath = GetExecPathFromCommandPath(firewallProgramPath,
+                                                             Strings.FirewallException_SqlServerBrowserName);
             firewallUtil.AddApplicationException(Strings.FirewallException_SqlServerBrowserName,
                                                  Strings.FirewallException_SqlServerBrowserDescription,
-                                                 berryFirewallProgram, "*", protocolUdp,
+                                                 firewallProgramPath, "*", protocolUdp,
                                                  Strings.FirewallException_GroupName);
         }
 
@@ -607,9 +607,9 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Database
                         {
                             DropSqlDatabase();
                         }
-                        catch (Exception exception2)
+                        catch (Exception dropException)
                         {
-                            Logger.LogException(exception2);
+                            Logger.LogException(dropException);
                             throw;
                         }
                     }

@@ -42,14 +42,14 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.PInvoke
             var hkHive = new IntPtr((int)hive);
             // Hive values start at 0x80000000; masking leaves the index, e.g. LocalMachine
             // 0x80000002 gives 2, "HKEY_LOCAL_MACHINE".
-            var handleValue = (int)hive & 0x0FFFFFFF;
+            var hiveIndex = (int)hive & 0x0FFFFFFF;
             _isHiveKey = true;
             _isPerfData = (hive == RegistryHive.PerformanceData);
             // Only the performance-data hive owns its handle; other predefined hive handles are
             // never closed.
             _hkey = new Win32Native.SafeRegistryHandle(hkHive, _isPerfData);
             _view = view;
-            KeyName = s_keyNames[handleValue];
+            KeyName = s_keyNames[hiveIndex];
         }
 
         private RegistryKey(Win32Native.SafeRegistryHandle hKey, string keyName, RegistryView view)
@@ -136,7 +136,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.PInvoke
             {
                 // Closes the predefined HKEY_PERFORMANCE_DATA handle so the data gathered for it
                 // is released.
-                Win32Native.SafeRegistryHandle.RegCloseKey(new IntPtr(unchecked(((int)0x80000004))));
+                Win32Native.SafeRegistryHandle.RegCloseKey(new IntPtr((int)RegistryHive.PerformanceData));
             }
             // Hive keys keep their handle; only subkey handles opened by OpenSubKey are closed.
             if (!_isHiveKey)

@@ -208,7 +208,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.PInvoke
                 try
                 {
                     // The final byte 1 asks the native call to also add local administrators.
-                    imaResult = UnsafeMethods32.XPConfig_SetAdminUser(userName, domain, (byte)1);
+                    imaResult = UnsafeMethods32.XPConfig_SetAdminUser(userName, domain, 1);
                     // 0 for XPConfig_SetAdminUser means ‘success’
                     if (UnsafeMethods32.IMA_Failed(imaResult))
                     {
@@ -371,9 +371,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.PInvoke
             {
                 string currentPath = Environment.GetEnvironmentVariable("PATH");
 
-                string newPath = currentPath + ";" + installDirectoryPath;
-
-                Environment.SetEnvironmentVariable("PATH", newPath);
+                Environment.SetEnvironmentVariable("PATH", currentPath + ";" + installDirectoryPath);
             }
         }
 

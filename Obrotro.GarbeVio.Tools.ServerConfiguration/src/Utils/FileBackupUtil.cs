@@ -12,7 +12,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Utils
         /// <summary>
         /// A full filename + path to the original file
         /// </summary>
-        private readonly string _orginalFullFilename;
+        private readonly string _originalFullFilename;
 
         /// <summary>
         /// A full filename + path to a new backup file
@@ -35,7 +35,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Utils
             if (fullFilename == null)
                 throw new ArgumentNullException("fullFilename");
 
-            _orginalFullFilename = fullFilename;
+            _originalFullFilename = fullFilename;
             _backupFullFilename = fullFilename + BackupExtension;
 
             // A backup left by an earlier run counts as backed up, so Restore can roll it back
@@ -48,7 +48,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Utils
         /// </summary>
         public bool DoesExist
         {
-            get { return File.Exists(_orginalFullFilename) ||  File.Exists(_backupFullFilename); }
+            get { return File.Exists(_originalFullFilename) ||  File.Exists(_backupFullFilename); }
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Utils
         /// </summary>
         public void Backup()
         {
-            if (!File.Exists(_orginalFullFilename))
+            if (!File.Exists(_originalFullFilename))
                 return;
 
             // A stale backup is replaced by the current file. Without the delete, File.Move throws
@@ -73,7 +73,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Utils
                 File.Delete(_backupFullFilename);
 
             // Moving rather than copying leaves the original path empty until Restore runs.
-            File.Move(_orginalFullFilename, _backupFullFilename);
+            File.Move(_originalFullFilename, _backupFullFilename);
             IsBackedup = true;
         }
 
@@ -93,10 +93,10 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Utils
             {
                 // The current file is overwritten by the backup, since File.Move will not replace
                 // an existing file.
-                if (File.Exists(_orginalFullFilename))
-                    File.Delete(_orginalFullFilename);
+                if (File.Exists(_originalFullFilename))
+                    File.Delete(_originalFullFilename);
 
-                File.Move(_backupFullFilename, _orginalFullFilename);
+                File.Move(_backupFullFilename, _originalFullFilename);
             }
 
             IsBackedup = false;
