@@ -83,8 +83,8 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                 LicenseServerPort = DataModel.LicenseServerPort.ToString();
                 EdgeSightServerPort = DataModel.EdgeSightServerPort.ToString();
 
-                ExecutionModeCommand = new RelayCommand(new Action<object>(ExecutionModeChanged));
-                EnterCredentialsCommand = new RelayCommand(o => ShowCrentialUIPrompt());
+                ExecutionModeCommand = new RelayCommand(ExecutionModeChanged);
+                EnterCredentialsCommand = new RelayCommand(o => ShowCredentialUIPrompt());
                 // The connection can be tested only after credentials have been entered.
                 TestConnectionCommand = new RelayCommand(OnTestConnection, o => HasCredentials);
 
@@ -193,7 +193,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                 {
                     if (value)
                     {
-                        DataModel.LicenseServerPort = 27000;
+                        DataModel.LicenseServerPort = MainDataModel.DefaultPortNumber;
                     }
                     OnPropertyChanged("UseDefaultPort");
                 }
@@ -537,7 +537,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                     {
                         // The prompt is queued at Background priority so the page can finish
                         // rendering before the modal dialog opens.
-                        Dispatcher.CurrentDispatcher.BeginInvoke(new Action(ShowCrentialUIPrompt), DispatcherPriority.Background);
+                        Dispatcher.CurrentDispatcher.BeginInvoke(new Action(ShowCredentialUIPrompt), DispatcherPriority.Background);
                     }
                 }
             };
@@ -714,14 +714,13 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                 }
             }
         }
-        private void ExecutionModeChanged(object obj)
+        private void ExecutionModeChanged(object parameter)
         {
             using (IFunctionLogger logger = _logger.LogFunction(ClassName, "ExecutionModeChanged"))
             {
                 // The command parameter must be a string that names an ExecutionMode member; any
                 // other value makes Enum.Parse throw.
-                var mode = (ExecutionMode)Enum.Parse(typeof(ExecutionMode), (string)obj);
-                ExecutionMode = mode;
+                ExecutionMode = (ExecutionMode)Enum.Parse(typeof(ExecutionMode), (string)parameter);
 
                 IsCreateFarm = ExecutionMode == ExecutionMode.CreateFarm;
                 IsJoinFarm = ExecutionMode == ExecutionMode.JoinFarm;
@@ -737,9 +736,9 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
         /// Shows the Windows credential dialog with a title and message that fit the current
         /// provider. The result is stored in DataModel.CredentialBlob.
         /// </summary>
-        private void ShowCrentialUIPrompt()
+        private void ShowCredentialUIPrompt()
         {
-            using (IFunctionLogger logger = _logger.LogFunction(ClassName, "ShowCrentialUIPrompt"))
+            using (IFunctionLogger logger = _logger.LogFunction(ClassName, "ShowCredentialUIPrompt"))
             {
                 var prompt = _container.Resolve<CredUIPromptForWindowsCredentials>();
                 prompt.Data.CredentialBlob = DataModel.CredentialBlob;
@@ -807,7 +806,7 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
         {
             using (IFunctionLogger logger = _logger.LogFunction(ClassName, "OnTestConnection"))
             {
-                string unknownException;
+                string errorMessage;
 
                 // Use a wait cursor on the mouse for the whole operation.
                 var app = _container.Resolve<IApplication>();
@@ -831,11 +830,11 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                 }
                 catch (TestConnectionException ex)
                 {
-                    unknownException = ex.Message;
+                    errorMessage = ex.Message;
                 }
                 catch (Exception ex)
                 {
-                    unknownException = ex.Message;
+                    errorMessage = ex.Message;
                 }
                 finally
                 {
@@ -843,9 +842,9 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration
                 }
 
                 string header = Strings.TestConnection_Failed;
-                messageBox.Show(header + Environment.NewLine + Environment.NewLine + unknownException, app.Title, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                messageBox.Show(header + Environment.NewLine + Environment.NewLine + errorMessage, app.Title, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 _currentConnectionProvider.TestConnectionHeader = header;
-                _currentConnectionProvider.TestConnectionMessage = unknownException;
+                _currentConnectionProvider.TestConnectionMessage = errorMessage;
                 UpdateTestConnectionStatus();
             }
         }

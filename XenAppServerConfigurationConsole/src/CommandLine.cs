@@ -22,7 +22,7 @@ namespace XenAppServerConfigurationConsole
     {
         private const string ClassName = "CommandLine";
         private const int DefaultXmlServicePort = 80;
-        private const int DefaultEdgeSightLicenseServerPort = 27000;
+        private const int DefaultLicenseServerPort = 27000;
         private const string DefaultAuthenticationType = "Windows";
         private const string InvalidFarmNameCharacters = @"""'<>/|\;:.*?=[]()#`";
         private const string InvalidServerCharacters = @"`~!@#$%^&*()=+_[]{}\|;:'""<>/?,";
@@ -446,7 +446,7 @@ namespace XenAppServerConfigurationConsole
 
                     OdbcDriverInfo info = model
                         .GetSupportedOdbcDrivers()
-                        .Where(info2 => info2.ConnectionType == ConnectionType.Sql)
+                        .Where(driver => driver.ConnectionType == ConnectionType.Sql)
                         .FirstOrDefault();
 
                     model.DatabaseContext = new SqlExpressDatabaseContext(_container)
@@ -495,7 +495,7 @@ namespace XenAppServerConfigurationConsole
                 }
                 model.LicenseServerName = licenseServerName;
 
-                model.LicenseServerPort = GetOptionParam(()=>LicenseServerPort, DefaultEdgeSightLicenseServerPort);
+                model.LicenseServerPort = GetOptionParam(()=>LicenseServerPort, DefaultLicenseServerPort);
 
                 // A named license server always means Standard licensing.
                 if (!string.IsNullOrEmpty(model.LicenseServerName))
@@ -888,9 +888,7 @@ namespace XenAppServerConfigurationConsole
             // to null. So only a switch that was left out takes defaultValue; an explicit false or
             // 0 is kept. For example, /CustomXmlServicePort:8080 gives 8080, and leaving it out
             // gives 80.
-            T value = Equals(nullableValue, default(T?)) ? defaultValue : (T)nullableValue;
-
-            return value;
+            return Equals(nullableValue, default(T?)) ? defaultValue : (T)nullableValue;
         }
 
         #endregion

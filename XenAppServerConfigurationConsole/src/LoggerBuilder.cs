@@ -27,9 +27,9 @@ namespace XenAppServerConfigurationConsole
             {
                 // With no file given, the log goes to the temp folder named after the executable
                 // plus a timestamp, e.g. "Tool_2010-05-04_03-15-42.log".
-                var finename = Path.GetFileNameWithoutExtension(Environment.GetCommandLineArgs()[0]);
-                finename = finename + DateTime.Now.ToString("_yyyy-MM-dd_HH-mm-ss");
-                logFilename = Path.Combine(Path.GetTempPath(), finename + ".log");
+                var filename = Path.GetFileNameWithoutExtension(Environment.GetCommandLineArgs()[0]);
+                filename = filename + DateTime.Now.ToString("_yyyy-MM-dd_HH-mm-ss");
+                logFilename = Path.Combine(Path.GetTempPath(), filename + ".log");
             }
             else
             {

@@ -80,12 +80,12 @@ namespace XenAppServerConfigurationConsole
                 // Re-reads the full command line, so the log option appears in the logged values
                 // too.
                 var args = GetCommandLineArgs();
-                foreach (string cmdLine in args)
+                foreach (string arg in args)
                 {
-                    if (cmdLine.ToUpper().Contains(odbcPasswordParam.ToUpper()))
+                    if (arg.ToUpper().Contains(odbcPasswordParam.ToUpper()))
                         cmdLineBuilder.Append("/OdbcPassword:******** ");
                     else
-                        cmdLineBuilder.Append(cmdLine + " ");
+                        cmdLineBuilder.Append(arg + " ");
                 }
                 logger.WriteLine(Strings.CommandLineValues(cmdLineBuilder.ToString()));
                 logger.WriteLine();
@@ -110,7 +110,7 @@ namespace XenAppServerConfigurationConsole
         void Run(string[] args)
         {
             const string ClassName = "Program";
-            using (var f = this._logger.LogFunction(ClassName, "Run"))
+            using (var functionLogger = this._logger.LogFunction(ClassName, "Run"))
             {
                 this._commandLine = this._container.Resolve<CommandLine>();
 
@@ -140,31 +140,31 @@ namespace XenAppServerConfigurationConsole
         ExitCode ProcessCommandLine(CommandlineResult results)
         {
             const string ClassName = "Program";
-            using (var f = this._logger.LogFunction<ExitCode>(ClassName, "ProcessCommandLine"))
+            using (var functionLogger = this._logger.LogFunction<ExitCode>(ClassName, "ProcessCommandLine"))
             {
                 // Help and policy migration come before the parse result, so they run even when
                 // other options are invalid.
                 if (_commandLine.NeedsHelp == true)
                 {
                     _commandLine.ShowHelp();
-                    return f.ReturnValue = ExitCode.Successful;
+                    return functionLogger.ReturnValue = ExitCode.Successful;
                 }
                 else if (this._commandLine.MigrateToLGPO == true)
                 {
-                    var model1 = this._container.Resolve<MainDataModel>();
-                    model1.DoMigrateToLGPO();
-                    return f.ReturnValue = ExitCode.Successful;
+                    var migrationModel = this._container.Resolve<MainDataModel>();
+                    migrationModel.DoMigrateToLGPO();
+                    return functionLogger.ReturnValue = ExitCode.Successful;
                 }
 
                 switch (results)
                 {
                     case CommandlineResult.InvalidParameters:
                         _commandLine.PrintInvalidCommandLineOptions();
-                        return f.ReturnValue = ExitCode.InvalidCommandLineOptions;
+                        return functionLogger.ReturnValue = ExitCode.InvalidCommandLineOptions;
 
                     case CommandlineResult.UnmatchedParameters:
                         _commandLine.PrintUnmatchedParameters();
-                        return f.ReturnValue = ExitCode.UnmatchedParameters;
+                        return functionLogger.ReturnValue = ExitCode.UnmatchedParameters;
 
                     default:
                         try

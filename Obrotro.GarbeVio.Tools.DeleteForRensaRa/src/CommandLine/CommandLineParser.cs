@@ -67,31 +67,31 @@ namespace Obrotro.GarbeVio.Tools.DeleteForRensaRa.CommandLine
             }
 
             var list = new List<string>();
-            var intPtr = IntPtr.Zero;
+            var argv = IntPtr.Zero;
             try
             {
-                int num;
-                intPtr = NativeMethods.CommandLineToArgvW(commandLine, out num);
+                int argCount;
+                argv = NativeMethods.CommandLineToArgvW(commandLine, out argCount);
                 // The native call returns an array of pointers, and this reads only its first
                 // entry. The loop then walks the strings as if they sit one after another in
                 // memory.
-                var intPtr2 = Marshal.ReadIntPtr(intPtr);
-                for (var i = 0; i < num; i++)
+                var argPointer = Marshal.ReadIntPtr(argv);
+                for (var i = 0; i < argCount; i++)
                 {
-                    var text = Marshal.PtrToStringUni(intPtr2) ?? string.Empty;
-                    list.Add(text);
+                    var argument = Marshal.PtrToStringUni(argPointer) ?? string.Empty;
+                    list.Add(argument);
                     // Each step skips the string's UTF-16 bytes plus a two-byte terminator. For
                     // "ab" that is 4 + 2 = 6 bytes.
-                    var num2 = Encoding.Unicode.GetByteCount(text) + Encoding.Unicode.GetByteCount(new char[1]);
-                    intPtr2 = (IntPtr)(intPtr2.ToInt64() + num2);
+                    var byteCount = Encoding.Unicode.GetByteCount(argument) + Encoding.Unicode.GetByteCount(new char[1]);
+                    argPointer = (IntPtr)(argPointer.ToInt64() + byteCount);
                 }
             }
             finally
             {
                 // The block from the native splitter is freed here even if reading it throws.
-                if (intPtr != IntPtr.Zero)
+                if (argv != IntPtr.Zero)
                 {
-                    NativeMethods.LocalFree(intPtr);
+                    NativeMethods.LocalFree(argv);
                 }
             }
 
@@ -145,15 +145,15 @@ namespace Obrotro.GarbeVio.Tools.DeleteForRensaRa.CommandLine
 
         private void Process()
         {
-            foreach (var text in _parameters)
+            foreach (var parameter in _parameters)
             {
                 string name;
-                string text2;
+                string flagValue;
                 bool isFlag;
-                if (!ParseParameter(text, out isFlag, out name, out text2))
+                if (!ParseParameter(parameter, out isFlag, out name, out flagValue))
                 {
-                    Trace.WriteLine(string.Format("CommandLineParser - Invalid Parameter -> Parameter = {0}", text));
-                    _invalidParameters.Add(text);
+                    Trace.WriteLine(string.Format("CommandLineParser - Invalid Parameter -> Parameter = {0}", parameter));
+                    _invalidParameters.Add(parameter);
                 }
                 else
                 {
@@ -164,31 +164,31 @@ namespace Obrotro.GarbeVio.Tools.DeleteForRensaRa.CommandLine
                     {
                         if (_parameterInfoMap.TryGetValue(name, out commandLineParameterInformation))
                         {
-                            valueString = text2;
+                            valueString = flagValue;
                         }
                     }
                     else if (_defaultParameterInfo != null)
                     {
                         commandLineParameterInformation = _defaultParameterInfo;
-                        valueString = text;
+                        valueString = parameter;
                     }
 
                     // It counts as matched only when a parameter was found and SetValue accepted
                     // the text.
-                    var flag2 = commandLineParameterInformation != null && commandLineParameterInformation.SetValue(valueString);
-                    var text3 = flag2 ? "Matched Parameter" : "Unmatched Parameter";
-                    var text4 = commandLineParameterInformation == null ? name : commandLineParameterInformation.PropertyInfo.Name;
+                    var isMatched = commandLineParameterInformation != null && commandLineParameterInformation.SetValue(valueString);
+                    var resultText = isMatched ? "Matched Parameter" : "Unmatched Parameter";
+                    var propertyName = commandLineParameterInformation == null ? name : commandLineParameterInformation.PropertyInfo.Name;
                     var type = commandLineParameterInformation == null ? typeof(void) : commandLineParameterInformation.PropertyInfo.PropertyType;
                     Trace.WriteLine(string.Format("CommandLineParser - {0} -> PropertyName = {1}, PropertyType = {2}, ValueString = {3}",
-                        text3, text4, type, valueString));
+                        resultText, propertyName, type, valueString));
 
-                    if (flag2)
+                    if (isMatched)
                     {
-                        _matchedParameters.Add(text);
+                        _matchedParameters.Add(parameter);
                     }
                     else
                     {
-                        _unmatchedParameters.Add(text);
+                        _unmatchedParameters.Add(parameter);
                     }
                 }
             }
@@ -214,10 +214,10 @@ namespace Obrotro.GarbeVio.Tools.DeleteForRensaRa.CommandLine
         /// </summary>
         private static IEnumerable<string> TrimParameters(IEnumerable<string> parameters)
         {
-            return from x in parameters
-                select TrimParameterString(x) into x
-                where !string.IsNullOrEmpty(x)
-                select x;
+            return from parameter in parameters
+                select TrimParameterString(parameter) into trimmed
+                where !string.IsNullOrEmpty(trimmed)
+                select trimmed;
         }
 
         private static string TrimParameterString(string parameterString)
@@ -229,19 +229,16 @@ namespace Obrotro.GarbeVio.Tools.DeleteForRensaRa.CommandLine
 
         private IEnumerable<PropertyInfo> GetProperties()
         {
-            var instance = BindingFlags.Instance;
-            var @public = BindingFlags.Public;
-            var nonPublic = BindingFlags.NonPublic;
             // Non-public instance properties are included, so private marked properties are filled
             // too.
-            return _destinationType.GetProperties(instance | @public | nonPublic);
+            return _destinationType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         }
 
-        private static bool ParseParameter(string parameter, out bool flag, out string left, out string right)
+        private static bool ParseParameter(string parameter, out bool isFlag, out string name, out string value)
         {
-            flag = false;
-            left = null;
-            right = null;
+            isFlag = false;
+            name = null;
+            value = null;
             // The caller guarantees a non-empty string. A lone "/" or "-" is invalid.
             if (parameter[0] == '/' || parameter[0] == '-')
             {
@@ -249,54 +246,54 @@ namespace Obrotro.GarbeVio.Tools.DeleteForRensaRa.CommandLine
                 {
                     return false;
                 }
-                if (!GetFlagElements(parameter, out left, out right))
+                if (!GetFlagElements(parameter, out name, out value))
                 {
                     return false;
                 }
-                flag = true;
+                isFlag = true;
             }
             else
             {
-                left = parameter.Trim();
+                name = parameter.Trim();
             }
             return true;
         }
 
-        private static bool GetFlagElements(string parameter, out string left, out string right)
+        private static bool GetFlagElements(string parameter, out string name, out string value)
         {
             // The search starts at 1 so the leading '/' or '-' is not taken as a separator. The
             // first ':' or '=' splits the name from the value.
-            var num = parameter.IndexOfAny(FlagSeparators, 1);
-            if (num == -1)
+            var separatorIndex = parameter.IndexOfAny(FlagSeparators, 1);
+            if (separatorIndex == -1)
             {
                 // A trailing "+" or "-" with no separator is a switch. "/v+" gives name "v" with
                 // value "True", and "/v-" gives "False".
                 if (parameter.EndsWith("+", StringComparison.OrdinalIgnoreCase))
                 {
-                    left = parameter.Substring(1, parameter.Length - 2);
-                    right = true.ToString();
+                    name = parameter.Substring(1, parameter.Length - 2);
+                    value = true.ToString();
                 }
                 else if (parameter.EndsWith("-", StringComparison.OrdinalIgnoreCase))
                 {
-                    left = parameter.Substring(1, parameter.Length - 2);
-                    right = false.ToString();
+                    name = parameter.Substring(1, parameter.Length - 2);
+                    value = false.ToString();
                 }
                 else
                 {
                     // A bare flag such as "/v" gets an empty value.
-                    left = parameter.Substring(1);
-                    right = string.Empty;
+                    name = parameter.Substring(1);
+                    value = string.Empty;
                 }
             }
             else
             {
-                left = parameter.Substring(1, num - 1);
-                right = parameter.Substring(num + 1);
+                name = parameter.Substring(1, separatorIndex - 1);
+                value = parameter.Substring(separatorIndex + 1);
             }
-            left = left.Trim();
+            name = name.Trim();
 
             // A flag with no name left after trimming, such as "/:x" or "/+", is invalid.
-            return left.Length != 0;
+            return name.Length != 0;
         }
 
         private static readonly char[] FlagSeparators = { ':', '=' };
