@@ -475,8 +475,7 @@ namespace SolreLor
             }
             catch (Exception e)
             {
-                int i = System.Threading.Thread.CurrentThread.ManagedThreadId;
-                Trace.WriteLine(i.ToString() + ": " + e);
+                Trace.WriteLine(Thread.CurrentThread.ManagedThreadId.ToString() + ": " + e);
                 ErrorMessage = e.Message;
                 return LogResult.TransactionFailed;
             }
@@ -790,14 +789,14 @@ namespace SolreLor
         }
 
         /// <summary>
-        /// Runs the command and maps any exception to the caller's FailureStatus. o is left
+        /// Runs the command and maps any exception to the caller's FailureStatus. scalar is left
         /// unchanged when the command fails.
         /// </summary>
-        internal static LogResult ExecuteScalar(IDbCommand Command, LogResult FailureStatus, ref object o, ref String ErrorMessage)
+        internal static LogResult ExecuteScalar(IDbCommand Command, LogResult FailureStatus, ref object scalar, ref String ErrorMessage)
         {
             try
             {
-                o = Command.ExecuteScalar();
+                scalar = Command.ExecuteScalar();
             }
             catch (Exception e)
             {

@@ -385,13 +385,13 @@ namespace SolreLor
             {
                 // Input that is not Base64, or that was encrypted under another key, throws. Both
                 // cases are traced and return "".
-                Byte[] bPlainText = Convert.FromBase64String(encryptedText);
+                Byte[] bCipherText = Convert.FromBase64String(encryptedText);
 
                 // Decrypt the input text
                 ICryptoTransform ctDecrypt = s_CryptoProvider.CreateDecryptor();
                 MemoryStream ms = new MemoryStream();
                 CryptoStream cs = new CryptoStream(ms, ctDecrypt, CryptoStreamMode.Write);
-                cs.Write(bPlainText, 0, bPlainText.Length);
+                cs.Write(bCipherText, 0, bCipherText.Length);
                 cs.FlushFinalBlock();
                 // Must use the same UTF-16 encoding as Encrypt, or the text will not round-trip.
                 return System.Text.Encoding.Unicode.GetString(ms.ToArray());
@@ -619,8 +619,7 @@ namespace SolreLor
             }
             catch (Exception Ex)
             {
-                int threadID = Thread.CurrentThread.ManagedThreadId;
-                Trace.WriteLine(threadID.ToString() + ": " + Ex);
+                Trace.WriteLine(Thread.CurrentThread.ManagedThreadId.ToString() + ": " + Ex);
                 ErrorMessage = Ex.Message;
                 // A failure leaves the half-built connection in the ref argument. The caller is
                 // responsible for closing it.
@@ -633,8 +632,7 @@ namespace SolreLor
             }
             catch (Exception Ex)
             {
-                int threadID = Thread.CurrentThread.ManagedThreadId;
-                Trace.WriteLine(threadID.ToString() + ": " + Ex);
+                Trace.WriteLine(Thread.CurrentThread.ManagedThreadId.ToString() + ": " + Ex);
                 ErrorMessage = Ex.Message;
                 return LogResult.OpenConnectionFailed;
             }

@@ -149,14 +149,14 @@ private XmlSchema CompileSchema(string xsdSchemaCode)
 /// </summary>
 internal XmlSchema GetSchema()
 {
-	XmlSchema temp;
+	XmlSchema schema;
 
 	lock (Lock.PropertyListSchemaState)
 	{
-		temp = mySchema;
+		schema = mySchema;
 	}
 
-	return temp;
+	return schema;
 }
 
 private LogResult InitTableAccessObjects(DatabaseConnection Connection)
@@ -1218,7 +1218,7 @@ public LogResult ClearLog(
 		LogDatabaseConfiguration.FarmName = farmName;
 
 		DatabaseConnection Connection = null;
-		DbCommand DatabaseCommand = null;
+		DbCommand DeleteCommand = null;
 		TableAccessLogEntry logEntryAccess = null;
 		TableAccessObject objectAccess = null;
 		TableAccessReferenceList referenceListAccess = null;
@@ -1310,9 +1310,9 @@ public LogResult ClearLog(
 
 		if (result == LogResult.Success)
 		{
-			DatabaseCommand = Connection.CreateCommand("");
+			DeleteCommand = Connection.CreateCommand("");
 
-			if (DatabaseCommand == null)
+			if (DeleteCommand == null)
 				result = LogResult.InternalError;
 		}
 
@@ -1322,21 +1322,21 @@ public LogResult ClearLog(
 			{
 				Connection.BeginTransaction();
 
-				DatabaseCommand.Transaction = Connection.GetTransaction();
-				DatabaseCommand.Connection = Connection.myDbConnection;
+				DeleteCommand.Transaction = Connection.GetTransaction();
+				DeleteCommand.Connection = Connection.myDbConnection;
 
 				// Tables are emptied reference lists first, then objects, then log entries, so
 				// child rows are gone before the rows they point to; reordering can make a DELETE
 				// fail where the database enforces the links.
 				result = ClearTable(
-					DatabaseCommand,
+					DeleteCommand,
 					referenceListAccess.GetDatabaseTableName(),
 					ref myLastErrorMessage);
 
 				if (result == LogResult.Success)
 				{
 					result = ClearTable(
-						DatabaseCommand,
+						DeleteCommand,
 						objectAccess.GetDatabaseTableName(),
 						ref myLastErrorMessage);
 				}
@@ -1344,7 +1344,7 @@ public LogResult ClearLog(
 				if (result == LogResult.Success)
 				{
 					result = ClearTable(
-						DatabaseCommand,
+						DeleteCommand,
 						logEntryAccess.GetDatabaseTableName(),
 						ref myLastErrorMessage);
 				}
@@ -1369,7 +1369,7 @@ public LogResult ClearLog(
 					Table.Rows.Add(Row);
 
 					LogEntryObject = new LogEntryRecord();
-					((LogEntryRecord) LogEntryObject).Init(
+					LogEntryObject.Init(
 						this,
 						LogEventType.LogCleared,
 						logOnUserName,
@@ -1377,7 +1377,7 @@ public LogResult ClearLog(
 						logOnHostName,
 						logOnHostId);
 
-					((LogEntryRecord) LogEntryObject).UpdateRowData(ref Row, TableAccess.GetSiteIdColumnName());
+					LogEntryObject.UpdateRowData(ref Row, TableAccess.GetSiteIdColumnName());
 
 					// The adapter only inserts the one new row; its SELECT text is what the
 					// adapter is built from.
@@ -1441,8 +1441,8 @@ public LogResult ClearLog(
 
 		// Cleanup runs on every path; the connection is closed here because ClearLog opens its own
 		// connection with the caller's settings instead of using the shared one.
-		if (DatabaseCommand != null)
-			DatabaseCommand.Dispose();
+		if (DeleteCommand != null)
+			DeleteCommand.Dispose();
 
 		if (logEntryAccess != null)
 			logEntryAccess.Close();

@@ -37,8 +37,7 @@ namespace SolreLor
         }
         internal override System.Data.Common.DbDataAdapter CreateDataAdapter(string CommandText)
         {
-            OleDbDataAdapter oleDbDataAdapter = new OleDbDataAdapter(CommandText, this);
-            return oleDbDataAdapter;
+            return new OleDbDataAdapter(CommandText, this);
         }
         internal override System.Data.Common.DbCommand CreateCommand(string CommandText)
         {
@@ -93,7 +92,7 @@ namespace SolreLor
                     databaseCommand.AddParameter(column);
                 }
             }
-            return (DbCommand)databaseCommand;
+            return databaseCommand;
         }
 
         internal override string GetProcedureCodeFor_UpdateObjUid(string ObrotroLogPrefix) { return ""; }
@@ -149,8 +148,7 @@ namespace SolreLor
         {
             // Returns the identity value last generated on this connection, used to read back the
             // key of the inserted row. The table name is not needed for this.
-            string refreshCommandString = "SELECT @@IDENTITY";
-            return refreshCommandString;
+            return "SELECT @@IDENTITY";
         }
 
         internal override LogResult OnTableCreated(TableAccess tableAccess, ref string ErrorMessage)

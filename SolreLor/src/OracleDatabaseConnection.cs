@@ -48,8 +48,7 @@ namespace SolreLor
         }
         internal override DbDataAdapter CreateDataAdapter(string CommandText)
         {
-            OracleDataAdapter dataAdapter = new OracleDataAdapter(CommandText, this);
-            return dataAdapter;
+            return new OracleDataAdapter(CommandText, this);
         }
 
         internal override DbCommand CreateCommand(string CommandText)
@@ -100,7 +99,7 @@ namespace SolreLor
             commandText = commandText + columns + values;
 
             // Parameters are added in column order, matching the placeholders in the VALUES list.
-            DatabaseCommand insertCommand = (DatabaseCommand)this.CreateDatabaseCommand(commandText);
+            DatabaseCommand insertCommand = this.CreateDatabaseCommand(commandText);
             for (int iColumn = 0; iColumn < tableColumns.Count; iColumn++)
             {
                 TableColumn tableColumn = (TableColumn)tableColumns[iColumn];
@@ -110,7 +109,7 @@ namespace SolreLor
                 }
             }
 
-            return (DbCommand)insertCommand;
+            return insertCommand;
         }
 
 
@@ -1170,24 +1169,24 @@ namespace SolreLor
                     // version. For example, "CORE\t10.2.0.1.0\tProduction" gives "10.2.0.1.0", so
                     // major is 10 and minor is 2. A banner without a tab makes the index access
                     // throw.
-                    String[] splitedVersion = productBanner.Split(new char[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                    String[] splitedFirstVersion = splitedVersion[1].Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                    String[] bannerParts = productBanner.Split(new char[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    String[] versionParts = bannerParts[1].Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
 
-                    Int64 major1 = Convert.ToInt32(splitedFirstVersion[0]);
-                    Int64 minor1 = Convert.ToInt32(splitedFirstVersion[1]);
+                    Int64 major = Convert.ToInt32(versionParts[0]);
+                    Int64 minor = Convert.ToInt32(versionParts[1]);
                     // This value is parsed and then discarded. Its effect is that a version string
                     // with fewer than three dotted parts, or a non-numeric third part, throws here
                     // rather than being accepted.
-                    Convert.ToInt32(splitedFirstVersion[2]);
+                    Convert.ToInt32(versionParts[2]);
                     // Mapping: 9.2 and later 9.x give Server9_2. 10.2 and later 10.x, and any
                     // major above 10 (for example 11.1), give Server10_2. Anything else, such as
                     // 9.0 or 10.1, stays ServerNotSupported, and VerifyDatabaseAndFarm then
                     // rejects the database.
-                    if (major1 == 9 && minor1 >= 2)
+                    if (major == 9 && minor >= 2)
                     {
                         serverVersion = OracleServerVersion.Server9_2;
                     }
-                    else if ((major1 == 10 && minor1 >= 2) || major1 > 10)
+                    else if ((major == 10 && minor >= 2) || major > 10)
                     {
                         serverVersion = OracleServerVersion.Server10_2;
                     }
@@ -1492,7 +1491,7 @@ namespace SolreLor
             // the later objects are not created.
             String tableName = tableAccess.GetTableName();
             String shortTableName = tableAccess.GetShortTableName();
-            String shortRecordIdName = tableAccess.GetIdentityColumnName();
+            String recordIdColumnName = tableAccess.GetIdentityColumnName();
 
             // The sequence starts at 1 with no upper bound. Its name is the short table name plus
             // "_SEQ", and GetRefreshCommandString and the trigger below both depend on that same
@@ -1526,7 +1525,7 @@ namespace SolreLor
                     " \n" +
                     "    for each row \n" +
                     "    begin \n" +
-                    "        select " + shortTableName + "_SEQ.nextval into :new." + shortRecordIdName + " from dual; \n" +
+                    "        select " + shortTableName + "_SEQ.nextval into :new." + recordIdColumnName + " from dual; \n" +
                     "    end; \n";
 
             logResult = this.ExecuteNonQueryCommand(commandText, LogResult.CreateTriggerFailed, ref ErrorMessage);
@@ -1535,25 +1534,21 @@ namespace SolreLor
 
         internal override TableColumn CreateTableColumn(string name, DbType datatype)
         {
-            TableColumn column = new OracleTableColumn(name, datatype);
-            return column;
+            return new OracleTableColumn(name, datatype);
         }
         internal override TableColumn CreateTableColumn(string name, DbType datatype, int datasize)
         {
-            TableColumn column = new OracleTableColumn(name, datatype, datasize);
-            return column;
+            return new OracleTableColumn(name, datatype, datasize);
         }
 
         internal override TableColumn CreateTableColumn(string name, DbType datatype, bool isNullAllowed)
         {
-            TableColumn column = new OracleTableColumn(name, datatype, isNullAllowed);
-            return column;
+            return new OracleTableColumn(name, datatype, isNullAllowed);
         }
 
         internal override TableColumn CreateTableColumn(string name, DbType datatype, bool isNullAllowed, DatatypeSpecifier specifier)
         {
-            TableColumn column = new OracleTableColumn(name, datatype, isNullAllowed, specifier);
-            return column;
+            return new OracleTableColumn(name, datatype, isNullAllowed, specifier);
         }
     }
 }

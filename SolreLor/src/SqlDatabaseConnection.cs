@@ -65,8 +65,7 @@ namespace SolreLor
         // Create an SQL-specific dataadapter
         internal override DbDataAdapter CreateDataAdapter(string CommandText)
         {
-            SqlDataAdapter dataAdapter = new SqlDataAdapter(CommandText, (SqlConnection)this);
-            return dataAdapter;
+            return new SqlDataAdapter(CommandText, (SqlConnection)this);
         }
         // create an SQL-specific command
         internal override DbCommand CreateCommand(string CommandText)
@@ -88,14 +87,14 @@ namespace SolreLor
         /// </summary>
         internal override string GetProcedureCodeFor_UpdateObjUid(string ObrotroLogPrefix)
         {
-            return ("   @ObjectUid_Value NVARCHAR(1024), \n" + "   @Object_RecordID_Value INTEGER, \n" + "   @SiteId_Value INTEGER \n" + "AS   \n" + "UPDATE    " + ObrotroLogPrefix + "Object SET ObjectUid=@ObjectUid_Value \n" + "   FROM   " + ObrotroLogPrefix + "LogEntry L, " + ObrotroLogPrefix + "Object O \n" + "   WHERE (O.Object_RecordID=@Object_RecordID_Value) AND \n" + "         (O.SiteId=@SiteId_Value) AND \n" + "         (L.LogEntry_RecordID = O.LogEntry_RecordID) AND \n" + "         (L.SiteId = O.SiteId) AND \n" + "         (L.Status = " + (1L).ToString() + ")");
+            return ("   @ObjectUid_Value NVARCHAR(1024), \n" + "   @Object_RecordID_Value INTEGER, \n" + "   @SiteId_Value INTEGER \n" + "AS   \n" + "UPDATE    " + ObrotroLogPrefix + "Object SET ObjectUid=@ObjectUid_Value \n" + "   FROM   " + ObrotroLogPrefix + "LogEntry L, " + ObrotroLogPrefix + "Object O \n" + "   WHERE (O.Object_RecordID=@Object_RecordID_Value) AND \n" + "         (O.SiteId=@SiteId_Value) AND \n" + "         (L.LogEntry_RecordID = O.LogEntry_RecordID) AND \n" + "         (L.SiteId = O.SiteId) AND \n" + "         (L.Status = " + ((int)LogEntryStatus.Unconfirmed).ToString() + ")");
         }
         internal override string GetProcedureCodeFor_UpdateStatus(string ObrotroLogPrefix)
         {
             // Sets Status on one log entry, identified by record ID and site together, but only
             // while its Status is still 1. Once the status has moved to another value, a second
             // call updates nothing.
-            return ("   @Status_Value INTEGER, \n" + "   @LogEntry_RecordID_Value INTEGER, \n" + "   @SiteId_Value INTEGER \n" + "AS   \n" + "UPDATE " + ObrotroLogPrefix + "LogEntry SET Status=@Status_Value \n" + "   WHERE (LogEntry_RecordID=@LogEntry_RecordID_Value) AND \n" + "         (SiteId=@SiteId_Value) AND \n" + "         (" + ObrotroLogPrefix + "LogEntry.Status = " + (1L).ToString() + ")");
+            return ("   @Status_Value INTEGER, \n" + "   @LogEntry_RecordID_Value INTEGER, \n" + "   @SiteId_Value INTEGER \n" + "AS   \n" + "UPDATE " + ObrotroLogPrefix + "LogEntry SET Status=@Status_Value \n" + "   WHERE (LogEntry_RecordID=@LogEntry_RecordID_Value) AND \n" + "         (SiteId=@SiteId_Value) AND \n" + "         (" + ObrotroLogPrefix + "LogEntry.Status = " + ((int)LogEntryStatus.Unconfirmed).ToString() + ")");
         }
 
         /// <summary>
@@ -920,14 +919,12 @@ namespace SolreLor
         internal override bool FindStoredProcedure(string procedureName, ref string ErrorMessage)
         {
             ErrorMessage    = "";
-            bool result     = FindObject(procedureName, "IsProcedure", ref ErrorMessage);
-           return result;
+            return FindObject(procedureName, "IsProcedure", ref ErrorMessage);
         }
         internal override bool FindTable(TableAccess tableAccess, ref string ErrorMessage)
         {
             ErrorMessage    = "";
-            bool result     = FindObject(tableAccess.GetTableName(), "IsTable", ref ErrorMessage);
-            return result;
+            return FindObject(tableAccess.GetTableName(), "IsTable", ref ErrorMessage);
         }
         internal override DbCommand GetInsertCommand(TableAccess tableAccess)
         {
@@ -961,7 +958,7 @@ namespace SolreLor
                 }
             }
             commandText = commandText + statementColumnNames + statementColumnValueParameters;
-            DatabaseCommand command = (DatabaseCommand)CreateDatabaseCommand(commandText);
+            DatabaseCommand command = CreateDatabaseCommand(commandText);
             // Parameters are added with the same skip test and in the same order as the
             // placeholders above. The two loops must stay in step.
             for (int ix = 0; ix < columnList.Count; ix++)
@@ -972,7 +969,7 @@ namespace SolreLor
                     command.AddParameter(column);
                 }
             }
-            return (DbCommand)command;
+            return command;
         }
 
         // Returns object name as [schemaname].[objectname]
@@ -1029,10 +1026,10 @@ namespace SolreLor
                     // so Server2000; "8.00.534" gives ServerNotSupported; "9.00.1399" and
                     // "10.50.1600.1" give Server2005. Leading zeros do no harm because each part
                     // is converted as a number.
-                    string[] newversion = ProductVersion.Split(separators, StringSplitOptions.RemoveEmptyEntries);
-                    long version = Convert.ToInt32(newversion[0]);
-                    long release = Convert.ToInt32(newversion[1]);
-                    long build = Convert.ToInt32(newversion[2]);
+                    string[] versionParts = ProductVersion.Split(separators, StringSplitOptions.RemoveEmptyEntries);
+                    long version = Convert.ToInt32(versionParts[0]);
+                    long release = Convert.ToInt32(versionParts[1]);
+                    long build = Convert.ToInt32(versionParts[2]);
 
 
                     if (version == 8)
@@ -1128,8 +1125,7 @@ namespace SolreLor
             if (mySqlServerVersion == SqlServerVersion.Server2005)
             {
                 string procedureName = tableAccess.ObrotroLogPrefix + "GetFarmData";
-                LogResult result = VerifyFarmName(procedureName, farmName, ref ErrorMessage);
-                return result;
+                return VerifyFarmName(procedureName, farmName, ref ErrorMessage);
             }
 
             // The schema is the user that owns the object; every owner of a GetFarmData procedure is tried.
@@ -1157,8 +1153,7 @@ namespace SolreLor
             {
                 while (DbDataReader.Read())
                 {
-                    string sql = DbDataReader.GetString(0);
-                    schemaList.Add(sql);
+                    schemaList.Add(DbDataReader.GetString(0));
                 }
                 DbDataReader.Close();
                 DbDataReader = null;
@@ -1267,8 +1262,7 @@ namespace SolreLor
         internal override LogResult OnClearLog(TableAccess tableAccess, ref string ErrorMessage)
         {
             ErrorMessage    = "";
-            LogResult       result = VerifyDatabaseAndFarm(tableAccess, ref ErrorMessage);
-            return result;
+            return VerifyDatabaseAndFarm(tableAccess, ref ErrorMessage);
         }
         
         internal override LogResult OnInitializeFirstTable(TableAccess tableAccess, ref string ErrorMessage)
@@ -1284,15 +1278,15 @@ namespace SolreLor
                 case LogResult.FarmNotConfigured:
                 {
                     // Create procedure GetFarmData
-                    string insertSql    = "-- returns farm data";
+                    string headerComment = "-- returns farm data";
                     // Single quotes in the farm name are doubled so it stays one string literal;
                     // Farm'A is written as 'Farm''A'. A null farm name is stored as ''. Like the
                     // other procedure texts, the body starts at AS, without a CREATE PROCEDURE
                     // header.
-                    string updateSql    = "AS   \n"
-                                        + "SELECT " + (1).ToString() + " AS DatabaseType, 1 AS SchemaVersion, '" + (LogDatabaseConfiguration.FarmName ?? "").Replace("'", "''") + "' AS FarmName\n";
+                    string bodyCode     = "AS   \n"
+                                        + "SELECT " + ((int)DatabaseType.SQL_TYPE).ToString() + " AS DatabaseType, 1 AS SchemaVersion, '" + (LogDatabaseConfiguration.FarmName ?? "").Replace("'", "''") + "' AS FarmName\n";
                     string procedureName = tableAccess.ObrotroLogPrefix + "GetFarmData";
-                    result = FindOrCreateProcedure(procedureName, insertSql, updateSql, ref ErrorMessage);
+                    result = FindOrCreateProcedure(procedureName, headerComment, bodyCode, ref ErrorMessage);
                     if(result != LogResult.Success)
                     {
                         return result;

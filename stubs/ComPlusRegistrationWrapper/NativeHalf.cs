@@ -12,20 +12,20 @@ namespace ComPlusRegistrationWrapper
 	{
 	}
 
-	internal static class Module1
+	internal static class NativeHelpers
 	{
-		internal static unsafe void bnp(CComPlusApplication* application, CComPlusApplication* zApp)
+		internal static unsafe void AssignToApplication(CComPlusApplication* application, CComPlusApplication* zApp)
 		{
 		}
 
-		internal static unsafe void bnl(CComPlusRegistration* registration, CComPlusApplication* zApp)
+		internal static unsafe void AssignToRegistration(CComPlusRegistration* registration, CComPlusApplication* zApp)
 		{
 		}
 	}
 
 	public partial class CComPlusAssemblyRegistration
 	{
-		private void bqk()
+		private void FinalizeNative()
 		{
 		}
 	}

@@ -21,17 +21,17 @@ namespace ComPlusRegistrationWrapper
 			CComPlusApplication* application = m_pApplication;
 			if (application != null)
 			{
-				Module1.bnp(application, zApp);
+				NativeHelpers.AssignToApplication(application, zApp);
 			}
 			CComPlusRegistration* registration = m_pRegistration;
 			if (registration != null)
 			{
-				Module1.bnl(registration, zApp);
+				NativeHelpers.AssignToRegistration(registration, zApp);
 			}
 			return this;
 		}
 
-		private void bqj()
+		private void DisposeManaged()
 		{
 		}
 
@@ -39,9 +39,9 @@ namespace ComPlusRegistrationWrapper
 		{
 			if (disposing)
 			{
-				bqj();
+				DisposeManaged();
 			}
-			bqk();
+			FinalizeNative();
 		}
 
 		public void Dispose()
