@@ -67,8 +67,8 @@ namespace FileExplorer.View
             try
             {
                 // The value written is the extended style combined with WS_EX_DLGMODALFRAME.
-                int resyle = Win32.SetWindowLong(hwnd, Win32.GWL_EXSTYLE, extendedStyle | Win32.WS_EX_DLGMODALFRAME);
-                Trace.WriteLine("Cham Window, OnSourceInitialized, set WindwoLong(style): " + resyle.ToString(), AppComponents.ChameleonWindowView);
+                int resStyle = Win32.SetWindowLong(hwnd, Win32.GWL_EXSTYLE, extendedStyle | Win32.WS_EX_DLGMODALFRAME);
+                Trace.WriteLine("Cham Window, OnSourceInitialized, set WindwoLong(style): " + resStyle.ToString(), AppComponents.ChameleonWindowView);
             }
             catch (Exception exc)
             {
@@ -78,7 +78,7 @@ namespace FileExplorer.View
             try
             {
                 //do not redraw or resize
-                bool resSuccess = Win32.SetWindowPos(hwnd, IntPtr.Zero, 0, 0, 0, 0, (uint)(Win32.SWP_NOMOVE | Win32.SWP_NOSIZE | Win32.SWP_NOZORDER));
+                bool resSuccess = Win32.SetWindowPos(hwnd, IntPtr.Zero, 0, 0, 0, 0, Win32.SWP_NOMOVE | Win32.SWP_NOSIZE | Win32.SWP_NOZORDER);
                 Trace.WriteLine("Cham Window, OnSourceInitialized, set WindowPos: " + resSuccess.ToString(), AppComponents.ChameleonWindowView);
             }
             catch (Exception exc)
@@ -98,10 +98,10 @@ namespace FileExplorer.View
 
         void ChameleonWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            double Height = e.NewSize.Height;
-            double Width = e.NewSize.Width;
+            double height = e.NewSize.Height;
+            double width = e.NewSize.Width;
 
-            AdjustSize((int)Width, (int)Height);
+            AdjustSize((int)width, (int)height);
 
             Trace.WriteLine(string.Format("ChameleonWindow_SizeChanged: {0}x{1}", e.NewSize.Width, e.NewSize.Height), AppComponents.ChameleonWindowView);
 
@@ -110,7 +110,7 @@ namespace FileExplorer.View
                 // The page size is recalculated on every resize, and the indicators are refreshed
                 // because the page count may change. sys is null until Loaded runs, so resizes
                 // before then are skipped.
-                sys.ItemsThatCanFit = CalculateItemsPerPage(Height, Width);
+                sys.ItemsThatCanFit = CalculateItemsPerPage(height, width);
                 UpdatePageIndicators();
             }
         }
@@ -190,13 +190,13 @@ namespace FileExplorer.View
             double scrollbar = 33;
 
             //need buffer from known sizes due to system UI constants (+barsystem, +magnification, +topleftcorner etc.)
-            double headerrarea = taskBarArea + filterBar + loginBar + pageIndicator;
+            double headerarea = taskBarArea + filterBar + loginBar + pageIndicator;
 
             double itemwidth = 147;
             double itemheight = 122;
 
             int wholeitems_horiz = (int)Math.Floor(Math.Max(width - scrollbar, 0) / itemwidth);
-            int wholeitems_vert = (int)Math.Floor(Math.Max(height - headerrarea, 0) / itemheight);
+            int wholeitems_vert = (int)Math.Floor(Math.Max(height - headerarea, 0) / itemheight);
 
             return wholeitems_horiz * wholeitems_vert;
         }
@@ -288,7 +288,7 @@ namespace FileExplorer.View
 
             //paths user and common (parent multiple)
             string[] combined_programs = new string[] { sb_user.ToString(), sb_common.ToString() };
-            string[] users_programs = new string[] { NULLPATH };
+            string[] nullpath_arr = new string[] { NULLPATH };
 
             // Add root (parent multiple)
             dict.Add(sb_user.ToString(), combined_programs);
@@ -300,8 +300,8 @@ namespace FileExplorer.View
             string common_parent = Path.GetDirectoryName(sb_common.ToString());
             // The parents of both roots map to NULLPATH, which stops upward navigation at the
             // programs roots. If the two parents are the same folder, the second Add throws.
-            dict.Add(user_parent, users_programs);
-            dict.Add(common_parent, users_programs);
+            dict.Add(user_parent, nullpath_arr);
+            dict.Add(common_parent, nullpath_arr);
 
             AddDictSubdirs(dict, sb_user.ToString(), sb_common.ToString());
 
@@ -313,7 +313,7 @@ namespace FileExplorer.View
                 string parent_path = Path.GetDirectoryName(_navpath);
                 if (parent_path != null && !dict.ContainsKey(parent_path) && !NavPaths.Contains(parent_path))
                 {
-                    dict.Add(parent_path, users_programs);
+                    dict.Add(parent_path, nullpath_arr);
                 }
             }
              
@@ -540,12 +540,12 @@ namespace FileExplorer.View
                 }
                 else
                 {
-                    // isFile actually holds IsFolder. Items for which it is false close the start
+                    // Items that are not folders close the start
                     // menu and are opened. Folders keep the menu open and push the current offset
                     // for back navigation.
-                    Boolean isFile = d.IsFolder;
+                    Boolean isFolder = d.IsFolder;
                     this._viewModel.DirViewVM.CurrentItem = d;
-                    if (!isFile)
+                    if (!isFolder)
                     {
                         ToggleStartVisibility();
                     }
@@ -704,7 +704,7 @@ namespace FileExplorer.View
                 if (navStruct != null && !string.IsNullOrEmpty(navStruct.NavPath))
                 {
                     //detect if applications navlink clicked, expose common+user programs if policy permits:
-                    if ((Label)sender == navApps)
+                    if (sender == navApps)
                     {
                         // Change the dictionary traverse set
                         this._viewModel.DirViewVM.UpdateDictionary(combined_programs_dictionary, false);
@@ -764,33 +764,33 @@ namespace FileExplorer.View
         {
             // The handler is registered with handledEventsToo set to true. The inner ListBox marks
             // wheel events handled, and this lets the outer ScrollViewer still scroll.
-            this.Pinned.AddHandler(FrameworkElement.MouseWheelEvent, new RoutedEventHandler(MyMouseWheelH), true);
+            this.Pinned.AddHandler(FrameworkElement.MouseWheelEvent, new RoutedEventHandler(Pinned_MouseWheel), true);
         }
 
         //needed due to visual displacement of items when scrolling with inertia due to scrollview children event route not bubbling to parent (taken care of there)
         private void StartMenuContentScroll_Loaded(object sender, RoutedEventArgs e)
         {
-            this.DLV.AddHandler(FrameworkElement.MouseWheelEvent, new RoutedEventHandler(MyMouseWheel2), true);
+            this.DLV.AddHandler(FrameworkElement.MouseWheelEvent, new RoutedEventHandler(DLV_MouseWheel), true);
         }
 
         //manually scroll horizontal scroll
-        void MyMouseWheelH(object sender, RoutedEventArgs e)
+        void Pinned_MouseWheel(object sender, RoutedEventArgs e)
         {
-            MouseWheelEventArgs r = (MouseWheelEventArgs)(object)e;
-            double d = r.Delta;
+            MouseWheelEventArgs wheelArgs = (MouseWheelEventArgs)e;
+            double delta = wheelArgs.Delta;
             var verticalOffset = this.StartMenuScroll.VerticalOffset;
             // The wheel delta is subtracted so that a positive delta (wheel up) moves the content
             // toward the top. One notch of 120 scrolls 120 units.
-            this.StartMenuScroll.ScrollToVerticalOffset(verticalOffset - d);
+            this.StartMenuScroll.ScrollToVerticalOffset(verticalOffset - delta);
         }
 
         //manually scroll contents vertical scroll
-        void MyMouseWheel2(object sender, RoutedEventArgs e)
+        void DLV_MouseWheel(object sender, RoutedEventArgs e)
         {
-            MouseWheelEventArgs r = (MouseWheelEventArgs)(object)e;
-            double d = r.Delta;
+            MouseWheelEventArgs wheelArgs = (MouseWheelEventArgs)e;
+            double delta = wheelArgs.Delta;
             var verticalOffset = this.StartMenuContentScroll.VerticalOffset;
-            this.StartMenuContentScroll.ScrollToVerticalOffset(verticalOffset - d);
+            this.StartMenuContentScroll.ScrollToVerticalOffset(verticalOffset - delta);
         }
 
         private void ShowModal(ViewModel.DirInfo di, bool desktopMode)
@@ -1069,57 +1069,57 @@ namespace FileExplorer.View
                                                //    before we grab the settings.  Since we get a RegistryModified event that then calls UpdateWallpaper()
                                                //    just before the Explorer is done updating
 
-            string tmpPath = WallpaperImage.WallpaperPathFromReg();
+            string wallpaperPath = WallpaperImage.WallpaperPathFromReg();
             WallpaperImage.GetWallpaperMode();
 
             // If there is no usable wallpaper file, the grid is cleared to transparent, so only
             // the system colour on the window shows through.
-            if ((tmpPath != "") && (File.Exists(tmpPath)))
+            if ((wallpaperPath != "") && (File.Exists(wallpaperPath)))
             {
-                ImageBrush bmp = new ImageBrush();
-                bmp.ImageSource = BmpFileToSource(tmpPath);
+                ImageBrush brush = new ImageBrush();
+                brush.ImageSource = BmpFileToSource(wallpaperPath);
 
 
                 // A tiled wallpaper uses an absolute viewport the size of the image. This repeats
                 // the image at its own pixel size rather than stretching one copy over the grid.
                 if (WallpaperImage.TileWallpaper == 1)
                 {
-                    bmp.Stretch = Stretch.None;
-                    bmp.TileMode = TileMode.Tile;
-                    bmp.ViewportUnits = BrushMappingMode.Absolute;
+                    brush.Stretch = Stretch.None;
+                    brush.TileMode = TileMode.Tile;
+                    brush.ViewportUnits = BrushMappingMode.Absolute;
                     // If decoding failed, ImageSource is null. The viewport is then left at its
                     // default.
-                    if (bmp.ImageSource != null)
+                    if (brush.ImageSource != null)
                     {
-                        bmp.Viewport = new Rect(0, 0, bmp.ImageSource.Width, bmp.ImageSource.Height);
+                        brush.Viewport = new Rect(0, 0, brush.ImageSource.Width, brush.ImageSource.Height);
                     }
                 }
                 else
                 {
-                    bmp.TileMode = TileMode.None;
+                    brush.TileMode = TileMode.None;
                     // Each registry wallpaper style number maps to a WPF stretch. Any unlisted
                     // value, including 1, falls back to Fill.
                     switch (WallpaperImage.WallpaperStyle){
                         case 10:
-                            bmp.Stretch = Stretch.UniformToFill;
+                            brush.Stretch = Stretch.UniformToFill;
                             break;
                         case 6:
-                            bmp.Stretch = Stretch.Uniform;
+                            brush.Stretch = Stretch.Uniform;
                             break;
                         case 2:
-                            bmp.Stretch = Stretch.Fill; break;
+                            brush.Stretch = Stretch.Fill; break;
                         case 0:
-                            bmp.Stretch = Stretch.None; break;
+                            brush.Stretch = Stretch.None; break;
                         case 1:
                              /* Fall through */
                         default:
-                            bmp.Stretch = Stretch.Fill; break;
+                            brush.Stretch = Stretch.Fill; break;
                     }
                 }
                 // Freezing makes the brush usable on another thread. The dispatcher lambda below
                 // assigns it on the window's thread, which an unfrozen brush built on a different
                 // thread would not allow.
-                bmp.Freeze();
+                brush.Freeze();
 
                 // The background is applied on App.cham's dispatcher, because this method may run
                 // on the registry watcher's thread.
@@ -1128,7 +1128,7 @@ namespace FileExplorer.View
                     try
                     {
                         this.ChameleonWindowName.Background = RegistryHelper.GetSystemColor();
-                        this.MainGrid.Background = bmp;
+                        this.MainGrid.Background = brush;
                     }
                     catch (Exception e)
                     {

@@ -129,7 +129,7 @@ namespace ICAListener
                 // The expected greeting is these six bytes; the server's first reply is compared
                 // to them byte-for-byte after upper-casing, so a change here changes what counts
                 // as a pass.
-                byte[] icaClientMessage = new byte[6]{(byte)127, (byte)127, (byte)'I', (byte)'C', (byte)'A', (byte)0};
+                byte[] icaClientMessage = new byte[6]{127, 127, (byte)'I', (byte)'C', (byte)'A', 0};
                 networkStream = ICAClient.GetStream();
                 // ReadTimeout is in milliseconds; when it expires Read throws, which the catch
                 // below turns into TEST_FAILED.

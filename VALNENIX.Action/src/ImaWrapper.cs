@@ -91,7 +91,7 @@ namespace VALNENIX.Action
 			bSuccess = NativeMethods.CTX_StopService(IMASERVICE, (uint)timeout, false, ref bResult);			
 			if (!bSuccess || !bResult)
 			{
-				GetLastError =Marshal.GetLastWin32Error();
+				LastError =Marshal.GetLastWin32Error();
 				try
 				{
 					KillProcess(IMASRVEXE);
@@ -165,7 +165,7 @@ namespace VALNENIX.Action
 				bSuccess = NativeMethods.CTX_StopService(XMLSERVICE, (uint)timeout, false, ref bResult);
 				if (!bSuccess || !bResult)
 				{
-					GetLastError = Marshal.GetLastWin32Error();
+					LastError = Marshal.GetLastWin32Error();
 					try
 					{
 						KillProcess(XMLSRVEXE);
@@ -180,7 +180,7 @@ namespace VALNENIX.Action
 			bSuccess = NativeMethods.CTX_StopService(IMASERVICE, (uint)timeout, false, ref bResult);
 			if (!bSuccess || !bResult)
 			{
-				GetLastError = Marshal.GetLastWin32Error();
+				LastError = Marshal.GetLastWin32Error();
 				try
 				{
 					bSuccess = bResult = KillProcess(IMASRVEXE);
@@ -224,8 +224,7 @@ namespace VALNENIX.Action
 				// Attempt to shut down terminal services in a separate thread. If it appears to be
 				// semi-hung, we will give it a 3 minute timeout to complete and then kill 
 				// various processes
-				ThreadStart tst = new ThreadStart(ShutdownTSThread);
-				Thread shutdownTsThread = new Thread(tst);
+				Thread shutdownTsThread = new Thread(new ThreadStart(ShutdownTSThread));
 				// A failed logoff is only traced on this thread; Join only limits how long
 				// this method waits.
 				shutdownTsThread.Start();
@@ -244,14 +243,14 @@ namespace VALNENIX.Action
 				bSuccess = NativeMethods.CTX_InitiateSystemShutdown(ref bResult, ref lastOsError);
 				if (!bSuccess || !bResult)
 				{
-					GetLastError = (int)lastOsError;
-					throw new VALNENIXActionException("Failed while attempting to Initiate System Shutdown on local machine", GetLastError);
+					LastError = (int)lastOsError;
+					throw new VALNENIXActionException("Failed while attempting to Initiate System Shutdown on local machine", LastError);
 				}
 			}
 			else
 			{
-				GetLastError = (int)lastOsError;
-				throw new VALNENIXActionException("Failed attempting to set shutdown permission on local machine", GetLastError);
+				LastError = (int)lastOsError;
+				throw new VALNENIXActionException("Failed attempting to set shutdown permission on local machine", LastError);
 			}
 
 			if ((bSuccess == true) && (bResult != false))
@@ -353,8 +352,8 @@ namespace VALNENIX.Action
 
 			if (!bSuccess || !bResult)
 			{
-				GetLastError = Marshal.GetLastWin32Error();
-				throw new VALNENIXActionException (string.Format("Failed to kill process {0} with pid {1}", processName, processId), GetLastError);
+				LastError = Marshal.GetLastWin32Error();
+				throw new VALNENIXActionException (string.Format("Failed to kill process {0} with pid {1}", processName, processId), LastError);
 			}
 
 			return bSuccess;
@@ -384,9 +383,9 @@ namespace VALNENIX.Action
 				bSuccess = NativeMethods.CTX_KillProcess((uint)procInfo.Id, ref bResult);
 				if (!bSuccess || !bResult)
 				{
-					GetLastError = Marshal.GetLastWin32Error();
+					LastError = Marshal.GetLastWin32Error();
 					VALNENIXLogger.Trace("Failed to kill process {0} with pid {1}. Last Error = {2}",
-						procInfo.ProcessName, procInfo.Id, GetLastError);
+						procInfo.ProcessName, procInfo.Id, LastError);
 				}
 			}
 
@@ -427,7 +426,7 @@ namespace VALNENIX.Action
 		/// <summary>
 		/// Holds the last native error recorded; both reading and writing only use the field.
 		/// </summary>
-		private int GetLastError
+		private int LastError
 		{ 
 			get
 			{

@@ -46,7 +46,7 @@ namespace VALNENIX.Test.LogonMonitor {
                             if (diff.TotalSeconds >= m_logoninterval)
                                 ProcessGoodLogoff(entry);
                             else
-                                ProccessBadLogoff(entry);
+                                ProcessBadLogoff(entry);
                         }
                         break;
                     }
@@ -89,10 +89,9 @@ namespace VALNENIX.Test.LogonMonitor {
             DateTime Timestamp = entry.EventTime;
             foreach (LogonMonitorEventArgs e in Values) {
                 TimeSpan diff = Timestamp.Subtract(e.EventTime);
-                double hash_total_seconds = diff.TotalSeconds;
                 // Strictly greater here, unlike the >= used when a logoff arrives, so an open
                 // session exactly m_logoninterval old is not yet counted.
-                if (hash_total_seconds > m_logoninterval) {
+                if (diff.TotalSeconds > m_logoninterval) {
                     num_good_logons++;
                 }
             }
@@ -111,7 +110,7 @@ namespace VALNENIX.Test.LogonMonitor {
                 }
             }
         }
-        private void ProccessBadLogoff(LogonMonitorEventArgs entry) {
+        private void ProcessBadLogoff(LogonMonitorEventArgs entry) {
             lock (m_badLogoffs) {
                 m_badLogoffs.Add(entry.EventTime);
                 this.Remove(entry.SessionId);   //remove regardless of good or bad
