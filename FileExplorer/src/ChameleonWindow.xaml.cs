@@ -540,9 +540,8 @@ namespace FileExplorer.View
                 }
                 else
                 {
-                    // Items that are not folders close the start
-                    // menu and are opened. Folders keep the menu open and push the current offset
-                    // for back navigation.
+                    // Items that are not folders close the start menu and are opened. Folders keep
+                    // the menu open and push the current offset for back navigation.
                     Boolean isFolder = d.IsFolder;
                     this._viewModel.DirViewVM.CurrentItem = d;
                     if (!isFolder)
