@@ -635,6 +635,7 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
         {
             bool commitSuccessful = false;
             bool commitFailed = false;
+            bool committing = false;
             
             using (IFunctionLogger logger = _logger.LogFunction(ClassName, "Commit"))
             {
@@ -665,6 +666,7 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
                         CurrentAction = null;
 
                         IsCommitting = true;
+                        committing = true;
                     }
 
                     InitializeActions();
@@ -698,18 +700,23 @@ namespace    Obrotro.GarbeVio.Tools.ServerConfiguration
                 }
                 finally
                 {
-                    // Cancellation also sets commitFailed, so a cancelled commit stops IMA and
-                    // deletes the IMA status just as an error does, unless the provider's
-                    // DonotClearImaStatusOnError flag is set.
-                    if (commitFailed && !ConfigurationProvider.DonotClearImaStatusOnError)
+                    // Only the call that set IsCommitting ends the commit; a call refused as
+                    // already committing leaves the running one alone.
+                    if (committing)
                     {
-                        StopImaService();
-                        ConfigurationProvider.DeleteImaStatus();
-                    }
+                        // Cancellation also sets commitFailed, so a cancelled commit stops IMA and
+                        // deletes the IMA status just as an error does, unless the provider's
+                        // DonotClearImaStatusOnError flag is set.
+                        if (commitFailed && !ConfigurationProvider.DonotClearImaStatusOnError)
+                        {
+                            StopImaService();
+                            ConfigurationProvider.DeleteImaStatus();
+                        }
 
-                    IsCommitting = false;
-                    CommitSuccessful = commitSuccessful;
-                    CommitFailed = commitFailed;
+                        IsCommitting = false;
+                        CommitSuccessful = commitSuccessful;
+                        CommitFailed = commitFailed;
+                    }
                 }
             }
         }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Security;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.XPath;
@@ -168,7 +169,7 @@ namespace Obrotro.GroupPolicy.DataModel
                                                                 switch (m.Groups[1].Value)
                                                                 {
                                                                     case "Model":
-                                                                        return (string)typeof(Strings.Raw).GetProperty(tokenValue).GetValue(null, null);
+                                                                        return SecurityElement.Escape((string)typeof(Strings.Raw).GetProperty(tokenValue).GetValue(null, null));
 
                                                                     case "Filter":
                                                                         return FilterStringTable.Lookup(m.Value);
@@ -218,7 +219,7 @@ namespace Obrotro.GroupPolicy.DataModel
                                                                         if (node.StringTables.Any(p => p.Key.IsEnum))
                                                                             enumsFound[node.DisplayName] = node.StringTables;
 
-                                                                        return node.DisplayName;
+                                                                        return SecurityElement.Escape(node.DisplayName);
 
                                                                     default:
                                                                         var extensionContainer = GpoModelContainer.GetContainer();
@@ -229,10 +230,11 @@ namespace Obrotro.GroupPolicy.DataModel
 
                                                                         // An unknown assembly, or a resource string that
                                                                         // comes back null, leaves the raw token value in
-                                                                        // place.
+                                                                        // place. Texts from resources are escaped, as the
+                                                                        // result goes back into the document's markup.
                                                                         return extensionAssembly == null
                                                                                    ? tokenValue
-                                                                                   : extensionContainer.Resolve<IExtensionResources>()[extensionAssembly].GetString(tokenValue) ?? tokenValue;
+                                                                                   : SecurityElement.Escape(extensionContainer.Resolve<IExtensionResources>()[extensionAssembly].GetString(tokenValue)) ?? tokenValue;
                                                                 }
                                                             }
                                                             catch (Exception ex)

@@ -219,6 +219,12 @@ namespace Obrotro.GroupPolicy.Filters
                     {
                         IPAddress.Parse(range);
                     }
+                    // A prefix of fewer than four parts is completed with wildcards: "10.1.*" is
+                    // "10.1.*.*".
+                    for (int parts = range.Split('.').Length; parts < 4; ++parts)
+                    {
+                        range += ".*";
+                    }
                     start = ToBytes(range.Replace('*', '0'));
                     end = ToBytes(range.Replace("*", "255"));
                     return;

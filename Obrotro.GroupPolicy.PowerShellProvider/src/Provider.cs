@@ -602,18 +602,19 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
             });
             visitor.AssignHandler<IList>((list, listPath) =>
             {
-                object[] deletedItems =
-                    list.Cast<object>()
-                        .Where((f, i) => {
+                int[] deletedIndexes =
+                    Enumerable.Range(0, list.Count)
+                        .Where(i => {
                                           string index = ListExtensions.ExternalIndex(i);
                                           return pattern.IsMatch(index) && visitor.AcceptItem(listPath, index);
                         })
                         .ToArray();
-                foreach (object item in deletedItems)
+                // Removed by position, from the last, so equal values elsewhere in the list stay.
+                foreach (int index in deletedIndexes.Reverse())
                 {
-                    list.Remove(item);
+                    list.RemoveAt(index);
                 }
-                return deletedItems.Any();
+                return deletedIndexes.Any();
             });
             visitor.AssignHandler<IDictionary>((dictionary, dictionaryPath) =>
             {
@@ -794,7 +795,7 @@ namespace Obrotro.GroupPolicy.PowerShellProvider
         public void GetProperty(string path, Collection<string> providerSpecificPickList)
         {
             IEnumerable<WildcardPattern> wildcards =
-                providerSpecificPickList.Select(s => new WildcardPattern(s, WildcardOptions.IgnoreCase));
+                providerSpecificPickList?.Select(s => new WildcardPattern(s, WildcardOptions.IgnoreCase));
             ModelVisitor visitor = CreateVisitor(ResolvePathTarget.ExternalObject);
             visitor.DefaultHandler = (item, itemPath) =>
             {

@@ -126,16 +126,16 @@ namespace Obrotro.ICAPolicies
                             }
                             break;
                     }
-                    // The flag is not restored if a conversion throws, so after an exception
-                    // Values changes stop reaching the display list.
                     this.enableValuesChangedHandler = true;
                 }
             }
             catch (Exception ex)
             {
-                // Conversion failures are only traced and the rest of the batch is skipped, so the
-                // two lists can drift apart.
+                // A name that maps to no account is traced and reaches the caller of AddUser or
+                // RemoveUser; Values changes reach the display list again.
                 Trace.WriteLine(ex.Message + ": " + ex.Source);
+                this.enableValuesChangedHandler = true;
+                throw;
             }
         }
 

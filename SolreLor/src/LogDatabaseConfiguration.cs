@@ -62,9 +62,6 @@ namespace SolreLor
                 return LogResult.InvalidConfiguration;
             }
 
-            // The farm name is stored before validation, so it sticks even if later checks fail.
-            s_farmName = farmName;
-
             // This rewrites connectText in place, so the comparison and storage below use the
             // normalized string, credentials included.
             LogResult result = VerifyAndCreateConnectString(databaseType, authenticationMode, userId, password, ref connectText);
@@ -143,6 +140,10 @@ namespace SolreLor
                 s_Password = Encrypt(password);
                 s_ConnectText = Encrypt(connectText);
             }
+
+            // The farm name is stored only once every check has passed, so a refused call binds
+            // no farm.
+            s_farmName = farmName;
 
             // Set even when nothing changed, so a call with the same settings still marks the
             // database as configured.

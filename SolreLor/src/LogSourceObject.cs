@@ -114,7 +114,17 @@ private XmlSchema CompileSchema(string xsdSchemaCode)
 	readerSettings.DtdProcessing = DtdProcessing.Prohibit;
 	readerSettings.XmlResolver = null;
 
-	schema = XmlSchema.Read(XmlReader.Create(stream, readerSettings), new ValidationEventHandler(SchemaValidationEventHandler));
+	try
+	{
+		schema = XmlSchema.Read(XmlReader.Create(stream, readerSettings), new ValidationEventHandler(SchemaValidationEventHandler));
+	}
+	catch (Exception e)
+	{
+		// Text that is not well-formed XML throws here instead of reaching the handler.
+		System.Diagnostics.Trace.WriteLine(Thread.CurrentThread.ManagedThreadId.ToString() + ": " + e);
+		myLastErrorMessage = e.Message;
+		return null;
+	}
 
 	// Read reports errors through the handler rather than by throwing, so the flag must be checked
 	// before the schema is used.
@@ -641,10 +651,9 @@ private LogResult InternalGetObjectData(
 	}
 	catch (Exception e)
 	{
-		// Unlike the log entry read, an exception here keeps the result from Read instead of
-		// setting ReadFailed.
 		System.Diagnostics.Trace.WriteLine(Thread.CurrentThread.ManagedThreadId.ToString() + ": " + e);
 		myLastErrorMessage = e.Message;
+		result = LogResult.ReadFailed;
 	}
 
 	try
@@ -792,6 +801,7 @@ private LogResult InternalGetReferenceListData(
 	{
 		System.Diagnostics.Trace.WriteLine(Thread.CurrentThread.ManagedThreadId.ToString() + ": " + e);
 		myLastErrorMessage = e.Message;
+		result = LogResult.ReadFailed;
 	}
 
 	try
@@ -947,9 +957,9 @@ public LogResult UpdateObjectId(
 	{
 		Lock.DatabaseConfiguration.Init();
 
-		// Unlike InsertLogEntry, this early return does not call Exit on the configuration lock.
 		if (!myLogEntryHashTable.ContainsKey(logEntry))
 		{
+			Lock.DatabaseConfiguration.Exit();
 			return LogResult.InvalidConfiguration;
 		}
 
@@ -1051,6 +1061,7 @@ public LogResult UpdateLogEntryStatus(
 
 		if (!myLogEntryHashTable.ContainsKey(logEntry))
 		{
+			Lock.DatabaseConfiguration.Exit();
 			return LogResult.InvalidConfiguration;
 		}
 

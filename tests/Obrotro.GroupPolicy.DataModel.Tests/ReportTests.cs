@@ -18,7 +18,7 @@ namespace Obrotro.GroupPolicy.DataModel.Tests
                 "<Group level=\"2\" name=\"ctxgroup_00_4272616e6368\"><SettingsInHtmlFormat><GPMCTable>" +
                 "<tr><td>#(Setting: Obrotro:GroupPolicy:DataModel:Tests:IcaKeepAlive__IcaKeepAlive)</td><td>1</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
                 "<Group level=\"2\" name=\"ctxgroup_00_4272616e6368/ctxgroup_01_436c69656e744e616d65\"><SettingsInHtmlFormat><GPMCTable>" +
-                "<tr><td>#(Filter: Allow)</td><td>#(Obrotro.CMI.PSE: ComException)</td><td>#(Nowhere: Key)</td><td>#(Model: ReportHeader)</td><td>#(Obrotro.GroupPolicy.Schema: allowed)</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
+                "<tr><td>#(Filter: Allow)</td><td>#(Obrotro.CMI.PSE: ComException)</td><td>#(Nowhere: Key)</td><td>#(Model: ReportHeader)</td><td>#(Obrotro.GroupPolicy.Schema: allowed)</td><td>#(Obrotro.GroupPolicy.Schema: AllowedLabel)</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
                 "</TopGroup></Report>";
 
             string translated = new CGPReportTranslator().TranslateGpoReport(report);
@@ -26,7 +26,7 @@ namespace Obrotro.GroupPolicy.DataModel.Tests
             Assert.Equal("<Report><TopGroup name=\"Group Policy\">" +
                 "<Group level=\"2\" name=\"Branch\"><SettingsInHtmlFormat><GPMCTable>" +
                 "<tr><td>Keep-alive timeout</td><td>Allowed</td></tr>" +
-                "<tr><td>Allow</td><td>" + ComException + "</td><td>Key</td><td>Group Policy</td><td>Allowed</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
+                "<tr><td>Allow</td><td>" + ComException + "</td><td>Key</td><td>Group Policy</td><td>Allowed</td><td>Allow (&amp;A)</td></tr></GPMCTable></SettingsInHtmlFormat></Group>" +
                 "</TopGroup></Report>", translated);
         }
 

@@ -64,6 +64,8 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.Tests
             Assert.Equal(new[] { 1, 3, 7 }, dictionary.Keys.OrderBy(k => k));
             Assert.Equal(new[] { 100, 300, 700 }, new[] { dictionary[1], dictionary[3], dictionary[7] });
             Assert.True(entries.ContainsKey("7"));
+            // An entry without a value, as New-Item without -Value adds it, is shown as well.
+            Assert.Equal("empty", ((DictionaryItem)((IDictionary)new Dictionary<string, string> { { "empty", null } }).ExternalObject("empty")).Key);
         }
 
         [Fact]

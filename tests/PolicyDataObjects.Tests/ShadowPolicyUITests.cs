@@ -67,9 +67,12 @@ namespace PolicyDataObjects.Tests
         {
             var list = new ShadowDenyList(new TransactionalCollection<string>());
 
-            Assert.True(list.AddUser(@"NOSUCHDOMAIN\nosuchuser"));
+            Assert.ThrowsAny<SystemException>(() => list.AddUser(@"NOSUCHDOMAIN\nosuchuser"));
 
             Assert.Empty(list.Values);
+            // Stored SIDs still reach the names after the failure.
+            list.Values.Add("S-1-1-0");
+            Assert.Contains("Everyone", list.DisplayValues);
         }
     }
 }

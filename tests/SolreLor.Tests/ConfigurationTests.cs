@@ -21,6 +21,9 @@ namespace SolreLor.Tests
             Assert.Equal(LogResult.InvalidConnectionString, configuration.SetDatabaseConfiguration(
                 Farm, 1, LogDatabaseType.SQLServer, LogAuthenticationMode.Native, "farmlog", "pw", connectText));
             Assert.False(configuration.IsDatabaseConfigured());
+            // The refused call bound no farm: a corrected call may name another.
+            Assert.Equal(LogResult.Success, configuration.SetDatabaseConfiguration(
+                "OtherFarm", 1, LogDatabaseType.SQLServer, LogAuthenticationMode.Native, "farmlog", "pw", "Data Source=db"));
         }
 
         [Fact]
@@ -119,6 +122,7 @@ namespace SolreLor.Tests
             Assert.Equal(LogResult.XmlValidationFailed, logObject.SetPropertyList("<Properties />"));
             Assert.Equal(LogResult.Success, logObject.SetPropertyList(
                 "<PropertyList Version=\"1\"><Property NameResID=\"7\"><ValueList><Value><ValInteger>3</ValInteger></Value></ValueList></Property></PropertyList>"));
+            Assert.Equal(LogResult.XmlValidationFailed, logSource.Init("CfgLog_", "<xs:schema"));
         }
     }
 }

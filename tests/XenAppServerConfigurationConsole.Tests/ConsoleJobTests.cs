@@ -96,6 +96,16 @@ namespace XenAppServerConfigurationConsole.Tests
         }
 
         [Fact]
+        public void Commit_WhileACommitRuns_IsRefusedAndLeavesItRunning()
+        {
+            var model = ConsoleRun.Model("/ExecutionMode:Join /OdbcUserName:root /OdbcPassword:x");
+            model.IsCommitting = true;
+
+            Assert.Equal("Already committing.", Assert.Throws<InvalidOperationException>(() => model.Commit()).Message);
+            Assert.True(model.IsCommitting);
+        }
+
+        [Fact]
         public void NotStrict_TurnsAnOverridableUsageErrorIntoAWarning()
         {
             var run = new ConsoleRun().Run("/ExecutionMode:Leave /ZoneName:Zone2 /NotStrict");

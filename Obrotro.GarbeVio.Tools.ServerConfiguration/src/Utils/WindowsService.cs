@@ -359,11 +359,17 @@ namespace Obrotro.GarbeVio.Tools.ServerConfiguration.Utils
             var statii = new WindowsServiceStatus[serviceNames.Length];
             var waitList = new Dictionary<int, ServiceController>(serviceNames.Length);
 
-            // Unlike Start and Stop, names are not checked for existence here. A missing service
-            // makes Refresh or Status throw out of the polling loop rather than giving None.
             for (var index = 0; index < serviceNames.Length; index++)
             {
                 var service = new ServiceController(serviceNames[index]);
+
+                // As in Start and Stop, missing services are reported as None and never polled.
+                if (!DoesServiceExist(service))
+                {
+                    statii[index] = WindowsServiceStatus.None;
+                    continue;
+                }
+
                 waitList.Add(index, service);
             }
 

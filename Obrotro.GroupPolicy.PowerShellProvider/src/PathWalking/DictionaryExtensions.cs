@@ -38,10 +38,10 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.PathWalking
         public static object ExternalObject(this IDictionary dictionary, object key)
         {
             var child = dictionary[key];
-            // Ignored-type values, which are not walked as objects, are wrapped in a
+            // Null and ignored-type values, which are not walked as objects, are wrapped in a
             // DictionaryItem that exposes Key and Value. Other values get a Key property attached
             // to the value itself.
-            if (Utilities.IsIgnoredType(child.GetType()))
+            if (child == null || Utilities.IsIgnoredType(child.GetType()))
             {
                 var types = dictionary.GetType().GetGenericArguments();
                 // A non-generic dictionary is treated as object to object, giving

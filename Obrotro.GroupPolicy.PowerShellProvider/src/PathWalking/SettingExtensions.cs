@@ -48,8 +48,8 @@ namespace Obrotro.GroupPolicy.PowerShellProvider.PathWalking
             if (path.Count == 0)
             {
                 Utilities.Process(parentPath, name, visitor, external, external);
-                // Strings and value types have no child nodes, so recursion stops there.
-                if (!visitor.Recurse || setting.GetType().IsValueType || setting.GetType() == typeof(string))
+                // Null values, strings and value types have no child nodes, so recursion stops there.
+                if (!visitor.Recurse || setting == null || setting.GetType().IsValueType || setting.GetType() == typeof(string))
                     return;
                 path.Enqueue("*");
             }

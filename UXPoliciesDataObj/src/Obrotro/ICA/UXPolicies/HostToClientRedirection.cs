@@ -7,10 +7,10 @@ namespace Obrotro.ICA.UXPolicies {
         TransactionalPropertyBag _properties;
 
         /// <summary>
-        /// Uses the State enum, Enabled or Disabled, rather than StateAllowed like the wallpaper
-        /// and animation settings.
+        /// Allowed or Prohibited, as the setting's descriptions say, like the wallpaper and
+        /// animation settings.
         /// </summary>
-        public State State { get { return _properties.Get(() => State); } set { _properties.Set(() => State, value); } }
+        public StateAllowed State { get { return _properties.Get(() => State); } set { _properties.Set(() => State, value); } }
         
         public event PropertyChangedEventHandler PropertyChanged { add { _properties.AddPropertyChangedHandler( this, value ); } remove { _properties.RemovePropertyChangedHandler( this, value ); } }
 

@@ -7,9 +7,9 @@ namespace Obrotro.ICA.UXPolicies {
         TransactionalPropertyBag _properties;
 
         /// <summary>
-        /// Uses the State enum, Enabled or Disabled, not StateAllowed.
+        /// Allowed or Prohibited, as the setting's descriptions say.
         /// </summary>
-        public State State { get { return _properties.Get(() => State); } set { _properties.Set(() => State, value); } }
+        public StateAllowed State { get { return _properties.Get(() => State); } set { _properties.Set(() => State, value); } }
         
         public event PropertyChangedEventHandler PropertyChanged { add { _properties.AddPropertyChangedHandler( this, value ); } remove { _properties.RemovePropertyChangedHandler( this, value ); } }
 
